@@ -1,0 +1,6 @@
+public class AdventureCurrentMessage : Message {
+    /// <summary>
+    /// Names the current map.
+    /// </summary>
+    public string mapName;
+}

@@ -1,0 +1,11 @@
+namespace CallersBane.Client.Expansion.Campaign
+{
+	public enum MomentWeight
+		{
+		Small,
+
+		Big,
+
+		Epic,
+		}
+}

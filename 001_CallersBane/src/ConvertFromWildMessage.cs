@@ -1,0 +1,7 @@
+public class ConvertFromWildMessage : BattleAction {
+    /// <summary>
+    /// No fields, so the action type alone is the request.
+    /// </summary>
+    public ConvertFromWildMessage() {
+    }
+}

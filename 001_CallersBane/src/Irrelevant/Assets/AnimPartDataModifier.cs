@@ -1,0 +1,12 @@
+using Animation.Serialization;
+
+namespace Irrelevant.Assets
+{
+    public interface AnimPartDataModifier
+    {
+        /// <summary>
+        /// Changes the frame part in place; the call returns nothing.
+        /// </summary>
+        void modify(PD_AnimFramePart part);
+    }
+}

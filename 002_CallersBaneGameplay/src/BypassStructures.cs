@@ -1,0 +1,10 @@
+namespace CallersBane.Gameplay {
+
+using static Util;
+
+/// <summary>
+/// Marker rule with no behaviour. Its presence is what counts.
+/// </summary>
+public sealed class BypassStructures : GameRule {
+}
+}

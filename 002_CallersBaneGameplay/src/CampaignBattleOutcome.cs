@@ -1,0 +1,10 @@
+namespace CallersBane.Gameplay
+{
+    public enum CampaignBattleOutcome
+    {
+        /// <summary>
+        /// Abandoned is distinct from Lost.
+        /// </summary>
+        Won, Lost, Abandoned
+    }
+}

@@ -1,0 +1,10 @@
+namespace CallersBane.Gameplay
+{
+    public enum DamageKind
+    {
+        /// <summary>
+        /// Damage categories for ability effects.
+        /// </summary>
+        PHYSICAL, MAGICAL, PURE, TERMINAL, POISON
+    }
+}

@@ -1,0 +1,1 @@
+namespace CallersBane.Gameplay{public abstract class OpponentEnterBoardRule:AnyUnitEnterBoardRule{protected OpponentEnterBoardRule(){}protected OpponentEnterBoardRule(Unit unit):base(unit){}public override bool IsTrigger(SummonUnit t){return!ReferenceEquals(t.Unit,Unit())&&!ReferenceEquals(t.Unit.Player(),Unit().Player());}}}

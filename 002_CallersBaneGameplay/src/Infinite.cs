@@ -1,0 +1,10 @@
+namespace CallersBane.Gameplay
+{
+    public enum Infinite
+    {
+        /// <summary>
+        /// Spelling variants accepted for an unbounded value.
+        /// </summary>
+        Inf, Infinite, Infinity, inf, infinite, infinity
+    }
+}

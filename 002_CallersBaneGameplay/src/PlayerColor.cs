@@ -1,0 +1,10 @@
+namespace CallersBane.Gameplay
+{
+    public enum PlayerColor
+    {
+        /// <summary>
+        /// The two player sides.
+        /// </summary>
+        White, Black
+    }
+}

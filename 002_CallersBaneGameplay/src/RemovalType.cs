@@ -1,0 +1,10 @@
+namespace CallersBane.Gameplay
+{
+    public enum RemovalType
+    {
+        /// <summary>
+        /// Two ways a card leaves play: destroyed or removed.
+        /// </summary>
+        DESTROY, REMOVE
+    }
+}

@@ -1,0 +1,8 @@
+using System;
+
+namespace Microsoft.CodeAnalysis {
+	/// <summary>
+	/// Marker attribute with no members.
+	/// </summary>
+	internal sealed class EmbeddedAttribute : Attribute { }
+}

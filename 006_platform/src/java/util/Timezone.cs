@@ -1,0 +1,124 @@
+namespace java.util {
+
+  using CallersBane.Gameplay.Game.Account;
+  using CallersBane.Gameplay.Game.Action;
+  using CallersBane.Gameplay.Game.Battle;
+  using CallersBane.Gameplay.Game.Battle.Gangs;
+  using CallersBane.Gameplay.Game.Chat;
+  using CallersBane.Gameplay.Game.Chat.Channels;
+  using CallersBane.Gameplay.Game.Collision;
+  using CallersBane.Gameplay.Game.Entity;
+  using CallersBane.Gameplay.Game.Guild;
+  using CallersBane.Gameplay.Game.Item;
+  using CallersBane.Gameplay.Game.Item.Assembly;
+  using CallersBane.Gameplay.Game.Item.Interfaces;
+  using CallersBane.Gameplay.Game.Item.Legend;
+  using CallersBane.Gameplay.Game.Item.Specials.SpecialItems;
+  using CallersBane.Gameplay.Game.Item.Specials.TarotCards;
+  using CallersBane.Gameplay.Game.Item.Specials.Usables;
+  using CallersBane.Gameplay.Game.Login;
+  using CallersBane.Gameplay.Game.Mail;
+  using CallersBane.Gameplay.Game.Map;
+  using CallersBane.Gameplay.Game.Map.Template;
+  using CallersBane.Gameplay.Game.Metal;
+  using CallersBane.Gameplay.Game.Miracle;
+  using CallersBane.Gameplay.Game.Movable;
+  using CallersBane.Gameplay.Game.Object;
+  using CallersBane.Gameplay.Game.Obtainable;
+  using CallersBane.Gameplay.Game.Player;
+  using CallersBane.Gameplay.Game.Player.Casts;
+  using CallersBane.Gameplay.Game.Player.Classes;
+  using CallersBane.Gameplay.Game.Player.States;
+  using CallersBane.Gameplay.Game.Poring;
+  using CallersBane.Gameplay.Game.Product;
+  using CallersBane.Gameplay.Game.Quest;
+  using CallersBane.Gameplay.Game.Quest.Actions;
+  using CallersBane.Gameplay.Game.Quest.Stages;
+  using CallersBane.Gameplay.Game.Quest.Validations;
+  using CallersBane.Gameplay.Game.Relationship;
+  using CallersBane.Gameplay.Game.Script;
+  using CallersBane.Gameplay.Game.Script.Class;
+  using CallersBane.Gameplay.Game.Server;
+  using CallersBane.Gameplay.Game.Shrine;
+  using CallersBane.Gameplay.Game.Skill.Assembly;
+  using CallersBane.Gameplay.Game.Skill.Attack;
+  using CallersBane.Gameplay.Game.Skill.Attack.Interfaces;
+  using CallersBane.Gameplay.Game.Skill.Interface;
+  using CallersBane.Gameplay.Game.Skill.Interface.Judges;
+  using CallersBane.Gameplay.Game.Skill.Requirements;
+  using CallersBane.Gameplay.Game.Skill.StatusModifiers;
+  using CallersBane.Gameplay.Game.Skill.StatusModifiers.Interfaces;
+  using CallersBane.Gameplay.Game.Skill.Strategies;
+  using CallersBane.Gameplay.Game.Skill.Strategies.Interfaces;
+  using CallersBane.Gameplay.Game.Terrain;
+  using CallersBane.Gameplay.Game.Trigger;
+  using CallersBane.Gameplay.Game.Trigger.Territory;
+  using CallersBane.Gameplay.Game.Trigger.Timer;
+  using CallersBane.Gameplay.Game.Trigger.Warper;
+  using CallersBane.Gameplay.Game.Worlds;
+  using CallersBane.Server.Accounts;
+  using CallersBane.Server.Characters;
+  using CallersBane.Server.Table;
+  using CallersBane.Server.Worlds;
+
+
+  /// <summary>
+  /// Wraps a TimeZoneInfo and keeps the id the caller asked for, not the system id it resolved to.
+  /// </summary>
+  public sealed class TimeZone
+  {
+    /// <summary>
+    /// Built from the local zone on first use. SetDefault(null) makes the next GetDefault rebuild
+    /// it from the local zone.
+    /// </summary>
+    static TimeZone defaultZone;
+
+    public readonly System.TimeZoneInfo Info;
+    readonly string id;
+
+    TimeZone( string id, System.TimeZoneInfo info ) { this.id = id; Info = info; }
+
+    public string GetID() => id;
+    public static TimeZone GetDefault() => defaultZone ?? (defaultZone = new TimeZone( System.TimeZoneInfo.Local.Id, System.TimeZoneInfo.Local ));
+    public static void SetDefault( TimeZone zone ) => defaultZone = zone;
+    /// <summary>
+    /// Never fails on an unknown id. The order is: GMT/UTC, then the id as a system id, then the
+    /// mapped Windows id, then GMT. A new instance is returned on every call.
+    /// </summary>
+    public static TimeZone GetTimeZone( string id )
+    {
+      // These two ids are handled first, so they resolve the same way on every host.
+      if( id == "GMT" || id == "UTC" ) return new TimeZone( id, System.TimeZoneInfo.Utc );
+      try { return new TimeZone( id, System.TimeZoneInfo.FindSystemTimeZoneById( id ) ); }
+      catch( System.TimeZoneNotFoundException ) { }
+      catch( System.InvalidTimeZoneException ) { }
+      string win = IanaToWindows( id );
+      if( win != null )
+        try { return new TimeZone( id, System.TimeZoneInfo.FindSystemTimeZoneById( win ) ); }
+        catch( System.TimeZoneNotFoundException ) { }
+        catch( System.InvalidTimeZoneException ) { }
+      // On fallback the returned id is "GMT", not the id requested.
+      return new TimeZone( "GMT", System.TimeZoneInfo.Utc );
+    }
+    /// <summary>
+    /// Only these four names are mapped. Any other region name that the host does not know falls
+    /// back to GMT.
+    /// </summary>
+    static string IanaToWindows( string iana )
+    {
+      switch( iana )
+      {
+        case "Europe/Stockholm": return "W. Europe Standard Time";
+        case "Europe/London": return "GMT Standard Time";
+        case "America/New_York": return "Eastern Standard Time";
+        case "America/Los_Angeles": return "Pacific Standard Time";
+        default: return null;
+      }
+    }
+    /// <summary>
+    /// Offset in milliseconds in effect at that instant, daylight saving included. For example, one
+    /// hour ahead gives 3600000.
+    /// </summary>
+    public int GetOffset( long millis ) => (int)Info.GetUtcOffset( Calendar.ToUtcDateTime( millis ) ).TotalMilliseconds;
+  }
+}

@@ -1,0 +1,7 @@
+namespace platform.message.adventure {
+	/// <summary>
+	/// Common base for adventure requests received from clients.
+	/// </summary>
+	public abstract class AdventureMessage : ReceivableMessage {
+	}
+}

@@ -1,0 +1,19 @@
+using CallersBane.Gameplay;
+using platform.util;
+
+namespace platform.message.battle.action {
+  public class Mulligan : BattleAction {
+    public override Game.PlatformAction Kind()
+    {
+      return Game.PlatformAction.MULLIGAN;
+    }
+    /// <summary>
+    /// Mulligan is accepted only in the main phase.
+    /// </summary>
+    public override void DoHandle()
+    {
+      MainPhase();
+      game.Core.Mulligan();
+    }
+  }
+}

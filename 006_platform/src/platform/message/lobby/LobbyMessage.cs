@@ -1,0 +1,6 @@
+namespace platform.message.lobby
+{
+    public abstract class LobbyMessage:ReceivableMessage
+    {
+    }
+}

@@ -1,0 +1,9 @@
+namespace platform.message.tower
+{
+    public abstract class TowerMessage : ReceivableMessage
+    {
+        protected TowerMessage()
+        {
+        }
+    }
+}
