@@ -152,7 +152,7 @@ namespace battle
 		private static Profile SeatProfile(GameSetupPipe setup, Target target)
 		{
 			int profileId = setup.GetPlayer(target).ProfileId;
-			IProfileSetup profileSetup = setup.GetSetupMap().GetProfileSetup(target);
+			ProfileSetup profileSetup = setup.GetSetupMap().GetProfileSetup(target);
 			
 			if (profileSetup is AiProfileSetup) {
 				var sp = (AiProfileSetup)profileSetup;

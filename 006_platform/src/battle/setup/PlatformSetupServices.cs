@@ -172,7 +172,7 @@ namespace battle.setup {
             CallersBane.Server.Campaign.CampaignRegistry reg =
                     ServerContainer.GetContainer()
                             .GetComponent<CallersBane.Server.Campaign.CampaignRegistry>();
-            CallersBane.Server.Campaign.ICampaignRoadHooks hooks = reg.Battles;
+            CallersBane.Server.Campaign.ICampaignBattleHooks hooks = reg.Battles;
             if (hooks != null) hooks.BattleEnded(roadId, battle, result);
         }
 

@@ -14,6 +14,7 @@ using platform.service.achievement;
 using platform.service.card;
 using platform.util;
 using Card = platform.model.entity.card.Card;
+using RandomCardUtil = platform.message.store.RandomCardUtil;
 
 namespace platform.service.limited
 {
