@@ -75,7 +75,7 @@ public abstract class Robot
             }
 
             // Any robot ends the opening phase, whether or not it is the active player.
-            if (game.PhaseType == GamePhaseType.Opening && msg is NewPhase)
+            if (game.PhaseType == GamePhaseType.Init && msg is NewPhase)
             {
                 Act(EndPhase.NewInit());
             }

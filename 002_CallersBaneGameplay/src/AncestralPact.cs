@@ -36,7 +36,7 @@ namespace CallersBane.Gameplay
             {
                 // Triggers only on dying during the opponent's turn, never on other kinds of
                 // removal, and only while rounds remain.
-                return removeRule.GetRoundsLeft() > 0 && e.RemovalType == RemoveUnit.Type.DYING &&
+                return removeRule.GetRoundsLeft() > 0 && e.RemovalType == RemovalType.DESTROY &&
                        Game.PassivePlayer.Equals(player) && e.Unit.Player().Equals(player);
             }
 

@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using CallersBane.UExtensions;
 
 namespace CallersBane.Gameplay
 {

@@ -1,7 +1,5 @@
 using System;
 using System.Collections.Generic;
-using CallersBane.Gameplay.Cards.Abilities;
-using de.soldador.util;
 
 namespace CallersBane.Gameplay
 {

@@ -1,8 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using CallersBane.Gameplay.Cards.Properties;
-using de.soldador.util;
 
 namespace CallersBane.Gameplay
 {

@@ -270,8 +270,8 @@ namespace CallersBane.Gameplay
 
 			public CardStackStats()
 			{
-				whiteCardStack = new CardStackUpdate(PlayerColor.White);
-				blackCardStack = new CardStackUpdate(PlayerColor.Black);
+				whiteCardStack = new CardStackUpdate(PlayerColor.WHITE);
+				blackCardStack = new CardStackUpdate(PlayerColor.BLACK);
 			}
 
 			public CardStackStats(Game game)

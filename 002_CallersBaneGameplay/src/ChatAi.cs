@@ -300,7 +300,7 @@ namespace CallersBane.Gameplay
 			{
 				// A player counts as this robot only when the robot controls White and the
 				// sacrifice came from White.
-				bool isPlayer = game.RobotFor(game.White) == robot && effect.Color == PlayerColor.White;
+				bool isPlayer = game.RobotFor(game.White) == robot && effect.Color == PlayerColor.WHITE;
 				if (me != isPlayer)
 				{
 					return false;

@@ -14,7 +14,7 @@ namespace CallersBane.Gameplay
         // The distinct card types in this deck, in the order Java's HashMap yields its keys.
         private List<CardType> cardTypes;
 
-        public Deck(IEnumerable<Card> cards, long id)
+        public Deck(IEnumerable<Card> cards, long id = 0)
         {
             // The incoming cards are copied into a new list, so later changes to the caller's
             // collection do not reach the deck. Changes made through GetCards do reach it.

@@ -5,7 +5,7 @@ public static class Dominion {
     /// <summary>
     /// Also true when any modifier rule grants dominion, even with no opponent idol destroyed.
     /// </summary>
-    public static bool IsDominion(Player player) => IsTrueDominion(player) || player.Game.Rules.ApplyModifierRulesFor(ModifierType.DOMINION) > 0;
+    public static bool IsDominion(Player player) => IsTrueDominion(player) || player.Game.Rules.ApplyModifierRulesFor(ModifierType.DOMINION, null, null, 0) > 0;
     public static bool IsDominion(Unit unit) => IsDominion(unit.Player());
 }
 }

@@ -69,8 +69,8 @@ namespace CallersBane.Gameplay {
         internal static string DamageTypeJson(DamageType t) {
             // Physical is tested first, then Terminal. Any type that is neither is sent as
             // Magical.
-            return (DamageTypes.IsPhysical(t) ? DamageType.Physical
-                : DamageTypes.IsTerminal(t) ? DamageType.Terminal : DamageType.Magical).ToString();
+            return (DamageTypes.IsPhysical(t) ? DamageType.PHYSICAL
+                : DamageTypes.IsTerminal(t) ? DamageType.TERMINAL : DamageType.MAGICAL).ToString();
         }
 
         /// A card in the shape a game reads one in: its id, what it is, whether it is tradable,

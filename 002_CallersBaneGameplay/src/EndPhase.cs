@@ -43,13 +43,13 @@ namespace CallersBane.Gameplay
             Game.CheckAllowedFor(allowUncontestedSender: false, allowOtherForAction: true, allowMulligan: false);
             var type = Game.PhaseType;
             // A null Phase or a game with no phase yet skips the phase match check.
-            if (Phase != null && type != GamePhaseType.None && type != Phase)
+            if (Phase != null && type != GamePhaseType.Init && type != Phase)
                 throw new IllegalActionException("Phase name doesn't match. Msg phase: " + Phase + " actual: " + type);
         }
 
         protected override void DoHandle()
         {
-            if (Game.PhaseType == GamePhaseType.None)
+            if (Game.PhaseType == GamePhaseType.Init)
                 Game.Ready(Sender.Color);
             else
                 Game.EndPhase();

@@ -118,7 +118,7 @@ namespace CallersBane.Gameplay {
 			bool isWinner = player == game.Winner;
 			// Eligibility is judged on the winner's gold reward, even when the loser is the one
 			// rolling.
-			Reward reward = game.Winner == game.White ? rewards.WhiteReward : rewards.BlackReward;
+			GoldReward reward = game.Winner == game.White ? rewards.WhiteReward : rewards.BlackReward;
 			if (reward.MatchCompletionReward > 0) {
 				var cards = GiveRandomCard(game, player.ProfileId);
 				if (isWinner) {

@@ -3,9 +3,6 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
 using System.Threading;
-using CallersBane.Gameplay.Effects;
-using CallersBane.Gameplay.Ruling;
-using CallersBane.Gameplay.Utils;
 
 namespace CallersBane.Gameplay
 {
@@ -573,9 +570,9 @@ namespace CallersBane.Gameplay
             return robot == null ? effects : robot.RespondTo(effects);
         }
 
-        internal void CheckAllowedFor(bool isSurrender, bool isSiftOrEnd, bool isMulligan)
+        internal void CheckAllowedFor(bool allowUncontestedSender, bool allowOtherForAction, bool allowMulligan)
         {
-            handler.CheckAllowed(isSurrender, isSiftOrEnd, isMulligan);
+            handler.CheckAllowed(allowUncontestedSender, allowOtherForAction, allowMulligan);
         }
 
         internal void OnActionHandling(BattleAction action)

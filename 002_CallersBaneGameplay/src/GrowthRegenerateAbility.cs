@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using CallersBane.Gameplay.Api;
 
 namespace CallersBane.Gameplay {
 

@@ -9,7 +9,7 @@ namespace CallersBane.Gameplay
             List<Effect> effects = new List<Effect>();
 			// The countdown is read before removal, because the tile is empty afterwards.
 			int hp = tile.Unit.Ac();
-			RemoveUnit remove = tile.RemoveUnit(effects);
+			Unit remove = tile.RemoveUnit(effects);
             Card card = remove.Card;
             effects.Add(new UnsummonUnit(tile));
             // The unit is recreated from its own card on the same tile, which resets its other

@@ -19,7 +19,7 @@ namespace CallersBane.Gameplay
         protected override SelectableTiles SelectableTilesRaw()
         {
             // Underfoot.Is(Unit()) sets which adjacent tiles count as enterable for this unit.
-            return new SelectableTiles(Tile().Adjacent().Enterable(Underfoot.Is(Unit())));
+            return new SelectableTiles(Underfoot.Enterable(Tile().Adjacent(), Underfoot.Is(Unit())));
         }
 
         protected override bool CanSelect(Unit unit)

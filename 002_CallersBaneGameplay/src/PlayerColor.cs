@@ -5,6 +5,6 @@ namespace CallersBane.Gameplay
         /// <summary>
         /// The two player sides.
         /// </summary>
-        White, Black
+        WHITE, BLACK
     }
 }

@@ -2,7 +2,6 @@ using System;
 using System.Linq;
 using System.Collections.Generic;
 using CallersBane;
-using CallersBane.Gameplay.Api;
 
 namespace CallersBane.Gameplay {
   /// <summary>

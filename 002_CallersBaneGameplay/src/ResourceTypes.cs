@@ -1,5 +1,4 @@
 using System;
-using CallersBane.Gameplay.Api;
 
 namespace CallersBane.Gameplay {
   /// <summary>

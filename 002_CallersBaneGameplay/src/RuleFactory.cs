@@ -98,7 +98,7 @@ public static class RuleFactory {
     var r = CreateRules<SelectableTileRule>(card.GetRules(), game);
     foreach (var rule in r) {
       // Make sure that each type of card only has the matching rule types added to it here
-      if (card.IsUnit() && !(rule is AbilityRule) && !(rule is EnchantmentRule)) continue;
+      if (card.IsUnit() && (rule is AbilityRule || rule is EnchantmentRule)) continue;
       if (card.IsEnchantment() && !(rule is EnchantmentRule)) {
         throw new InvalidOperationException("Db/package inconsistency for rule " + rule);
       }

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using FunctionParser;
 
 namespace CallersBane.Gameplay {
   public class SetupMap {

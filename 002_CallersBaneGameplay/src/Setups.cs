@@ -939,7 +939,7 @@ namespace CallersBane.Gameplay
                 }
                 else
                 {
-                    hits.AddRange(unit.Damage(AttackType.UNDEFINED, DamageType.PHYSICAL, this.amount));
+                    hits.AddRange(unit.Damage(AttackType.UNDEFINED, DamageType.PHYSICAL, this.amount, null));
                 }
             }
 

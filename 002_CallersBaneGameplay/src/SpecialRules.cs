@@ -19,7 +19,7 @@ namespace CallersBane.Gameplay
             {
                 // Respawning happens only on a destroy removal, when the tile is empty and rounds
                 // remain on the removal rule.
-                return removeRule.GetRoundsLeft() > 0 && e.RemovalType == RemoveUnit.Removal.Destroy && e.Tile.IsEmpty;
+                return removeRule.GetRoundsLeft() > 0 && e.RemovalType == RemovalType.DESTROY && e.Tile.IsEmpty;
             }
 
             protected override List<Effect> Eval(RemoveUnit trigger)

@@ -173,7 +173,7 @@ namespace CallersBane.Gameplay
         {
             profileId = player.ProfileId;
             foreach (CardType ct in cardTypes) {
-                Cost c = player.Costs().Get(ct);
+                Resources c = player.Costs().Get(ct);
                 costs.Add(new KeyValuePair<long, int>(ct.Id, c.Total()));
             }
         }

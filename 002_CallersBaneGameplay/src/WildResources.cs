@@ -1,6 +1,5 @@
 using System;
 using System.Linq;
-using CallersBane.Gameplay.Api;
 
 
 namespace CallersBane.Gameplay {

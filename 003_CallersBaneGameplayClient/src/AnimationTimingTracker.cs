@@ -2,10 +2,10 @@ using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
-using Tile = CallersBane.Gameplay.Client.AnimationTimings.Tile;
 
 namespace CallersBane.Gameplay.Client
 {
+    using Tile = CallersBane.Gameplay.Client.AnimationTimings.Tile;
     /// <summary>
     /// The client's bookkeeping for animation timing: it mirrors just enough of the
     /// board state - where every unit stands, which way it faces and how often it has
@@ -108,7 +108,7 @@ namespace CallersBane.Gameplay.Client
             {
                 UnitTypeAt = unitTypeAt,
                 LeftColor = leftColor,
-                RealPlayerActive = mode == ClientMode.Real && queue.ActiveColor == playerColor,
+                RealPlayerActive = mode == ClientMode.Play && queue.ActiveColor == playerColor,
                 LastActionWasAbility = lastActionWasAbility,
             };
             Tile attacker = null;

@@ -1,11 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using CallersBane.Gameplay.Core.Common;
-using CallersBane.Gameplay.Core.Numerics;
-using CallersBane.Gameplay.Core.Rng;
-using CallersBane.Gameplay.Core.Model;
-using CallersBane.Gameplay.Wire;
 
 namespace CallersBane.Gameplay.Client
 {

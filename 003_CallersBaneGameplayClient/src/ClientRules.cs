@@ -43,16 +43,16 @@ namespace CallersBane.Gameplay.Client
         public static bool AllowSacrifice(SacrificeType resource, int handSize, int maxScrollsForCycle,
             int[] output, IEnumerable<ResourceType> deckResources)
         {
-            if (resource == SacrificeType.Cycle)
+            if (resource == SacrificeType.CARDS)
                 return handSize <= maxScrollsForCycle;
-            if (resource == SacrificeType.Scroll)
+            if (resource == SacrificeType.SPECIAL)
             {
                 // Every deck resource other than scroll must already exceed current scroll output;
                 // ResourceType values are used as output indices.
                 int target = output[4] + 1;
                 foreach (ResourceType r in deckResources)
                 {
-                    if (r != ResourceType.Scroll && output[(int)r] < target)
+                    if (r != ResourceType.SPECIAL && output[(int)r] < target)
                         return false;
                 }
             }

@@ -50,6 +50,8 @@ namespace UnityEngine
         /// <summary>Adds a new component; a MonoBehaviour gets its Awake at once and its Start before its first Update.</summary>
         public T AddComponent<T>() where T : Component => (T)EngineLoop.Attach(this, typeof(T));
 
+        public Component AddComponent(Type componentType) => EngineLoop.Attach(this, componentType);
+
         public T GetComponent<T>()
         {
             foreach (var c in components) if (!c.destroyed && c is T found) return found;

@@ -163,7 +163,7 @@ public static class JString {
     }
 
     /// <summary>Java String.equalsIgnoreCase</summary>
-    public static bool EqualsIgnoreCase(string a, string b) {
+    public static bool EqualsIgnoreCase(this string a, string b) {
         // Null gives false instead of throwing, matching Java's equalsIgnoreCase(null).
         if (a == null || b == null) return false;
         if (a.Length != b.Length) return false;
@@ -212,7 +212,7 @@ public static class JString {
     }
 
     /// <summary>Java String.toLowerCase</summary>
-    public static string ToLowerCase(string s) => s.ToLowerInvariant();
+    public static string ToLowerCase(this string s) => s.ToLowerInvariant();
 
     /// <summary>Java String.toUpperCase</summary>
     public static string ToUpperCase(string s) => s.ToUpperInvariant();
@@ -233,7 +233,7 @@ public static class JString {
     }
 
     /// <summary>Java String.isEmpty</summary>
-    public static bool IsEmpty(string s) => s.Length == 0;
+    public static bool IsEmpty(this string s) => s.Length == 0;
 
     /// <summary>Java String.getBytes with UTF-8</summary>
     public static byte[] Utf8(string s) => new UTF8Encoding(false).GetBytes(s);

@@ -1,14 +1,5 @@
 namespace java.lang
 {
-    /// <summary>
-    /// Wall-clock milliseconds, and separately a nanosecond value from NanoTime.
-    /// </summary>
-    public interface IClock
-    {
-        long CurrentTimeMillis();
-        long NanoTime();
-    }
-
     public interface IJavaToString
     {
         string JavaToString();

@@ -200,7 +200,7 @@ namespace CallersBane.Client.Expansion.BattlePace
         public static SectionPlan Plan(IReadOnlyList<PaceEffect> queue)
         {
             // A burst must open with an attack; anything else at the head gives no plan.
-            if (queue.Count == 0 || queue[0].Kind != PaceEffectKind.Attack)
+            if (queue.Count == 0 || queue[0].Kind != PaceEffectKind.AttackStart)
                 return SectionPlan.None;
             var plans = new List<PlannedBlock>();
             for (var start = 0; start < queue.Count;)
@@ -233,7 +233,7 @@ namespace CallersBane.Client.Expansion.BattlePace
             var head = queue[start];
             if (head.Kind == PaceEffectKind.AttackDone)
                 return start + 1;
-            if (head.Kind != PaceEffectKind.Attack)
+            if (head.Kind != PaceEffectKind.AttackStart)
                 return -1;
             // When the attacker's done message never comes, the block ends at the first attack or
             // done message from another source seen before any Other message.
@@ -265,7 +265,7 @@ namespace CallersBane.Client.Expansion.BattlePace
             for (var i = start; i < end; i++)
             {
                 rows |= queue[i].Rows;
-                if (queue[i].Kind == PaceEffectKind.Attack && queue[i].SameSource(head))
+                if (queue[i].Kind == PaceEffectKind.AttackStart && queue[i].SameSource(head))
                     strikes++;
             }
             if (strikes >= 2)
@@ -287,7 +287,7 @@ namespace CallersBane.Client.Expansion.BattlePace
         }
 
         private static bool BeginsBlock(PaceEffectKind kind) =>
-            kind == PaceEffectKind.Attack || kind == PaceEffectKind.AttackDone;
+            kind == PaceEffectKind.AttackStart || kind == PaceEffectKind.AttackDone;
 
         private static bool MayTrail(PaceEffectKind kind) =>
             kind == PaceEffectKind.Board || kind == PaceEffectKind.Snapshot

@@ -1,6 +1,4 @@
 using System.Collections.Generic;
-using AnimationDescription;
-using JsonFx.Json;
 using UnityEngine;
 
 namespace CallersBane.Client.Expansion.Campaign
@@ -152,17 +150,6 @@ namespace CallersBane.Client.Expansion.Campaign
         public int to;
     }
 
-    public class CampaignEnd
-    {
-        public string title;
-        public string text;
-        public CampaignStory story;
-        public string lastWord;
-        public int[] keepable;
-        public int keepMax;
-        public int[] keep;
-    }
-
     public class CampaignStop
     {
         public string kind;
@@ -178,18 +165,6 @@ namespace CallersBane.Client.Expansion.Campaign
             // Only taverns and events that are not done need an answer before the road moves on.
             return !done && (kind == "TAVERN" || kind == "EVENT");
         }
-    }
-
-    public class CampaignBattle
-    {
-        public bool roamer;
-        public string opponent;
-        public string owner;
-        public string faction;
-        public string difficulty;
-        public string @ref;
-        public string place;
-        public string twist;
     }
 
     public class CampaignRoamer

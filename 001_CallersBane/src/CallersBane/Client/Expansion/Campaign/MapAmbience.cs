@@ -130,6 +130,27 @@ namespace CallersBane.Client.Expansion.Campaign {
             return result;
         }
 
+        /// <summary>
+        /// The clouds, drifting with the wind over the whole map; one that leaves it comes in
+        /// again on the other side. Their places are spread by the golden ratio so they never line
+        /// up.
+        /// </summary>
+        public IReadOnlyList<MapSprite> CloudsAt(float time) {
+            var result = new List<MapSprite>(CloudCount);
+            float width = Mathf.Max(1f, bounds.width), height = Mathf.Max(1f, bounds.height);
+            for (int i = 0; i < CloudCount; i++) {
+                float x = Wrap(i * 0.618f + Wind.x * time / width);
+                float y = Wrap(i * 0.382f + 0.1f + Wind.y * time / height);
+                result.Add(new MapSprite(Folder + "cloud", new Vector2(bounds.x + x * width, bounds.y + y * height),
+                    2.4f + (i % 3) * 0.8f, 1f, i % 2 == 1));
+            }
+            return result;
+        }
+
+        private static float Wrap(float v) {
+            return v - Mathf.FloorToInt(v);
+        }
+
         public IReadOnlyList<MapSprite> CreaturesAt(float time) {
             var result = new List<MapSprite>(roamers.Count);
             // The seed offsets each creature's clock by up to 25.5 seconds so kinds sharing a

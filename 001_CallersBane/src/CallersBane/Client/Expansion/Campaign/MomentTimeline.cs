@@ -46,7 +46,7 @@ namespace CallersBane.Client.Expansion.Campaign
 			HasTally = moment.Kind == "victory" && moment.GoldGained > 0;
 			TallyStart = CaptionAt + 0.15f;
 			// Hold counts from the slam, so a later slam pushes every later beat back with it.
-			Hold = Slam + (ending ? 2.8f : moment.Weight == MomentWeight.Minor ? 1.6f : moment.Weight == MomentWeight.Big ? 2.5f : 3.2f);
+			Hold = Slam + (ending ? 2.8f : moment.Weight == MomentWeight.Small ? 1.6f : moment.Weight == MomentWeight.Big ? 2.5f : 3.2f);
 			// A victory's hold waits for the count-up plus 0.6s; with Slam 0.3 the tally runs 0.8
 			// to 1.8, so Hold becomes at least 2.4.
 			if (HasTally) Hold = Math.Max(Hold, TallyStart + TallySeconds + 0.6f);

@@ -132,5 +132,10 @@ namespace CallersBane.Client.Expansion.Campaign {
         public int Hidden { get { return Count - Shown; } }
         public float Size { get; }
         public float Gap { get; }
+
+        /// <summary>The square of slot <c>i</c>, counted from the left of the row.</summary>
+        public Rect Slot(int i) {
+            return new Rect(room.x + i * (Size + Gap), room.y, Size, Size);
+        }
     }
 }

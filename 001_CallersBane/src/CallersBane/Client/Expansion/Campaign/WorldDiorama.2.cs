@@ -2,7 +2,6 @@ using System.Linq;
 using System.Collections.Generic;
 using CallersBane.Client;
 using CallersBane.Client.Expansion.Tournament;
-using CallersBane.Offline;
 using UnityEngine;
 
 namespace CallersBane.Client.Expansion.Campaign

@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
-using Gui = Gui.Gui3D;
+using Gui3D = Gui.Gui3D;
 
 namespace CallersBane.Client.Expansion.Tournament
 {
@@ -237,7 +237,7 @@ namespace CallersBane.Client.Expansion.Tournament
     }
 
     /// <summary>The frame around the sideboard zone.</summary>
-    public void DrawZone(Gui gui)
+    public void DrawZone(Gui3D gui)
     {
       if (zones == null || gui == null) return;
       var old = gui.getDepth();

@@ -1,4 +1,3 @@
-using ExpansionProtocol;
 using UnityEngine;
 
 namespace CallersBane.Client.Expansion.Tournament

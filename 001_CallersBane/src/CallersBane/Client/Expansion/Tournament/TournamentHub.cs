@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using ExpansionProtocol;
 using UnityEngine;
 
 namespace CallersBane.Client.Expansion.Tournament

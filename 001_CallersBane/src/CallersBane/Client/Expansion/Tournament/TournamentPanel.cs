@@ -46,7 +46,7 @@ namespace CallersBane.Client.Expansion.Tournament
 
             var chosen = arenaButton.Draw(rect, true);
             ArenaButton.Activity(rect, hub.Model.Notice() != null, hub.Model.ArenaLine);
-            if (chosen == ArenaButton.Clicked.NoOne)
+            if (chosen == ArenaButton.Clicked.None)
                 return;
 
             if (chosen == ArenaButton.Clicked.Help)

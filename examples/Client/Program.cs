@@ -1,0 +1,55 @@
+// The engine's part for the game client, and no more: it makes the client's start component (Login) and runs frames,
+// typing the sign in that the arguments give. Usage:
+//   dotnet run --project examples/Client -- HOST:PORT NAME PASSWORD     signs in to a running server
+//   dotnet run --project examples/Client -- offline                     starts the offline server and signs in to it
+// It prints what the lobby received and ends with 0 once the client is in the lobby, 1 when the sign in is refused
+// (with the server's words) or the lobby is not reached in time.
+using System;
+using System.Threading;
+using UnityEngine;
+
+if (args.Length != 1 && args.Length != 3)
+{
+    Console.Error.WriteLine("usage: HOST:PORT NAME PASSWORD | offline");
+    return 2;
+}
+EngineLoop.Create<Login>("_Login");
+EngineLoop.Frame();
+if (args.Length == 1 && args[0] == "offline")
+{
+    EngineLoop.Click(Login.LocalOffline);
+}
+else
+{
+    EngineLoop.EnterText(args[0]);
+    EngineLoop.EnterText(args[1]);
+    EngineLoop.EnterText(args[2]);
+    EngineLoop.Click(Login.SignIn);
+}
+
+// Frames at about 60 a second of real time, so the server's answers arrive between them.
+bool Run(Func<bool> done, float seconds)
+{
+    for (float waited = 0f; waited < seconds; waited += EngineLoop.FrameTime)
+    {
+        if (done()) return true;
+        EngineLoop.Frame();
+        Thread.Sleep(TimeSpan.FromSeconds(EngineLoop.FrameTime));
+    }
+    return done();
+}
+
+bool Lobby() => SceneLoader.getScene() == "_Lobby" && App.MyProfile.ProfileInfo != null;
+Run(() => Lobby() || App.Popups.Text != null, 120f);
+if (!Lobby())
+{
+    Console.WriteLine("Not signed in: " + (App.Popups.Text ?? "no answer from the server"));
+    return 1;
+}
+// The lobby's own messages follow the sign in.
+Run(() => App.CallersRoad.Model.ServerHasCampaign && App.Tournaments.Model.ServerHasTournaments, 3f);
+Console.WriteLine("In the lobby as " + App.MyProfile.ProfileInfo.name + " (" + App.MyProfile.ProfileInfo.adminRole + ")");
+Console.WriteLine("Card types: " + System.Linq.Enumerable.Count(CardTypeManager.getInstance().getAll()));
+Console.WriteLine("Campaign: " + (App.CallersRoad.Model.ServerHasCampaign ? "offered" : "not offered"));
+Console.WriteLine("Tournament: " + (App.Tournaments.Model.ServerHasTournaments ? "offered" : "not offered"));
+return 0;
