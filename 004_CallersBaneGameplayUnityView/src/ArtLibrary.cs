@@ -193,7 +193,7 @@ namespace CallersBane.Gameplay.UnityView {
             get {
                 // Resources is tried first, then the shader name. While both give null, each
                 // access tries again.
-                if (shader == null) { shader = (Shader)Resources.Load("CallersBane/Shaders/Sprite", typeof(Shader)) ?? Shader.Find("CallersBane/Sprite"); }
+                if (shader == null) { shader = (Shader)UnityEngine.Resources.Load("CallersBane/Shaders/Sprite", typeof(Shader)) ?? Shader.Find("CallersBane/Sprite"); }
                 return shader;
             }
         }

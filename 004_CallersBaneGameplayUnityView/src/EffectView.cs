@@ -19,7 +19,7 @@ namespace CallersBane.Gameplay.UnityView {
         public AnimPlayer Player { get { return player; } }
 
         //plays the built-in animation streamingassets/builtin/<name>.zip; null when it can't be loaded
-        public static EffectView Create(string asset, Vector3 position, Vector3 eulerAngles, int directionMod, Vector3 baseScale, int originalRenderQueue, bool loop, string name, int animId, Func<EffectView, bool> onDone = null) {
+        public static EffectView Create(string asset, Vector3 position, Vector3 eulerAngles, int directionMod, Vector3 baseScale, int originalRenderQueue, bool loop = false, string name = "unnamed", int animId = 0, Func<EffectView, bool> onDone = null) {
             // When the built-in can't be loaded, no GameObject is created.
             var loaded = ArtLibrary.Builtin(asset);
             if (loaded == null) { return null; }

@@ -45,8 +45,8 @@ namespace CallersBane.Gameplay.UnityView
         public enum SeatControl { RandomPolicy, ServerAi }
         public SeatControl whiteSeat;
         public SeatControl blackSeat;
-        public AiDifficulty whiteAi = AiDifficulty.Hard;
-        public AiDifficulty blackAi = AiDifficulty.Hard;
+        public AiDifficulty whiteAi = AiDifficulty.HARD;
+        public AiDifficulty blackAi = AiDifficulty.HARD;
 
         /// <summary>Test hook: once the game passes this turn the
         /// server surrenders on the robots' behalf (the real surrender path:
@@ -116,8 +116,8 @@ namespace CallersBane.Gameplay.UnityView
                 game.EffectsPosted += view.Receive;
                 // The handler is subscribed before Ready, so the opening draw effects reach the
                 // view.
-                game.Ready(PlayerColor.White);
-                game.Ready(PlayerColor.Black);
+                game.Ready(PlayerColor.WHITE);
+                game.Ready(PlayerColor.BLACK);
             }
 
             // The fixed camera of the web battle arena: above both sides (white
@@ -235,12 +235,12 @@ namespace CallersBane.Gameplay.UnityView
             // Resources/CallersBane before the robots are built.
             if (AiChatTables.Default == null)
             {
-                TextAsset bulkJson = Resources.Load<TextAsset>("CallersBane/ai_chat_rules");
-                TextAsset groups = Resources.Load<TextAsset>("CallersBane/ai_chat_groups");
+                TextAsset bulkJson = UnityEngine.Resources.Load<TextAsset>("CallersBane/ai_chat_rules");
+                TextAsset groups = UnityEngine.Resources.Load<TextAsset>("CallersBane/ai_chat_groups");
                 if (bulkJson != null && groups != null)
                     AiChatTables.Default = AiChatTables.FromJson(bulkJson.text, groups.text);
             }
-            TextAsset varsJson = Resources.Load<TextAsset>("CallersBane/vars");
+            TextAsset varsJson = UnityEngine.Resources.Load<TextAsset>("CallersBane/vars");
             if (varsJson != null)
                 AiVars.LoadVars(varsJson.text);
             whiteRobot = whiteSeat == SeatControl.ServerAi ? AiRobot.Create(1, whiteAi) : null;
@@ -304,7 +304,7 @@ namespace CallersBane.Gameplay.UnityView
             // "ready white"/"ready black" name their seat explicitly. Every other action belongs
             // to whoever is active before it is applied.
             PlayerColor who = action.StartsWith("ready ", StringComparison.Ordinal)
-                ? (action == "ready white" ? PlayerColor.White : PlayerColor.Black)
+                ? (action == "ready white" ? PlayerColor.WHITE : PlayerColor.BLACK)
                 : game.ActivePlayer.Color;
             lastAction = who + ": " + action;
             BattleAction.Parse(game, action).Handle();

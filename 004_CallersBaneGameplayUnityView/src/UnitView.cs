@@ -757,7 +757,7 @@ namespace CallersBane.Gameplay.UnityView
 
         private delegate float Ease(float start, float end, float t);
 
-        private void MoveZ(float to, float seconds, float delay, Ease ease, Action done, bool keep = false)
+        private void MoveZ(float to, float seconds, float delay, Ease ease, Action done = null, bool keep = false)
         {
             // By default a new move cancels every queued or running move.
             if (!keep)
