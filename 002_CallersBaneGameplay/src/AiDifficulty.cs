@@ -8,6 +8,6 @@ namespace CallersBane.Gameplay
         /// <summary>
         /// Order runs from no opponent up to the hardest level.
         /// </summary>
-        NONE, TUTORIAL, EASY, MEDIUM, HARD,
+        NONE, TUTORIAL, EASY, MEDIUM, HARD, MASTER,
     }
 }

@@ -1303,7 +1303,8 @@ namespace CallersBane.Gameplay
             Sift,
             Surrender,
             Info,
-            Other
+            Other,
+            Chat
         }
     }
 }

@@ -9,6 +9,7 @@ using platform.service.server;
 using platform.model.entity;
 using platform.message;
 using java.lang;
+using IllegalActionException = platform.util.IllegalActionException;
 
 namespace adventure
 {

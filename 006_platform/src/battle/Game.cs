@@ -15,6 +15,9 @@ using platform.service.spectate;
 using platform.util;
 using CallersBane.Gameplay;
 using Core = CallersBane.Gameplay;
+using Message = platform.message.Message;
+using Robot = battle.ai.profile.Robot;
+using Update = CallersBane.Gameplay.Update;
 
 namespace battle;
 
@@ -123,7 +126,7 @@ public class Game : IGamePlatform
 
     public Player PlayerFor(PlayerColor color)
     {
-        return color == PlayerColor.White ? WhitePlayer() : BlackPlayer();
+        return color == PlayerColor.WHITE ? WhitePlayer() : BlackPlayer();
     }
 
     public Player PlayerFor(Core.Player player)

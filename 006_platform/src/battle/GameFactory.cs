@@ -10,6 +10,8 @@ using platform.model.entity.setup;
 using platform.service;
 using platform.service.spectate;
 using platform.util;
+using AiRobot = battle.ai.profile.AiRobot;
+using Robot = battle.ai.profile.Robot;
 
 namespace battle
 {
@@ -34,11 +36,11 @@ namespace battle
 				serverGame.profile1.Value, serverGame.profile2.Value,
 				serverGame.deck1, serverGame.deck2
 			);
-			Profile profile1 = SeatProfile(setupPipe, Target.PLAYER_1);
-			Profile profile2 = SeatProfile(setupPipe, Target.PLAYER_2);
+			Profile profile1 = SeatProfile(setupPipe, Target.P1);
+			Profile profile2 = SeatProfile(setupPipe, Target.P2);
 			// Seats are remapped to colours here; profile1 is not necessarily white.
-			Profile white = setupPipe.GetWhitePlayer() == setupPipe.GetPlayer(Target.PLAYER_1) ? profile1 : profile2;
-			Profile black = setupPipe.GetWhitePlayer() == setupPipe.GetPlayer(Target.PLAYER_1) ? profile2 : profile1;
+			Profile white = setupPipe.GetWhitePlayer() == setupPipe.GetPlayer(Target.P1) ? profile1 : profile2;
+			Profile black = setupPipe.GetWhitePlayer() == setupPipe.GetPlayer(Target.P1) ? profile2 : profile1;
 			// Runs before the new game is registered, so GameFor still returns the old game rather
 			// than this one.
 			SurrenderPreviousGame(white);
@@ -94,8 +96,8 @@ namespace battle
 			setup.PlatformSetupServices setupServices = new setup.PlatformSetupServices(code, profile2.Id());
 			GameSetupPipe setupPipe = new GameSetupPipe(setup.GameplayCards.Cards(), (int) profile1.Id(), (int) profile2.Id(), deck1, deck2,
                 WithServerRules(code), setupServices);
-			Profile white = setupPipe.GetWhitePlayer() == setupPipe.GetPlayer(Target.PLAYER_1) ? profile1 : profile2;
-			Profile black = setupPipe.GetWhitePlayer() == setupPipe.GetPlayer(Target.PLAYER_1) ? profile2 : profile1;
+			Profile white = setupPipe.GetWhitePlayer() == setupPipe.GetPlayer(Target.P1) ? profile1 : profile2;
+			Profile black = setupPipe.GetWhitePlayer() == setupPipe.GetPlayer(Target.P1) ? profile2 : profile1;
 			SurrenderPreviousGame(white);
 			SurrenderPreviousGame(black);
 			Game game = new Game(setupPipe, white, black, Game.GameType.OTHER, seed, MinSpectatePermission(white, black));
@@ -190,7 +192,7 @@ namespace battle
 			lock (likely) {
 				// A game without a state handler cannot take a surrender, so it is left as is.
 				if (likely.StateHandler() != null) {
-					likely.Core.Surrender(GameUtil.PlayerFor(likely, profile).board.Color, Surrender.SurrenderState.FORFEIT,
+					likely.Core.Surrender(GameUtil.PlayerFor(likely, profile).board.Color, Surrender.SurrenderState.SYSTEM,
 						false);
 				}
 			}

@@ -3,6 +3,7 @@ using CallersBane.Gameplay;
 using platform.model.entity;
 using platform.service;
 using platform.util;
+using Robot = battle.ai.profile.Robot;
 
 namespace battle
 {

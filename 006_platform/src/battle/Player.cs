@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using battle.ai.profile;
 using CallersBane.Gameplay;
 using platform.model.entity;
+using Robot = battle.ai.profile.Robot;
 
 namespace battle
 {

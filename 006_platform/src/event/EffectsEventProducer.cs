@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using battle;
 using CallersBane.Gameplay;
+using Game = battle.Game;
 namespace @event
 {
     /// <summary>

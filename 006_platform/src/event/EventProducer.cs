@@ -4,6 +4,8 @@ using CallersBane.Gameplay;
 using CallersBane.Server.Balance;
 using CallersBane.Server.Host;
 using @event.consumer;
+using Game = battle.Game;
+using Player = battle.Player;
 namespace @event
 {
     /// <summary>
@@ -51,7 +53,7 @@ namespace @event
         {
             if (ShouldTriggerEvent(game)) {
                 game.IncMessageId();
-                if (sacrificeType == SacrificeType.SUMMON)
+                if (sacrificeType == SacrificeType.CARDS)
                 {
                     Trigger(new @event.game.SacrificeForCardsEvent(game, card)); 
                 }

@@ -40,9 +40,9 @@ namespace adventure.item
     /// </summary>
     static Items() {
       Add(2, new IncApSetup(Human()));
-      Add(3, new IdolsSetup(Target.Enemy, 9));
+      Add(3, new IdolsSetup(Target.P2, 9));
       Add(4, new IncHpSetup(Human()));
-      Add(5, new IdolsSetup(Target.Self, 11));
+      Add(5, new IdolsSetup(Target.P1, 11));
       Add(6, new ModBaseCdSetup(Ai(), 1));
       Add(7, new ModBaseCdSetup(Human(), -1));
       Add(8, new ModCdSetup(Ai(), 1));
@@ -62,7 +62,7 @@ namespace adventure.item
       Add(23, new IncHpSetup(Human().Structures()));
       Add(24, new IncHpSetup(Human().Creatures()));
       Add(25, new DamageUnitSetup(Ai().Creatures()));
-      Add(26, new ResourcesSetup(Target.Self, 1));
+      Add(26, new ResourcesSetup(Target.P1, 1));
       Add(27, new SlayerSetup(Both().Creatures()));
       Add(28, new SlayerSetup(Human().Creatures()));
       Add(29, new InspireApSetup(Both().Creatures()));

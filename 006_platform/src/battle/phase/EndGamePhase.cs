@@ -8,7 +8,6 @@ using platform.model.entity;
 using platform.model.entity.customgame;
 using platform.model.entity.replay;
 using platform.service;
-using platform.service.customgame;
 using platform.service.spectate;
 using platform.util;
 

@@ -5,6 +5,8 @@ using platform.message.battle.action;
 using platform.model.entity;
 using platform.service;
 using platform.util;
+using BattleAction = platform.message.battle.action.BattleAction;
+using EndPhase = platform.message.battle.action.EndPhase;
 
 namespace battle.phase
 {
@@ -32,11 +34,11 @@ namespace battle.phase
 		{
 			switch (game.Core.PhaseType)
 			{
-			case GamePhaseType.InitGamePhase:
+			case GamePhaseType.Init:
 				return new GamePhase(game);
-			case GamePhaseType.PreMainGamePhase:
+			case GamePhaseType.PreMain:
 				return new GamePhase(game);
-			case GamePhaseType.MainGamePhase:
+			case GamePhaseType.Main:
 				return new MainGamePhase(game);
 			default:
 				return new GamePhase(game);
@@ -75,11 +77,11 @@ namespace battle.phase
 		{
 			switch (phase)
 			{
-			case GamePhaseType.InitGamePhase:
+			case GamePhaseType.Init:
 				return "InitGamePhase";
-			case GamePhaseType.PreMainGamePhase:
+			case GamePhaseType.PreMain:
 				return "PreMainGamePhase";
-			case GamePhaseType.MainGamePhase:
+			case GamePhaseType.Main:
 				return "MainGamePhase";
 			default:
 				return "EndGamePhase";
@@ -94,13 +96,13 @@ namespace battle.phase
 		public virtual void CheckAllowed(BattleAction action)
 		{
 			CallersBane.Gameplay.Game.PlatformAction kind = action.Kind();
-			if (phase == GamePhaseType.PreMainGamePhase || phase == GamePhaseType.MainGamePhase)
+			if (phase == GamePhaseType.PreMain || phase == GamePhaseType.Main)
 			{
-				if (kind == CallersBane.Gameplay.Game.PlatformAction.mulligan && game.GetGameType() == GameType.Tutorial)
+				if (kind == CallersBane.Gameplay.Game.PlatformAction.Mulligan && game.GetGameType() == Game.GameType.SP_TUTORIAL)
 				{
 					throw new platform.util.IllegalActionException("Mulligan is not allowed in tutorial games.");
 				}
-				if (kind != CallersBane.Gameplay.Game.PlatformAction.chat && !Active().profile.Equals(action.sender))
+				if (kind != CallersBane.Gameplay.Game.PlatformAction.Chat && !Active().profile.Equals(action.sender))
 				{
 					throw new platform.util.IllegalActionException("Not your turn!");
 				}

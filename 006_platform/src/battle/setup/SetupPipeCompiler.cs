@@ -6,7 +6,6 @@ using platform.bootstrapper;
 using platform.model.entity.card;
 using platform.service;
 using platform.util.function;
-using platform.util.function.execute;
 using CardType = platform.model.entity.card.CardType;
 using PlatformCard = platform.model.entity.card.Card;
 using GameplaySetup = CallersBane.Gameplay.SetupMap;

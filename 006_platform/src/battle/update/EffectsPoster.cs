@@ -6,6 +6,7 @@ using platform.message;
 using platform.model.entity;
 using platform.service;
 using platform.util;
+using Robot = battle.ai.profile.Robot;
 
 namespace battle.update
 {
@@ -82,7 +83,7 @@ namespace battle.update
                 if (e2 is RemoveUnit)
                 {
                     RemoveUnit e3 = (RemoveUnit)e2;
-                    if (e3.RemovalType != RemovalType.SILENT)
+                    if (e3.RemovalType != RemovalType.REMOVE)
                     {
                         int i = p2.FindIndex(delegate(Effect x)
                         {

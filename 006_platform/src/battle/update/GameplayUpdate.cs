@@ -1,5 +1,6 @@
 using CallersBane.Gameplay;
 using platform.message;
+using Message = platform.message.Message;
 
 namespace battle.update
 {

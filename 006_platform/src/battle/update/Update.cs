@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using platform.message;
 using CallersBane.Gameplay;
+using Message = platform.message.Message;
 
 namespace battle.update
 {

@@ -6,6 +6,7 @@ using platform.model.entity.card;
 using platform.service.achievement;
 using CallersBane.Gameplay;
 using Game = battle.Game;
+using GameUtil = battle.GameUtil;
 
 
 namespace @event.consumer;

@@ -2,6 +2,7 @@
 using @event.game;
 using platform.model.entity.card;
 using CallersBane.Gameplay;
+using Card = CallersBane.Gameplay.Card;
 
 
 namespace @event.consumer;

@@ -3,6 +3,7 @@ using @event.game;
 using battle.ai.profile;
 using platform.model.entity;
 using CallersBane.Gameplay;
+using AiRobot = battle.ai.profile.AiRobot;
 
 
 namespace @event.consumer;

@@ -1,6 +1,8 @@
 using CallersBane.Gameplay;
 using battle;
 using com.google.gson;
+using Game = battle.Game;
+using Player = battle.Player;
 namespace @event.game
 {
     /// <summary>

@@ -1,6 +1,8 @@
 using battle;
 using CallersBane.Gameplay;
 using com.google.gson;
+using Game = battle.Game;
+using Player = battle.Player;
 namespace @event.game
 {
     /// <summary>

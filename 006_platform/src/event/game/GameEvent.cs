@@ -4,6 +4,7 @@ using CallersBane.Gameplay;
 using System;
 using System.Globalization;
 using System.Threading;
+using Game = battle.Game;
 namespace @event.game
 {
     /// <summary>

@@ -3,6 +3,7 @@ using CallersBane.Gameplay;
 using com.google.gson;
 using java.lang;
 using platform.model.entity;
+using Game = battle.Game;
 namespace @event.game
 {
     /// <summary>

@@ -1,6 +1,7 @@
 using CallersBane.Gameplay;
 using battle;
 using com.google.gson;
+using Game = battle.Game;
 namespace @event.game
 {
     /// <summary>

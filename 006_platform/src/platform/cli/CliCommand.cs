@@ -1,4 +1,4 @@
-using Cli;
+using static platform.cli.Cli;
 using platform.message.chat;
 using platform.model.entity;
 using System.Collections.Generic;

@@ -8,6 +8,7 @@ using SystemException = platform.util.SystemException;
 
 namespace platform.message
 {
+  using Server = platform.model.entity.Server;
   /// <summary>
   /// Picks the message class from the JSON "msg" field. That field must equal the simple class name
   /// of a registered ReceivableMessage.
@@ -202,9 +203,9 @@ namespace platform.message
         Position position = Position.Parse(pos.Substring(2));
 
         if (side.Equals("W")) {
-          return new PositionColor(position, PlayerColor.White);
+          return new PositionColor(position, PlayerColor.WHITE);
         } else if (side.Equals("B")) {
-          return new PositionColor(position, PlayerColor.Black);
+          return new PositionColor(position, PlayerColor.BLACK);
         } else {
           throw new ArgumentException("side must be either W or B");
         }

@@ -13,6 +13,10 @@ using battle.rule;
 using org.ocpsoft.pretty.time;
 using Card = platform.model.entity.card.Card;
 using CardType = platform.model.entity.card.CardType;
+using DeckEntity = platform.model.entity.deck.DeckEntity;
+using DescBuilder = platform.model.entity.card.DescBuilder;
+using Function = platform.util.function.Function;
+using RuleFactory = battle.rule.RuleFactory;
 
 namespace platform.message {
     /// <summary>
@@ -145,13 +149,13 @@ namespace platform.message {
             public JsonElement Serialize(DamageType src, Type typeOfSrc, JsonSerializationContext context) {
                 // Collapses every damage type into one of three client-visible categories,
                 // physical taking priority over terminal; anything neither physical nor terminal
-                // is sent as MAGIC.
+                // is sent as MAGICAL.
                 src =
                     DamageTypes.IsPhysical(src)
                         ? DamageType.COMBAT
                         : DamageTypes.IsTerminal(src)
                             ? DamageType.TERMINAL
-                            : DamageType.MAGIC;
+                            : DamageType.MAGICAL;
                 return new JsonPrimitive(src.ToString());
             }
         }

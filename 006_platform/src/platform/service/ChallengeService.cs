@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Threading;
-using battle.Game;
+using static battle.Game;
 using battle.setup.function;
 using java.lang;
 using java.util;
@@ -10,7 +10,6 @@ using platform.message.challenge;
 using platform.message.cluster;
 using platform.model.entity;
 using platform.model.entity.customgame;
-using platform.model.entity.matchmaking;
 using platform.model.entity.setup;
 using platform.util;
 

@@ -4,6 +4,7 @@ using platform.util;
 
 namespace platform.service
 {
+	using Server = platform.model.entity.Server;
 	/// <summary>
 	/// Tracks games prepared on this node in ServerGame rows and removes stale ones.
 	/// </summary>

@@ -13,6 +13,7 @@ using platform.service.spectate;
 using platform.service.trade;
 
 using static java.lang.JavaSystem;
+using Game = battle.Game;
 
 namespace platform.service
 {

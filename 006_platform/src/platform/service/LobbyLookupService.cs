@@ -6,6 +6,7 @@ using static platform.model.entity.Server;
 
 namespace platform.service
 {
+	using Server = platform.model.entity.Server;
 	/// <summary>
 	/// Picks the lobby server that new clients are sent to and rechecks the choice every 5 seconds.
 	/// </summary>

@@ -6,6 +6,7 @@ using platform.message.battle;
 using platform.model.entity;
 using platform.service.achievement;
 using platform.service.server;
+using Game = battle.Game;
 
 namespace platform.service
 {

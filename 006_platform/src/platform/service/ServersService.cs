@@ -9,6 +9,7 @@ using static platform.model.entity.Server;
 
 
 namespace platform.service {
+    using Server = platform.model.entity.Server;
     public class ServersService {
         /// <summary>
         /// A server with no report for 30 seconds is left out of every lookup.

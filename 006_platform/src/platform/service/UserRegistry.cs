@@ -16,6 +16,8 @@ using platform.service.relay;
 using platform.service.spectate;
 using platform.service.trade;
 using platform.util;
+using Game = battle.Game;
+using GameUtil = battle.GameUtil;
 
 namespace platform.service
 {
@@ -124,7 +126,7 @@ namespace platform.service
             // Notify opponent if this player's game was interrupted
             Game game = GameRegistry.GameFor(profile);
             if (game != null && game.StateHandler() != null &&
-                game.StateHandler().Phase() != GamePhaseType.ENDGAME &&
+                game.StateHandler().Phase() != GamePhaseType.End &&
                 !game.IsGameOver())
             {
                 MessageCenter.Post(new OpponentConnected(profile),

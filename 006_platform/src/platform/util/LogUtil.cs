@@ -11,6 +11,7 @@ using JavaNumbers = java.lang.JavaNumbers;
 using StringBuilder = System.Text.StringBuilder;
 
 namespace platform.util {
+    using Server = platform.model.entity.Server;
     /// <summary>
     /// Loggers that add node, player, channel and match context. Every level is gated both by the
     /// logger and by the Vars logging switch.

@@ -236,11 +236,11 @@ namespace CallersBane.Server.Campaign
             return content.Rules.DifficultyAfter(road.Wins, legend ? content.Rules.LegendTiersAhead : 0);
         }
 
-        // Day and event battles roll the opponent's idols, unless the encounter is a trial, a
+        // Battle and event stops roll the opponent's idols, unless the encounter is a trial, a
         // survival fight or sets the opponent's idols itself.
         private static bool HasShortIdols(RoadBattle battle, EncounterDef encounter)
         {
-            return (battle.Kind == StopKind.Day || battle.Kind == StopKind.Event) && !encounter.Trial
+            return (battle.Kind == StopKind.Battle || battle.Kind == StopKind.Event) && !encounter.Trial
                 && !encounter.Setup.Any(c => c.Name == "ecSurvive")
                 && !encounter.Setup.Any(c => (c.Name == "idol" || c.Name == "idols"
                     || c.Name == "idolHp") && c.Args.Count > 0 && string.Equals(c.Args[0] as string, "P2", StringComparison.OrdinalIgnoreCase));

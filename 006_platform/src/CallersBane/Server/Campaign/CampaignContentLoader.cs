@@ -197,18 +197,18 @@ namespace CallersBane.Server.Campaign
         private static AiDifficulty? Difficulty(ContentReader r, string path, string name)
         {
             if (name == null) return null;
-            // TEACH and RAND are parsed as enum members but are refused as content difficulties.
+            // TUTORIAL and NONE are parsed as enum members but are refused as content difficulties.
             if (Enum.TryParse(name, true, out AiDifficulty d) && Enum.IsDefined(typeof(AiDifficulty), d)
-                && d != AiDifficulty.TEACH && d != AiDifficulty.RAND) return d;
+                && d != AiDifficulty.TUTORIAL && d != AiDifficulty.NONE) return d;
             r.Problem(path, "a difficulty is EASY, MEDIUM or HARD");
             return null;
         }
 
         private static ResourceType Faction(ContentReader r, string path, string name)
         {
-            // NEUTRAL is refused. A bad or missing faction is reported and then stands as DECAY,
+            // SPECIAL is refused. A bad or missing faction is reported and then stands as DECAY,
             // so the object is still built.
-            if (name != null && Enum.TryParse(name, true, out ResourceType f) && Enum.IsDefined(typeof(ResourceType), f) && f != ResourceType.NEUTRAL) return f;
+            if (name != null && Enum.TryParse(name, true, out ResourceType f) && Enum.IsDefined(typeof(ResourceType), f) && f != ResourceType.SPECIAL) return f;
             r.Problem(path, "a faction is GROWTH, ORDER, ENERGY or DECAY");
             return ResourceType.DECAY;
         }

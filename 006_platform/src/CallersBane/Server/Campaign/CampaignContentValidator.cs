@@ -114,9 +114,9 @@ public static partial class CampaignContentValidator
             {
                 Setups("relics.json: " + relic.Id, relic.Setup, playerSide: true);
                 Effects("relics.json: " + relic.Id + " afterWin", relic.AfterWin);
-                // Any afterWin effect other than Mend or Wage is reported, so an empty afterWin
+                // Any afterWin effect other than Mend or Gold is reported, so an empty afterWin
                 // passes.
-                if (relic.AfterWin.Any(e => e.Kind != RoadEffectKind.Mend && e.Kind != RoadEffectKind.Wage))
+                if (relic.AfterWin.Any(e => e.Kind != RoadEffectKind.Mend && e.Kind != RoadEffectKind.Gold))
                     Problem("relics.json: " + relic.Id, "afterWin mends or pays gold");
             }
         }

@@ -121,6 +121,7 @@ namespace CallersBane.Server.Campaign
         Town = 6,
         Legend = 7,
         Final = 8,
-        Roamer = 9
+        Roamer = 9,
+        Story = 10
     }
 }

@@ -198,7 +198,7 @@ public sealed class CampaignService : ICampaignBattleHooks {
                 RoadEngine.Fight(road);
             }
             bool wasOver = road.IsOver;
-            Engine.BattleEnded(road, road.Battle.Number, new CampaignBattleResult(profileId, CampaignBattleOutcome.WON, road.Idols), clock.CurrentTimeMillis());
+            Engine.BattleEnded(road, road.Battle.Number, new CampaignBattleResult(profileId, CampaignBattleOutcome.Won, road.Idols), clock.CurrentTimeMillis());
             Keep(road, wasOver);
         }
         Changed?.Invoke(profileId);

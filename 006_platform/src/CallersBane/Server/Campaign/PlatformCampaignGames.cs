@@ -3,13 +3,12 @@ using platform.model.entity;
 using platform.model.entity.battle;
 using platform.model.entity.setup;
 using platform.service;
-using platform.service.battle;
 using platform.service.server;
-using platform.service.setup;
 using platform.util;
 using battle;
 using CallersBane.Gameplay;
 using CallersBane.Server.Tournament;
+using GameUtil = battle.GameUtil;
 
 namespace CallersBane.Server.Campaign {
   public sealed class PlatformCampaignGames : ICampaignGames {
@@ -64,7 +63,7 @@ namespace CallersBane.Server.Campaign {
       // from Handle means success.
       Profile opponent = GameUtil.OpponentFor(game, profile).profile;
       return new platform.message.battle.action.Surrender(game, opponent,
-          CallersBane.Gameplay.Surrender.SurrenderState.SURRENDER).Handle() == null;
+          CallersBane.Gameplay.Surrender.SurrenderState.USER).Handle() == null;
     }
   }
 }

@@ -493,7 +493,7 @@ namespace CallersBane.Server.Campaign
         }
 
         /// <summary>The answers a beat awaits, each with whether the road will take it now.</summary>
-        public IEnumerable<ValueTuple<int, StoryChoice, bool>> Answers(Road road, StoryBeat beat)
+        public IEnumerable<(int index, StoryChoice choice, bool possible)> Answers(Road road, StoryBeat beat)
         {
             if (road == null) throw new ArgumentNullException(nameof(road));
             if (beat == null) yield break;
@@ -840,7 +840,7 @@ namespace CallersBane.Server.Campaign
 
         // The four factions.
         private static readonly ResourceType[] Factions =
-            {ResourceType.White, ResourceType.Blue, ResourceType.Black, ResourceType.Purple};
+            {ResourceType.DECAY, ResourceType.ORDER, ResourceType.ENERGY, ResourceType.GROWTH};
 
         /// <summary>
         /// The faction a transformation may step into: one not the patron's, and the patron's
@@ -1036,7 +1036,7 @@ namespace CallersBane.Server.Campaign
 
         /// <summary>A scroll a weaver trades in: a creature or a spell.</summary>
         public static bool IsMagic(CardType card)
-            => card != null && (card.Kind == CardKind.Creature || card.Kind == CardKind.Spell);
+            => card != null && (card.Kind == CardKind.CREATURE || card.Kind == CardKind.SPELL);
 
         /// <summary>The battle waiting at a road, where one waits.</summary>
         public EncounterDef BattleEncounter(Road road)

@@ -35,6 +35,14 @@ namespace CallersBane.Server.Campaign
             // client can tell which entries it has already seen.
             if (Log.Count > LogKept) Log.RemoveRange(0, Log.Count - LogKept);
         }
+        /// <summary>
+        /// On leaving a place, the beats answered for later may fire again on the next visit.
+        /// </summary>
+        public void LeftPlace()
+        {
+            foreach (string id in Later) Fired.Remove(id);
+            Later.Clear();
+        }
         public string Pending { get; set; }
         public BeatTrigger Context { get; set; }
         public string Ending { get; set; }

@@ -237,7 +237,7 @@ namespace CallersBane.Server.Campaign
         public IReadOnlyList<string> Scrolls { get; }
 
         /// <summary>Whether this kind of place trades.</summary>
-        public bool Trades => Kind == PlaceKind.Camp || Kind == PlaceKind.Town || Kind == PlaceKind.City;
+        public bool Trades => Kind == PlaceKind.Home || Kind == PlaceKind.Town || Kind == PlaceKind.City;
     }
 
     /// <summary>
@@ -374,7 +374,7 @@ namespace CallersBane.Server.Campaign
             // clearing.
             return !road.Cleared.Contains(node)
                 && road.Dealt.TryGetValue(node, out DealtStop stop)
-                && (stop.Kind == StopKind.Fixed || stop.Kind == StopKind.Elite);
+                && (stop.Kind == StopKind.Battle || stop.Kind == StopKind.Elite);
         }
 
         /// <summary>

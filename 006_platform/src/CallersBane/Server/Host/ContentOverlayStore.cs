@@ -150,7 +150,7 @@ namespace CallersBane.Server.Host
         /// </summary>
         static ResourceType? ColorOf(Dictionary<string, object> row)
         {
-            var order = new[] { ResourceType.MortisPurple, ResourceType.HydronBlue, ResourceType.SpiritOrange, ResourceType.VauleRed };
+            var order = new[] { ResourceType.DECAY, ResourceType.ORDER, ResourceType.ENERGY, ResourceType.GROWTH };
             foreach (var color in order)
             {
                 if (!row.TryGetValue("cost_" + color.ToString().ToLowerInvariant(), out var v) || v == null) continue;

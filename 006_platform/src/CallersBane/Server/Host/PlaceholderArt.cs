@@ -37,10 +37,10 @@ namespace CallersBane.Server.Host
         {
             switch (r)
             {
-                case ResourceType.VauleRed: return new byte[] { 96, 150, 70 };
-                case ResourceType.SpiritOrange: return new byte[] { 200, 150, 60 };
-                case ResourceType.HydronBlue: return new byte[] { 80, 120, 180 };
-                case ResourceType.MortisPurple: return new byte[] { 130, 80, 150 };
+                case ResourceType.GROWTH: return new byte[] { 96, 150, 70 };
+                case ResourceType.ENERGY: return new byte[] { 200, 150, 60 };
+                case ResourceType.ORDER: return new byte[] { 80, 120, 180 };
+                case ResourceType.DECAY: return new byte[] { 130, 80, 150 };
                 default: return new byte[] { 130, 130, 130 };
             }
         }

@@ -5,7 +5,6 @@ using platform.bootstrapper;
 using platform.game;
 using platform.http;
 using platform.message.campaign;
-using platform.message.commerce;
 using javax.persistence;
 using org.slf4j;
 

@@ -3,7 +3,6 @@ using CallersBane.Gameplay;
 using platform.model.entity;
 using platform.model.entity.chat;
 using java.lang;
-using platform.config;
 using System.Collections.Generic;
 
 namespace battle.ai.profile

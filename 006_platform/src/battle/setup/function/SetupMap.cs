@@ -5,7 +5,6 @@ using platform.model.entity;
 using platform.model.entity.challanges;
 using platform.model.entity.customgame;
 using platform.model.entity.setup;
-using platform.util.function.execute;
 using CardType = platform.model.entity.card.CardType;
 using GameplaySetup = CallersBane.Gameplay.SetupMap;
 

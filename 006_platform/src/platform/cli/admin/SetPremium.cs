@@ -28,11 +28,11 @@ namespace platform.cli.admin
             bool on = AbstractCliCommand.ParseBoolean(java.util.JavaLists.Get<string>(args, 1));
             // Any feature type other than PREMIUM counts as demo, so turning off only works on
             // premium profiles.
-            if (on && user.featureType == FeatureType.PREMIUM)
+            if (on && user.featureType == Profile.FeatureType.PREMIUM)
             {
                 return new CliResponse(false, "The profile already has unlocked the game.");
             }
-            if (!on && user.featureType != FeatureType.PREMIUM)
+            if (!on && user.featureType != Profile.FeatureType.PREMIUM)
             {
                 return new CliResponse(false, "The profile is already demo.");
             }

@@ -1,5 +1,6 @@
 using battle;
 using CallersBane.Gameplay;
+using GameUtil = battle.GameUtil;
 
 namespace platform.message.battle
 {

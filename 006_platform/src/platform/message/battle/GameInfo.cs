@@ -16,8 +16,10 @@ using JavaSystem = java.lang.JavaSystem;
 using Game = battle.Game;
 using AvatarEntity = platform.model.entity.avatar.AvatarEntity;
 using IdolSetupEntity = platform.model.entity.idol.IdolSetupEntity;
+using GameUtil = battle.GameUtil;
 
 namespace platform.message.battle {
+  using Server = platform.model.entity.Server;
   /// <summary>
   /// Per-player snapshot of a battle's setup: names, timers, avatars, idols and the idol-kill
   /// reward as it applies to the receiving player.

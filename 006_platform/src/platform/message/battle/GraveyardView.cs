@@ -4,6 +4,7 @@ using platform.model.entity.battle;
 using platform.util;
 using battle;
 using Player = battle.Player;
+using GameUtil = battle.GameUtil;
 
 namespace platform.message.battle {
   public class GraveyardView : GameMessage {

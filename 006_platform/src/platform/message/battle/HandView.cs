@@ -4,6 +4,7 @@ using platform.model.entity.battle;
 using battle;
 using platform.service;
 using Player = battle.Player;
+using GameUtil = battle.GameUtil;
 
 namespace platform.message.battle {
   public class HandView : GameMessage {

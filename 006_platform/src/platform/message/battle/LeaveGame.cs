@@ -3,6 +3,7 @@ using platform.model.entity;
 using platform.model.entity.battle;
 using battle;
 using platform.service;
+using GameUtil = battle.GameUtil;
 
 namespace platform.message.battle {
   /// <summary>

@@ -258,8 +258,8 @@ namespace platform.message.campaign
         {
             var content = engine.Content;
             var writer = new BattlePipeWriter(content, engine.Cards);
-            // Nothing is reachable outside JOURNEY, so the map can be shown but not travelled.
-            var reachable = road.Status == RoadStatus.JOURNEY
+            // Nothing is reachable outside MAP, so the map can be shown but not travelled.
+            var reachable = road.Status == RoadStatus.MAP
                 ? WorldReach.Reachable(road, content)
                 : new System.Collections.Generic.HashSet<string>();
             var nodes = new System.Collections.Generic.List<CampaignNodeView>();

@@ -3,7 +3,6 @@ using platform.message.tournament;
 using platform.model.entity;
 using platform.model.entity.customgame;
 using platform.service;
-using platform.service.challenge;
 using platform.service.friend;
 using platform.service.moderator;
 

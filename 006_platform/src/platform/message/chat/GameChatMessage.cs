@@ -27,7 +27,7 @@ namespace platform.message.chat {
 			if (game.GetSpectatePermission().IsChatAllowed()) {
 				var ce = new List<Effect>{ new ChatEffect(from, text, this) };
 				SpectateService.Post(game, ce);
-				battle.util.GameLog.WriteChatMessage(game, this);
+				global::battle.util.GameLog.WriteChatMessage(game, this);
 			}
 			if (game.GetGameType().IsMultiplayer()) {
 				string lower;

@@ -7,6 +7,7 @@ using platform.service.friend;
 using platform.service.relay;
 
 namespace platform.message.chat {
+	using Server = platform.model.entity.Server;
 	/// <summary>
 	/// Private message between two players. If the target is offline, the text is stored and
 	/// delivered when they log in.

@@ -1,4 +1,4 @@
-using battle.Game;
+using static battle.Game;
 using java.lang;
 
 namespace platform.message.lobby

@@ -21,6 +21,7 @@ using platform.util;
 
 namespace platform.message.lobby
 {
+  using Server = platform.model.entity.Server;
   /// <summary>
   /// Sets up the sender on entering the lobby: grants cards where configured, makes sure avatar and
   /// idols exist, and pushes profile, rewards, tournament, campaign, messages and stored whispers.
@@ -81,7 +82,7 @@ namespace platform.message.lobby
         MessageCenter.Post(new platform.message.message.Message(msg.GetType_()), sender);
       }
 
-      FriendService.UpdateAndNotifyFriends(sender, ServerProfile.OnlineState.LOBBY);
+      FriendService.UpdateAndNotifyFriends(sender, ServerProfile.OnlineState.LOBBY, null);
 
       foreach (var whisper in WhisperEntity.FindAllTo(sender))
       {

@@ -5,6 +5,7 @@ using platform.service;
 
 namespace platform.message.lobby
 {
+    using Server = platform.model.entity.Server;
     public class OverallStats : LobbyMessage
     {
         public string serverName;

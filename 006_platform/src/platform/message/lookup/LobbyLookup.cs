@@ -5,6 +5,7 @@ using platform.service;
 
 namespace platform.message.lookup
 {
+    using Server = platform.model.entity.Server;
     /// <summary>
     /// Tells an unauthenticated client the lobby server address, then closes the connection once
     /// the reply is written.

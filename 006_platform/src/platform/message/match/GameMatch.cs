@@ -1,7 +1,7 @@
 using platform.message;
 using platform.service.matching;
 using platform.util;
-using battle.Game;
+using static battle.Game;
 using platform.message.match;
 using platform.service;
 

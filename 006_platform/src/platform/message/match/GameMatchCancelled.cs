@@ -1,5 +1,5 @@
 using platform.message;
-using battle.Game;
+using static battle.Game;
 using platform.message.match;
 using java.lang;
 

@@ -1,6 +1,6 @@
 using platform.message;
 using platform.service.matching;
-using battle.Game;
+using static battle.Game;
 using platform.message.match;
 using java.lang;
 

@@ -20,9 +20,14 @@ using platform.service.matching;
 using platform.service.moderator;
 using platform.service.server;
 using platform.util;
+using DeckEntity = platform.model.entity.deck.DeckEntity;
+using DeckUtil = platform.util.DeckUtil;
+using Game = battle.Game;
+using SetupMap = battle.setup.function.SetupMap;
 
 namespace platform.message.play
 {
+    using Server = platform.model.entity.Server;
     /**
      * Messages requesting the start of a new game.
      */
@@ -257,7 +262,7 @@ namespace platform.message.play
 
             // Demo accounts cannot play expert robots; the check comes after the deck checks, so a
             // bad deck reports first.
-            if (sender.IsDemo() && aiDiff == AiDifficulty.EXPERT)
+            if (sender.IsDemo() && aiDiff == AiDifficulty.HARD)
             {
                 return DemoFail();
             }
@@ -269,7 +274,7 @@ namespace platform.message.play
                 robotDeckName = GetRandomDeck(profile2);
             }
 
-            // The setup pipe is found by name from the difficulty, e.g. EXPERT gives "expert_ai".
+            // The setup pipe is found by name from the difficulty, e.g. HARD gives "hard_ai".
             SetupPipeEntity setupPipe = SetupPipeEntity.Find(JavaEnums.Name(aiDiff).ToLowerInvariant() + "_ai");
 
             Server redirectServer = ClusterService.Prepare(Game.GameType.SP_QUICKMATCH, profile1, profile2,
@@ -316,7 +321,7 @@ namespace platform.message.play
             
             // Evaluated for its effect on the player's deck setup; the result is discarded and the
             // deck is not checked for existence here.
-            new SetupMap(levelEntity.SetupPipeId()).GetDeckSetup(Target.PLAY_CARDS).GetDeck(sender, deck);
+            new SetupMap(levelEntity.SetupPipeId()).GetDeckSetup(Target.P1).GetDeck(sender, deck);
 
             if (sender.IsDemo())
             {
@@ -495,7 +500,7 @@ namespace platform.message.play
 
 
             // When the setup supplies the player's cards, any deck the client sent is dropped.
-            if (setupMap.ShouldChooseDeck(Target.PLAY_CARDS))
+            if (setupMap.ShouldChooseDeck(Target.P1))
             {
                 //lets verify the deck
                 Message deckErrorMsg = VerifyChosenDeck();

@@ -6,10 +6,11 @@ using platform.model.entity.challanges;
 using platform.model.entity.setup;
 using platform.service;
 using platform.util;
-using battle.Game;
+using static battle.Game;
 
 namespace platform.message.play
 {
+    using Server = platform.model.entity.Server;
     /// <summary>
     /// Starts a single-player tutorial battle on a prepared game server against the "RobotTutorial"
     /// system profile and sends the client a redirect to it.

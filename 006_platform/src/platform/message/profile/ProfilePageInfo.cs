@@ -12,6 +12,10 @@ using System.Collections.Generic;
 using CallersBane.Gameplay;
 using CallersBane.Server.Tournament;
 using platform.model.entity.card;
+using AvatarEntity = platform.model.entity.avatar.AvatarEntity;
+using Card = platform.model.entity.card.Card;
+using Game = battle.Game;
+using IdolSetupEntity = platform.model.entity.idol.IdolSetupEntity;
 
 namespace platform.message.profile
 {
@@ -100,9 +104,9 @@ namespace platform.message.profile
             // Null when the profile has never finished a game.
             lastGamePlayed = (gameStat == null) ? null : gameStat.Timestamp();
 
-            scrollsCommon = Card.CountRarity(profile, Card.SubType.COMMON);
-            scrollsUncommon = Card.CountRarity(profile, Card.SubType.UNCOMMON);
-            scrollsRare = Card.CountRarity(profile, Card.SubType.RARE);
+            scrollsCommon = Card.CountRarity(profile, (int) Rarity.COMMON);
+            scrollsUncommon = Card.CountRarity(profile, (int) Rarity.UNCOMMON);
+            scrollsRare = Card.CountRarity(profile, (int) Rarity.RARE);
             uniqueTypes = Card.CountUnique(profile);
 
             unlockedAchievementTypes = AchievementUnlockEntity.GetAllUnlocks(profile);

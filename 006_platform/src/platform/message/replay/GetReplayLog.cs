@@ -12,7 +12,7 @@ namespace platform.message.replay
         public override Message Handle()
         {
             // A missing gameId skips the running-game check and goes straight to reading the log.
-            battle.Game game = gameId == null ? null : GameRegistry.GameForGameId((long) gameId);
+            global::battle.Game game = gameId == null ? null : GameRegistry.GameForGameId((long) gameId);
 
             // Logs of games still in progress are refused, so a live opponent's play cannot be
             // read mid-match.
@@ -23,7 +23,7 @@ namespace platform.message.replay
 
             try
             {
-                this.log = battle.util.GameLog.Get(gameId);
+                this.log = global::battle.util.GameLog.Get(gameId);
             }
             catch (Exception e)
             {

@@ -7,6 +7,7 @@ using battle;
 
 namespace platform.message.replay
 {
+    using Server = platform.model.entity.Server;
     public class ReplayListGames : ReceivableMessage
     {
         private string profileName;

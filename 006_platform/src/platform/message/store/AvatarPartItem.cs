@@ -1,6 +1,5 @@
 using platform.model.entity.store;
 using platform.model.entity.avatar;
-using CallersBane.Gameplay.Avatars;
 
 namespace platform.message.store
 {

@@ -32,7 +32,7 @@ namespace platform.message.tower
                     continue;
                 var pipe = new global::battle.setup.function.SetupMap(level.SetupPipeId());
                 // True when player 1 plays with a lent deck instead of one of their own.
-                var borrowDeck = pipe.GetDeckSetup(CallersBane.Gameplay.Target.PLAYER1) is CallersBane.Gameplay.BorrowDeckSetup;
+                var borrowDeck = pipe.GetDeckSetup(CallersBane.Gameplay.Target.P1) is CallersBane.Gameplay.BorrowDeckSetup;
                 levels.Add(new ChallengeInfo(level, unlocked.Contains(level.Id()), pipe.GetGoldReward(), borrowDeck, pipe.GetTitle(), pipe.GetCardReward().Count));
             }
 

@@ -24,7 +24,7 @@ namespace platform.message.tower
                 if (!level.IsTutorial())
                     continue;
                 var pipe = new global::battle.setup.function.SetupMap(level.SetupPipeId());
-                var borrowDeck = pipe.GetDeckSetup(CallersBane.Gameplay.Target.PLAYER1) is CallersBane.Gameplay.BorrowDeckSetup;
+                var borrowDeck = pipe.GetDeckSetup(CallersBane.Gameplay.Target.P1) is CallersBane.Gameplay.BorrowDeckSetup;
                 levels.Add(new GetTowerInfo.ChallengeInfo(level, unlocked.Contains(level.Id()), pipe.GetGoldReward(), borrowDeck, pipe.GetTitle(), pipe.GetCardReward().Count));
             }
 

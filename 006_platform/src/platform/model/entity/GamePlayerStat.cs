@@ -2,11 +2,9 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using CallersBane.Gameplay;
-using CallersBane.Gameplay.Surrender;
+using static CallersBane.Gameplay.Surrender;
 using javax.persistence;
-using platform.details.ability;
 using platform.message;
-using platform.setup;
 using platform.util;
 
 namespace platform.model.entity {
@@ -106,7 +104,7 @@ namespace platform.model.entity {
     /// Loads the ids of every game of the given type, then filters this player's wins against that
     /// set in memory.
     /// </summary>
-    public static int GamesWon(Profile p, battle.Game.GameType gameType) {
+    public static int GamesWon(Profile p, global::battle.Game.GameType gameType) {
       var em = Dao.EntityManager();
       var gamesOfType = new HashSet<long>(em.Query<GameStat>()
         .Where(r => Sql.Eq(r["gameType"], gameType))
@@ -124,8 +122,8 @@ namespace platform.model.entity {
     /// <summary>
     /// The win flag compares the game winner with this player by reference.
     /// </summary>
-    public static GamePlayerStat Create( battle.Game game, PlayerStats stats ) {
-      var player = battle.GameUtil.PlayerFor(game, stats.ProfileId);
+    public static GamePlayerStat Create( global::battle.Game game, PlayerStats stats ) {
+      var player = global::battle.GameUtil.PlayerFor(game, stats.ProfileId);
       var cardInfos = new CardInfos(player.deck.GetCards() );
       return new GamePlayerStat( game.GameId(), player.profile, (game.Winner() == player), player.GetSurrenderState(), stats,
         cardInfos.GetOrder(), player.deck.Id() );

@@ -2,7 +2,6 @@ using System;
 using battle;
 using CallersBane.Server.Tournament;
 using javax.persistence;
-using platform.setup;
 using platform.util;
 using java.util;
 

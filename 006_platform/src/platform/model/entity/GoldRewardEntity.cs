@@ -2,7 +2,6 @@ using System;
 using java.lang;
 using javax.persistence;
 using platform.service.gold;
-using platform.setup;
 using java.util;
 
 namespace platform.model.entity {

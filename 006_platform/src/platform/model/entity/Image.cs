@@ -1,8 +1,6 @@
 using System;
 using javax.persistence;
-using platform.exception;
 using platform.model.entity.card;
-using platform.setup;
 
 namespace platform.model.entity {
   /// <summary>

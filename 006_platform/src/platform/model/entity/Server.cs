@@ -95,7 +95,7 @@ public class Server : BaseEntity<string>
 	{
 		// The roles column is a comma-separated list, matched case-insensitively by upper-casing
 		// each entry. A repeated role collapses into a single entry in the set.
-		string[] roleNames = JString.Split(roles, ",");
+		string[] roleNames = JString.Split(this.roles, ",");
 		EnumSet<ServerRole> roles = EnumSet<ServerRole>.NoneOf();
 		foreach (string name in roleNames)
 			roles.Add(JavaEnums.ValueOf<ServerRole>(name.ToUpperInvariant()));

@@ -8,6 +8,8 @@ using platform.service.achievement.impl;
 using platform.util;
 using battle;
 using platform.model.entity.challanges;
+using Card = platform.model.entity.card.Card;
+using Game = battle.Game;
 
 namespace platform.service.achievement
 {

@@ -8,6 +8,7 @@ using platform.util;
 
 namespace platform.service.friend
 {
+	using Server = platform.model.entity.Server;
 	/// <summary>
 	/// Static facade over the friend and request repositories; every member is static, so there is
 	/// one shared repository pair per process.
@@ -158,7 +159,7 @@ namespace platform.service.friend
 					if (item.IsOnline() && item.onlineState.Value.IsLobby())
 					{
 						ServerProfile serverProfile = item.serverProfile;
-						long serverId = serverProfile.ServerId();
+						string serverId = serverProfile.ServerId();
 						Server server = Server.Find(serverId);
 						RelayService.Post(server, message, item.profile.Id());
 					}

@@ -91,10 +91,10 @@ namespace platform.service.gold
 			input.IdolsDestroyed = idolsDestroyed;
 			input.MayReceiveMultiplayerChallengeReward = true;
 			// Robot players and lab games get a reward computed with no reward vars.
-			if (input.IsRobot || type == Game.GameType.LAB)
+			if (input.IsRobot || type == Game.GameType.SP_LABMATCH)
 				return GoldReward.Of(Scoring.CalcReward(input, null));
 
-			if (type == Game.GameType.MULTIPLAYER_CHALLENGE)
+			if (type == Game.GameType.MP_UNRANKED)
 			{
 				// If a challenge reward is not allowed, the reward is computed without vars and
 				// the game result is never set.
@@ -105,7 +105,7 @@ namespace platform.service.gold
 			Player opponent = game.OpponentOf(player);
 			Player loser = game.Loser;
 			input.Won = player != loser;
-			if (type == Game.GameType.DUEL || GameTypes.IsTowerLike(type))
+			if (type == Game.GameType.SP_QUICKMATCH || GameTypes.IsTowerLike(type))
 			{
 				input.IsCustomGame = game.SetupPipe().GetCustomGameId().HasValue;
 				AiRobot robot = (AiRobot) game.RobotFor(opponent);
@@ -115,7 +115,7 @@ namespace platform.service.gold
 			}
 			input.Surrendered = player.HasSurrendered;
 			input.TierMultiplier = player.TierRewardMultiplier();
-			if (type == Game.GameType.MULTIPLAYER_QUICKMATCH || type == Game.GameType.MULTIPLAYER_RANKED)
+			if (type == Game.GameType.MP_QUICKMATCH || type == Game.GameType.MP_RANKED)
 			{
 				// Only a winner gets the opponent-surrendered flag.
 				if (player != loser)

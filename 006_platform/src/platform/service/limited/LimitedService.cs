@@ -15,6 +15,9 @@ using platform.service.card;
 using platform.util;
 using Card = platform.model.entity.card.Card;
 using RandomCardUtil = platform.message.store.RandomCardUtil;
+using BorrowedCard = platform.model.entity.card.BorrowedCard;
+using IllegalActionException = platform.util.IllegalActionException;
+using RandomUtil = battle.util.RandomUtil;
 
 namespace platform.service.limited
 {

@@ -21,6 +21,7 @@ using TimerTask = io.netty.util.TimerTask;
 
 namespace platform.service.matching
 {
+ using Server = platform.model.entity.Server;
  /// <summary>
  /// Pairs queued players into pending matches that both must accept within MATCH_TIMEOUT_MS, then
  /// hands accepted pairs to a battle server.

@@ -8,6 +8,7 @@ using platform.util;
 
 namespace platform.service.relay
 {
+	using Server = platform.model.entity.Server;
 	/// <summary>
 	/// Queues messages for game and lobby servers and delivers them one at a time on a single
 	/// background thread, so callers never wait on a network connection.

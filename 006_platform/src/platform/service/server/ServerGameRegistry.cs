@@ -5,6 +5,7 @@ using java.lang;
 
 namespace platform.service.server
 {
+	using Server = platform.model.entity.Server;
 	public class ServerGameRegistry
 	{
 		/// <summary>

@@ -7,9 +7,13 @@ using battle.setup;
 
 using platform.model.entity;
 using platform.util;
+using DeckUtil = platform.util.DeckUtil;
+using Game = battle.Game;
+using Player = battle.Player;
 
 namespace platform.service.spectate
 {
+	using Server = platform.model.entity.Server;
 	/// <summary>
 	/// A snapshot of one watchable game, built from the game at creation time, together with the
 	/// server that hosts it.
@@ -46,7 +50,7 @@ namespace platform.service.spectate
 
 			// A game has not started while idols are still being chosen, or while it is at the
 			// start of turn 1.
-			this.started = phase != GamePhaseType.ChooseIdol && (phase != GamePhaseType.TurnStart || game.GetTurn() > 1);
+			this.started = phase != GamePhaseType.Init && (phase != GamePhaseType.PreMain || game.GetTurn() > 1);
 		}
 
 		public class SpectatablePlayerInfo

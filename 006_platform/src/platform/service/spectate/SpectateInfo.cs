@@ -12,6 +12,9 @@ using battle.ai.profile;
 using battle;
 using battle.update;
 using battle.effect;
+using BattleAction = platform.message.battle.action.BattleAction;
+using Game = battle.Game;
+using Robot = battle.ai.profile.Robot;
 
 namespace platform.service.spectate
 {

@@ -199,7 +199,7 @@ namespace platform.service.spectate
 
 		public void PostEffects(Game game, List<CallersBane.Gameplay.Effect> effects)
 		{
-			if (game.GetSpectatePermission() == SpectatePermission.NO)
+			if (game.GetSpectatePermission() == SpectatePermission.DISALLOW)
 			{
 				return;
 			}

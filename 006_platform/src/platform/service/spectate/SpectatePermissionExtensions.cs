@@ -21,7 +21,7 @@ namespace platform.service.spectate
 		public static bool IsAllowed(this SpectatePermission self)
 		{
 			// ALLOW and ALLOW_CHAT both allow watching.
-			return self != SpectatePermission.NO;
+			return self != SpectatePermission.DISALLOW;
 		}
 
 		public static bool IsChatAllowed(this SpectatePermission self)
@@ -31,7 +31,7 @@ namespace platform.service.spectate
 
 		public static string JavaToString(this SpectatePermission self)
 		{
-			if (self == SpectatePermission.NO)
+			if (self == SpectatePermission.DISALLOW)
 			{
 				return "This game is not spectatable.";
 			}

@@ -112,7 +112,7 @@ namespace platform.service.spectate
 			{
 				return;
 			}
-			if (action is EndPhase endPhase && endPhase.phase == CallersBane.Gameplay.GamePhaseType.DRAW)
+			if (action is EndPhase endPhase && endPhase.phase == CallersBane.Gameplay.GamePhaseType.PreMain)
 			{
 				// EndPhase(DRAW) actions are replaced by DealCards and StartPhase(MAIN) actions during processing.
 				// These two actions are to be posted for spectatable games.
@@ -131,7 +131,7 @@ namespace platform.service.spectate
 			{
 				return;
 			}
-			if (action is CallersBane.Gameplay.EndPhase endPhase && endPhase.Phase == CallersBane.Gameplay.GamePhaseType.DRAW)
+			if (action is CallersBane.Gameplay.EndPhase endPhase && endPhase.Phase == CallersBane.Gameplay.GamePhaseType.PreMain)
 			{
 				// End phase actions are replaced by deal cards and start phase actions during processing.
 				// These two actions are to be posted for spectatable games.
@@ -165,10 +165,10 @@ namespace platform.service.spectate
 
 		private static bool IsSpectatable(Game game)
 		{
-			// Simulations, OTHER and PRACTICE games are never watchable, whatever their
+			// Simulations, OTHER and SP_QUICKMATCH games are never watchable, whatever their
 			// permission.
 			return !game.IsSimulation() && game.GetGameType() != Game.GameType.OTHER &&
-				   game.GetGameType() != Game.GameType.PRACTICE && game.GetSpectatePermission().IsAllowed();
+				   game.GetGameType() != Game.GameType.SP_QUICKMATCH && game.GetSpectatePermission().IsAllowed();
 		}
 	}
 

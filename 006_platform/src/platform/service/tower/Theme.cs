@@ -7,6 +7,8 @@ using battle.setup;
 using platform.model.entity;
 using platform.model.entity.deck;
 using platform.util;
+using DeckEntity = platform.model.entity.deck.DeckEntity;
+using DeckUtil = platform.util.DeckUtil;
 
 namespace platform.service.tower
 {
@@ -65,9 +67,9 @@ namespace platform.service.tower
             foreach (var deckInfo in list)
             {
                 var resourcesInOrder = DeckUtil.GetResourcesInOrder(deckInfo.resources);
-                // Keeps decks whose first resource matches the theme, or every deck for OMNI.
+                // Keeps decks whose first resource matches the theme, or every deck for SPECIAL.
                 // Picking from an empty list throws.
-                if (resourceType == ResourceType.OMNI || resourcesInOrder[0] == resourceType)
+                if (resourceType == ResourceType.SPECIAL || resourcesInOrder[0] == resourceType)
                 {
                     list2.Add(deckInfo);
                 }
@@ -123,7 +125,7 @@ namespace platform.service.tower
             List<CardType> list = new List<CardType>();
             foreach (var cardType in AllPublic())
             {
-                if (cardType.IsSpell && (resourceType == ResourceType.OMNI || cardType.Cost().Get(resourceType) != 0))
+                if (cardType.IsSpell && (resourceType == ResourceType.SPECIAL || cardType.Cost().Get(resourceType) != 0))
                 {
                     var selectableTileRule = RuleFactory.CreateSelectableTileRuleFor(game.Core, new TokenCard(cardType, player.ProfileId));
                     // Only spells that do not need a single selected target are kept.
@@ -142,7 +144,7 @@ namespace platform.service.tower
             List<CardType> list = new List<CardType>();
             foreach (var cardType in AllPublic())
             {
-                if (cardType.IsEnchantment && (resourceType == ResourceType.OMNI || cardType.Cost().Get(resourceType) != 0))
+                if (cardType.IsEnchantment && (resourceType == ResourceType.SPECIAL || cardType.Cost().Get(resourceType) != 0))
                 {
                     list.Add(cardType);
                 }
@@ -155,9 +157,9 @@ namespace platform.service.tower
             List<CardType> list = new List<CardType>();
             foreach (var cardType in AllPublic())
             {
-                if (cardType.IsUnit && (resourceType == ResourceType.OMNI || cardType.Cost().Get(resourceType) != 0))
+                if (cardType.IsUnit && (resourceType == ResourceType.SPECIAL || cardType.Cost().Get(resourceType) != 0))
                 {
-                    if (!cardType.IsSubType(SubType.STRUCTURE))
+                    if (!cardType.IsStructure)
                     {
                         list.Add(cardType);
                     }
@@ -171,9 +173,9 @@ namespace platform.service.tower
             List<CardType> list = new List<CardType>();
             foreach (CardType cardType in AllPublic())
             {
-                if (!cardType.IsSpell && (resourceType == ResourceType.OMNI || cardType.Cost().Get(resourceType) != 0))
+                if (!cardType.IsSpell && (resourceType == ResourceType.SPECIAL || cardType.Cost().Get(resourceType) != 0))
                 {
-                    if (!cardType.IsSubType(SubType.STRUCTURE))
+                    if (!cardType.IsStructure)
                     {
                         // A card that matches more than one subtype is added more than once, which
                         // makes it more likely to be picked.
@@ -195,9 +197,9 @@ namespace platform.service.tower
             JavaHashSet<SubType> javaHashSet = new JavaHashSet<SubType>();
             foreach (var cardType in AllPublic())
             {
-                if (cardType.IsUnit && (resourceType == ResourceType.OMNI || cardType.Cost().Get(resourceType) != 0))
+                if (cardType.IsUnit && (resourceType == ResourceType.SPECIAL || cardType.Cost().Get(resourceType) != 0))
                 {
-                    if (!cardType.IsSubType(SubType.STRUCTURE))
+                    if (!cardType.IsStructure)
                     {
                         javaHashSet.AddAll(cardType.SubTypeSet);
                     }

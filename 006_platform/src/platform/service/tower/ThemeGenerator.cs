@@ -5,6 +5,7 @@ using CallersBane.Gameplay;
 using platform.model.entity;
 using platform.util;
 using platform.util.function;
+using Function = platform.util.function.Function;
 
 namespace platform.service.tower
 {
@@ -79,13 +80,13 @@ namespace platform.service.tower
         public void Begin()
         {
             Profile profile = ProfileUtil.FindRobotHard();
-            if (theme.GetTarget() == Target.BLACK_PLAYER)
+            if (theme.GetTarget() == Target.P2)
             {
                 // Only a black-player target borrows a deck from the hard robot profile;
                 // GetDeckName may return null if that profile has no decks.
                 begin.Add(new Function("borrowDeck", new string[]
                 {
-                Target.BLACK_PLAYER.ToString(),
+                Target.P2.ToString(),
                 profile.userUuid,
                 theme.GetDeckName(ProfileUtil.FindRobotHard())!
                 }));

@@ -7,13 +7,15 @@ using platform.model.entity.vars;
 using platform.util;
 using platform.util.function;
 using Console = System.Console;
+using DeckEntity = platform.model.entity.deck.DeckEntity;
+using Function = platform.util.function.Function;
 
 namespace platform.service.tower
 {
     public class TowerGenerator
     {
         private static readonly GameSetupPipeDescriber gameSetupPipeDescriber = 
-            new GameSetupPipeDescriber(Target.HUMAN);
+            new GameSetupPipeDescriber(Target.P1);
 
         private readonly int seed;
         private readonly System.Collections.Generic.List<Function> begin =
@@ -31,8 +33,8 @@ namespace platform.service.tower
             // order below is part of what a seed reproduces.
             random = new JavaRandom(seed);
 
-            theme1 = new Theme(Target.HUMAN, random);
-            theme2 = new Theme(Target.AI, random);
+            theme1 = new Theme(Target.P1, random);
+            theme2 = new Theme(Target.P2, random);
 
             double strengthP1 = GetStrengthP1(difficulty);
 
@@ -41,7 +43,7 @@ namespace platform.service.tower
 
             string lowercase = JavaEnums.ToString(difficulty);
             begin.Add(new Function("ai", lowercase, "Daily " + StringUtils.Capitalize(lowercase.ToLowerInvariant())));
-            begin.Add(new Function("starts", Target.HUMAN.ToString()));
+            begin.Add(new Function("starts", Target.P1.ToString()));
             begin.Add(new Function("gold", GetGold(difficulty).ToString()));
             begin.Add(new Function("dailySeed", seed.ToString()));
 
@@ -108,7 +110,7 @@ namespace platform.service.tower
 
             string code = GetCode();
 
-            AiDifficulty difficultyP1 = AiDifficulty.GOOD;
+            AiDifficulty difficultyP1 = AiDifficulty.HARD;
             Profile robotProfile = ProfileUtil.FindRobotHard();
             Profile robotProfileTower = ProfileUtil.FindRobotTower();
             // Only start=true gets real AI modules; start=false builds a game just to inspect
@@ -137,18 +139,18 @@ namespace platform.service.tower
         private double GetStrengthP1(AiDifficulty difficulty)
         {
             if (difficulty == AiDifficulty.MEDIUM) return 0.8;
-            if (difficulty == AiDifficulty.GOOD) return 0.5;
+            if (difficulty == AiDifficulty.HARD) return 0.5;
             return 0.2;
         }
 
         /// <summary>
-        /// Difficulties map one step down to reward names: MEDIUM pays the easy reward, GOOD the
+        /// Difficulties map one step down to reward names: MEDIUM pays the easy reward, HARD the
         /// medium one, anything else the hard one.
         /// </summary>
         public int? GetGold(AiDifficulty difficulty)
         {
             if (difficulty == AiDifficulty.MEDIUM) return Vars.RewardDailyEasy();
-            if (difficulty == AiDifficulty.GOOD) return Vars.RewardDailyMedium();
+            if (difficulty == AiDifficulty.HARD) return Vars.RewardDailyMedium();
             return Vars.RewardDailyHard();
         }
 
@@ -174,7 +176,7 @@ namespace platform.service.tower
 
         public static void Main(string[] args)
         {
-            var tower = new TowerGenerator(JavaMath.D2I(JavaRandoms.MathRandom() * 500000), AiDifficulty.GOOD);
+            var tower = new TowerGenerator(JavaMath.D2I(JavaRandoms.MathRandom() * 500000), AiDifficulty.HARD);
 
             Console.Out.WriteLine(tower.Describe() + "\n");
             Console.Out.WriteLine(tower.GetCode());

@@ -41,7 +41,7 @@ namespace platform.service.tower
                 // Each row sets 16 matches and a win window for the human side; for example EASY
                 // keeps levels where it wins 12 to 14 of 16.
                 GenerateFor(TowerLevelEntity.Difficulty.EASY, CallersBane.Gameplay.AiDifficulty.MEDIUM, 16, 12, 14);
-                GenerateFor(TowerLevelEntity.Difficulty.MEDIUM, CallersBane.Gameplay.AiDifficulty.GOOD, 16, 6, 12);
+                GenerateFor(TowerLevelEntity.Difficulty.MEDIUM, CallersBane.Gameplay.AiDifficulty.HARD, 16, 6, 12);
                 GenerateFor(TowerLevelEntity.Difficulty.HARD, CallersBane.Gameplay.AiDifficulty.MASTER, 16, 1, 3);
                 return 0;
             }
@@ -121,7 +121,7 @@ namespace platform.service.tower
 
                         // A win counts only when the winner is the player seated on the HUMAN side
                         // of the setup.
-                        if (game.Winner().Core == game.SetupPipe().GetPlayer(Target.HUMAN)) wins++;
+                        if (game.Winner().Core == game.SetupPipe().GetPlayer(Target.P1)) wins++;
                     }
                     return wins;
                 }

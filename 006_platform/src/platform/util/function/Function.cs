@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using battle.Game;
+using static battle.Game;
 using CallersBane.Gameplay;
 using java.lang;
 using org.apache.commons.lang3;

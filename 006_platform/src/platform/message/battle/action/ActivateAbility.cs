@@ -3,6 +3,7 @@ using CallersBane.Gameplay;
 using platform.util;
 using battle;
 using platform.model.entity.battle;
+using DataMap = platform.util.DataMap;
 
 namespace platform.message.battle.action {
   public class ActivateAbility : BattleAction {

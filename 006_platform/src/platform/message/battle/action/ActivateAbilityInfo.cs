@@ -11,7 +11,7 @@ namespace platform.message.battle.action {
     /// </summary>
     public override CallersBane.Gameplay.Game.PlatformAction Kind()
     {
-      return CallersBane.Gameplay.Game.PlatformAction.INFO;
+      return CallersBane.Gameplay.Game.PlatformAction.Info;
     }
 
     public override void DoHandle()

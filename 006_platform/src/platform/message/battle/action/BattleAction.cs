@@ -6,6 +6,7 @@ using battle.phase;
 using battle.util;
 using CallersBane.Gameplay;
 using platform.service.spectate;
+using RandomUtil = battle.util.RandomUtil;
 
 namespace platform.message.battle.action {
   /// <summary>
@@ -90,7 +91,7 @@ namespace platform.message.battle.action {
 
     public virtual CallersBane.Gameplay.Game.PlatformAction Kind()
     {
-      return CallersBane.Gameplay.Game.PlatformAction.BATTLE;
+      return CallersBane.Gameplay.Game.PlatformAction.Other;
     }
 
     /// <summary>
@@ -100,7 +101,7 @@ namespace platform.message.battle.action {
     {
       // A wrong phase throws IllegalActionException, which Handle turns into a Fail reply.
       GamePhase phase = game.StateHandler();
-      if (phase.Phase() != GamePhaseType.MAIN) throw new platform.util.IllegalActionException(phase, this);
+      if (phase.Phase() != GamePhaseType.Main) throw new platform.util.IllegalActionException(phase, this);
       return phase;
     }
 

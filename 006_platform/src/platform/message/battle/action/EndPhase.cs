@@ -2,6 +2,7 @@ using platform.message.battle;
 using platform.util;
 using CallersBane.Gameplay;
 using battle;
+using GameUtil = battle.GameUtil;
 
 namespace platform.message.battle.action {
   public class EndPhase : BattleAction {
@@ -27,17 +28,17 @@ namespace platform.message.battle.action {
 
     public static EndPhase NewInit()
     {
-      return new EndPhase(GamePhaseType.INITIAL);
+      return new EndPhase(GamePhaseType.Init);
     }
 
     public static EndPhase NewMain()
     {
-      return new EndPhase(GamePhaseType.MAIN);
+      return new EndPhase(GamePhaseType.Main);
     }
 
     public static EndPhase NewPreMain()
     {
-      return new EndPhase(GamePhaseType.PREMAIN);
+      return new EndPhase(GamePhaseType.PreMain);
     }
 
     /// <summary>
@@ -49,7 +50,7 @@ namespace platform.message.battle.action {
 
     public override CallersBane.Gameplay.Game.PlatformAction Kind()
     {
-      return CallersBane.Gameplay.Game.PlatformAction.PHASE;
+      return CallersBane.Gameplay.Game.PlatformAction.EndPhase;
     }
 
     public override void DoHandle()
@@ -58,11 +59,11 @@ namespace platform.message.battle.action {
       switch (phase.Phase()) {
       // The initial phase ends by marking the sender's color ready, not by advancing the phase
       // directly.
-      case GamePhaseType.INITIAL:
+      case GamePhaseType.Init:
         game.Core.Ready(GameUtil.PlayerFor(game, sender).board.Color);
         break;
-      case GamePhaseType.PREMAIN:
-      case GamePhaseType.MAIN:
+      case GamePhaseType.PreMain:
+      case GamePhaseType.Main:
         game.Core.EndPhase();
         break;
       // Any phase other than initial, premain and main rejects the action.

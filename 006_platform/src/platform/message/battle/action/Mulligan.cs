@@ -5,7 +5,7 @@ namespace platform.message.battle.action {
   public class Mulligan : BattleAction {
     public override Game.PlatformAction Kind()
     {
-      return Game.PlatformAction.MULLIGAN;
+      return Game.PlatformAction.Mulligan;
     }
     /// <summary>
     /// Mulligan is accepted only in the main phase.

@@ -2,6 +2,7 @@ using System;
 using System.Globalization;
 using CallersBane.Gameplay;
 using platform.util;
+using DataMap = platform.util.DataMap;
 
 namespace platform.message.battle.action {
   public class PlayCard : BattleAction {

@@ -22,7 +22,7 @@ namespace platform.message.battle.action {
 
     public override Game.PlatformAction Kind()
     {
-      return Game.PlatformAction.INFO;
+      return Game.PlatformAction.Info;
     }
 
     public override void DoHandle()

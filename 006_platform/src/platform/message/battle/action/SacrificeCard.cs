@@ -26,7 +26,7 @@ namespace platform.message.battle.action {
 
     public static SacrificeCard ForCards(Card card)
     {
-      return new SacrificeCard(card, SacrificeType.CARD);
+      return new SacrificeCard(card, SacrificeType.CARDS);
     }
 
     public override void DoHandle()

@@ -12,7 +12,7 @@ namespace platform.message.battle.action {
 
     public override Game.PlatformAction Kind()
     {
-      return Game.PlatformAction.SIFT;
+      return Game.PlatformAction.Sift;
     }
 
     /// <summary>

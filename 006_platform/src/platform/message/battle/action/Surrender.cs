@@ -2,6 +2,7 @@ using CallersBane.Gameplay;
 using platform.model.entity;
 using battle;
 using platform.util;
+using GameUtil = battle.GameUtil;
 
 namespace platform.message.battle.action {
   public class Surrender : BattleAction {
@@ -9,11 +10,11 @@ namespace platform.message.battle.action {
     public bool sendEffects = true;
 
     /// <summary>
-    /// Received messages always mean SURRENDERED.
+    /// Received messages always mean USER.
     /// </summary>
     public Surrender()
     {
-      state = CallersBane.Gameplay.Surrender.SurrenderState.SURRENDERED;
+      state = CallersBane.Gameplay.Surrender.SurrenderState.USER;
     }
 
     /// <summary>
@@ -28,7 +29,7 @@ namespace platform.message.battle.action {
 
     public override CallersBane.Gameplay.Game.PlatformAction Kind()
     {
-      return CallersBane.Gameplay.Game.PlatformAction.SURRENDER;
+      return CallersBane.Gameplay.Game.PlatformAction.Surrender;
     }
 
     /// <summary>

@@ -28,8 +28,8 @@ namespace platform.message.battle.server {
       }
       // Friend status and the spectate notice are sent after the join lock is released.
       FriendService.UpdateAndNotifyFriends(sender, ServerProfile.OnlineState.GAME, game.GameId());
-      // Practice and adventure matches get no spectate-permission chat line.
-      if(game.GetGameType() != Game.GameType.PRACTICE && game.GetGameType() != Game.GameType.SP_ADVENTUREMATCH) {
+      // Single-player quick and adventure matches get no spectate-permission chat line.
+      if(game.GetGameType() != Game.GameType.SP_QUICKMATCH && game.GetGameType() != Game.GameType.SP_ADVENTUREMATCH) {
         MessageCenter.Post(new GameChatMessage("System", game.GetSpectatePermission().JavaToString()), sender);
       }
       return null;

@@ -10,6 +10,7 @@ using org.hibernate.annotations;
 using CallersBane.Gameplay;
 using platform.model.entity.deck;
 using platform.util.function;
+using Function = platform.util.function.Function;
 
 namespace platform.model.entity.card
 {

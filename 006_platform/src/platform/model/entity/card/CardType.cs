@@ -11,6 +11,8 @@ using CallersBane.Gameplay;
 using platform.message;
 using platform.util;
 using platform.util.function;
+using Function = platform.util.function.Function;
+using FunctionParserUtil = platform.util.function.FunctionParserUtil;
 
 namespace platform.model.entity.card
 {
@@ -451,10 +453,10 @@ namespace platform.model.entity.card
             var entry = costTable.Find(name);
             // card not found. Don't do anything
             if (entry == null) return;
-            costDecay = entry.CostOf(ResourceType.Decay);
-            costOrder = entry.CostOf(ResourceType.Order);
-            costEnergy = entry.CostOf(ResourceType.Energy);
-            costGrowth = entry.CostOf(ResourceType.Growth);
+            costDecay = entry.CostOf(ResourceType.DECAY);
+            costOrder = entry.CostOf(ResourceType.ORDER);
+            costEnergy = entry.CostOf(ResourceType.ENERGY);
+            costGrowth = entry.CostOf(ResourceType.GROWTH);
             costGeneric = entry.GenericCost;
         }
 

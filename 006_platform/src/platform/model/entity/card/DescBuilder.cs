@@ -1,5 +1,6 @@
 using CallersBane.Gameplay;
 using platform.util.function;
+using Function = platform.util.function.Function;
 
 namespace platform.model.entity.card
 {

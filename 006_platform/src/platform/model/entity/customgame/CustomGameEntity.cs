@@ -4,6 +4,7 @@ using CallersBane.Gameplay;
 using org.hibernate.annotations;
 
 using javax.persistence;
+using Row = javax.persistence.Row;
 
 namespace platform.model.entity.customgame
 {
@@ -27,8 +28,8 @@ namespace platform.model.entity.customgame
 
 	public class CustomGameEntity : BaseEntity<int?>
 	{
-		private static readonly GameSetupPipeDescriber descP1 = new GameSetupPipeDescriber(Target.DECK1);
-		private static readonly GameSetupPipeDescriber descP2 = new GameSetupPipeDescriber(Target.DECK2);
+		private static readonly GameSetupPipeDescriber descP1 = new GameSetupPipeDescriber(Target.P1);
+		private static readonly GameSetupPipeDescriber descP2 = new GameSetupPipeDescriber(Target.P2);
 
 		// Mean rating rounded to four places, e.g. 7 over 2 gives 3.5. Returns null when there are
 		// no rates.
@@ -299,8 +300,8 @@ namespace platform.model.entity.customgame
 			
 			GameSetupPipe pipe = game.SetupPipe();
 
-			deckP1 = descP1.DescribeDeck(pipe, Target.DECK1);
-			deckP2 = descP2.DescribeDeck(pipe, Target.DECK2);
+			deckP1 = descP1.DescribeDeck(pipe, Target.P1);
+			deckP2 = descP2.DescribeDeck(pipe, Target.P2);
 
 			bet = descP1.DescribeBetBriefly(pipe);
 
@@ -310,8 +311,8 @@ namespace platform.model.entity.customgame
 			// The owner may no longer exist, so a placeholder name is stored instead of null.
 			profileName = profile != null ? profile.name : "<Unknown>";
 			
-			chooseDeckP1 = pipe.GetSetupMap().ShouldChooseDeck(Target.DECK1);
-			chooseDeckP2 = pipe.GetSetupMap().ShouldChooseDeck(Target.DECK2);
+			chooseDeckP1 = pipe.GetSetupMap().ShouldChooseDeck(Target.P1);
+			chooseDeckP2 = pipe.GetSetupMap().ShouldChooseDeck(Target.P2);
 
 			chooseDifficulty = pipe.GetSetupMap().ChooseDifficulty();
 

@@ -14,7 +14,7 @@ namespace platform.model.entity.customgame
 			int i = 0;
 			foreach (var customGame in CustomGameEntity.FindAll())
 			{
-				SetupPipeCompiler.CompileInfo info = SetupPipeCompiler.Compile(customGame.code, customGame.isSinglePlayer ? global::battle.Game.GameType.campaign : global::battle.Game.GameType.custom_free_multiplayer);
+				SetupPipeCompiler.CompileInfo info = SetupPipeCompiler.Compile(customGame.code, customGame.isSinglePlayer ? global::battle.Game.GameType.SP_QUICKMATCH : global::battle.Game.GameType.MP_UNRANKED);
 				if (info.errors.Count != 0)
 				{
 					customGame.compileSuccess = false;

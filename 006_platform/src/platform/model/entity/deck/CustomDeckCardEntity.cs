@@ -7,7 +7,6 @@ using JavaHashCode = System.Int32;
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using CallersBane.Services;
 
 namespace platform.model.entity.deck
 {

@@ -4,7 +4,6 @@ using org.hibernate.annotations;
 using platform.model;
 using System.Collections.Generic;
 using System.Linq;
-using CallersBane.Services;
 
 namespace platform.model.entity.deck
 {

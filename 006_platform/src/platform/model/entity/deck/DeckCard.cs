@@ -8,7 +8,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using JavaHashCode = System.Int32;
-using CallersBane.Services;
 
 namespace platform.model.entity.deck
 {

@@ -6,6 +6,7 @@ using CallersBane.Gameplay;
 using global::java.util;
 using javax.persistence;
 using org.hibernate.annotations;
+using Row = javax.persistence.Row;
 
 namespace platform.model.entity.deck
 {

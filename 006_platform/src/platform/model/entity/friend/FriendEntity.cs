@@ -2,7 +2,6 @@ using platform.model;
 
 using javax.persistence;
 using org.mindrot.jbcrypt;
-using CallersBane.Services;
 
 namespace platform.model.entity.friend
 {

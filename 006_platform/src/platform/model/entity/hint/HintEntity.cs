@@ -3,7 +3,6 @@ using javax.persistence;
 using platform.model;
 using System;
 using System.Collections.Generic;
-using CallersBane.Services;
 
 namespace platform.model.entity.hint
 {

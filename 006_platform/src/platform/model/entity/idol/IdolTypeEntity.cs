@@ -3,10 +3,8 @@ using javax.persistence;
 using org.hibernate.annotations;
 using platform.message;
 using java.lang;
-using CallersBane.Wrappers;
 using System;
 using System.Collections.Generic;
-using CallersBane.Services;
 
 namespace platform.model.entity.idol
 {

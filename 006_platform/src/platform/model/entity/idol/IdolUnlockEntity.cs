@@ -6,7 +6,6 @@ using platform.message;
 using platform.model;
 using System;
 using System.Collections.Generic;
-using CallersBane.Services;
 
 namespace platform.model.entity.idol
 {

@@ -56,11 +56,11 @@ namespace platform.model.entity.limited {
 			return dao.FindById(le.Id());
 		}
 
-		public static List<LimitedDeckEntity> DecksFor(platform.model.entity.profile.Profile sender) {
+		public static List<LimitedDeckEntity> DecksFor(Profile sender) {
 			return dao.FindByNamedQuery("LimitedDeckEntity.decksFor", sender.Id());
 		}
 
-		public static List<LimitedDeckEntity> ActiveFor(platform.model.entity.profile.Profile sender) {
+		public static List<LimitedDeckEntity> ActiveFor(Profile sender) {
 			return dao.FindByNamedQuery("LimitedDeckEntity.activeDecksFor", sender.Id());
 		}
 

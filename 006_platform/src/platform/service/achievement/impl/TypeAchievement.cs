@@ -1,6 +1,8 @@
 using CallersBane.Gameplay;
 using platform.model.entity.achievement;
 using battle;
+using Game = battle.Game;
+using GameUtil = battle.GameUtil;
 
 namespace platform.service.achievement.impl
 {
