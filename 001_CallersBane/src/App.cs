@@ -20,6 +20,7 @@ public static class App {
     public static CampaignHub CallersRoad { get; private set; }
     public static TournamentHub Tournaments { get; private set; }
     public static AppGui GUI { get; private set; }
+    public static Unity6Updates Updates { get; private set; }
 
     /// <summary>
     /// Sounds may be taken from files outside the game, for trying them out: the command line
@@ -44,6 +45,7 @@ public static class App {
         ChatUI = app.AddComponent<ChatUI>();
         CallersRoad = app.AddComponent<CampaignHub>();
         Tournaments = app.AddComponent<TournamentHub>();
+        Updates = app.AddComponent<Unity6Updates>();
         MyProfile = new MyProfile();
         AssetLoader = new AssetLoader();
         GUI = new AppGui();
@@ -51,6 +53,7 @@ public static class App {
         Communicator.addListener(CardTypeManager.getInstance());
         Communicator.addListener(IdolTypeManager.getInstance());
         Communicator.addListener(new AchievementTypesListener());
+        Communicator.addListener(BattleLauncher.instance);
     }
 
     /// <summary>Hands the achievement types the server sends at sign in to their manager.</summary>

@@ -64,8 +64,8 @@ public class CardTypeManager : ICommListener {
         return name != null && byName.TryGetValue(name, out type) ? type : null;
     }
 
-    public IEnumerable<CardType> getAll() {
-        return byId.Values;
+    public List<CardType> getAll() {
+        return new List<CardType>(byId.Values);
     }
 
     public void handleMessage(Message msg) {
@@ -182,15 +182,15 @@ public class ResourceGroup {
 }
 
 /// <summary>
-/// A tile on the board of one side; position is its place as the server writes it, "row,column".
+/// A tile on the board of one side; position is its place as the server reads it, "W,row,column" or "B,row,column".
 /// </summary>
-public class TilePosition {
+public partial class TilePosition {
     public TileColor color;
     public int row;
     public int column;
 
     public string position {
-        get { return row + "," + column; }
+        get { return (color == TileColor.black ? "B," : "W,") + row + "," + column; }
     }
 
     public static string[] positionStrings(List<TilePosition> positions) {
@@ -205,5 +205,5 @@ public class TilePosition {
 /// <summary>
 /// The tiles an action may target.
 /// </summary>
-public class SelectableTargets : List<TilePosition> {
+public partial class SelectableTargets : List<TilePosition> {
 }

@@ -1,3 +1,4 @@
+using CallersBane.Client.Expansion.GenericCosts;
 using UnityEngine;
 
 /// <summary>
@@ -8,6 +9,8 @@ public class CardView : AbstractCardView {
     private bool locked;
     private bool enabledLook = true;
     private float transparency = 1f;
+    private GameObject costPlate;
+    private GenericCostPlate genericCost;
 
     public void setTransparency(float alpha) {
         transparency = alpha;
@@ -19,6 +22,17 @@ public class CardView : AbstractCardView {
 
     public override void renderAsEnabled(bool enabled, float time) {
         enabledLook = enabled;
+    }
+
+    /// <summary>The cost plaque, widened for a generic cost.</summary>
+    protected override void onUpdateGraphics() {
+        if (costPlate == null) {
+            costPlate = PrimitiveFactory.createPlane(false);
+            costPlate.name = "Cost_BG";
+            UnityUtil.addChild(gameObject, costPlate);
+            genericCost = new GenericCostPlate(gameObject, "Scrolls/Unlit/Transparent", false, null);
+        }
+        genericCost.Show(getCardType().costGeneric, costPlate);
     }
 }
 
@@ -88,4 +102,6 @@ public class CardListPopup : MonoBehaviour {
 
 /// <summary>A deck as a deck list names it.</summary>
 public class DeckInfo {
+    public string name;
+    public bool? valid;
 }

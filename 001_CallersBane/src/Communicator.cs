@@ -97,6 +97,11 @@ public class Communicator : MonoBehaviour, ISocketListener {
     private bool disconnected;
     private float lastSent;
 
+    /// <summary>The server last connected to, and the last sign in sent: a battle on another server signs in there.</summary>
+    public string Host { get; private set; }
+    public int Port { get; private set; }
+    public LoginMessage SignIn { get; private set; }
+
     /// <summary>True while the connection to the server is up.</summary>
     public bool IsConnected {
         get { return socket != null && socket.Connected; }
@@ -120,6 +125,8 @@ public class Communicator : MonoBehaviour, ISocketListener {
             return false;
         }
         disconnected = false;
+        Host = host;
+        Port = port;
         lastSent = Time.realtimeSinceStartup;
         foreach (ICommListener listener in listeners.ToArray()) {
             listener.onConnect(new OnConnectData());
@@ -168,6 +175,9 @@ public class Communicator : MonoBehaviour, ISocketListener {
             return false;
         }
         lastSent = Time.realtimeSinceStartup;
+        if (message is LoginMessage) {
+            SignIn = (LoginMessage)message;
+        }
         return true;
     }
 

@@ -55,6 +55,16 @@ public class EffectPlayer : MonoBehaviour {
         endsAt = Time.time + delay;
     }
 
+    /// <summary>Starts a bundled animation, named by its description.</summary>
+    public void init(UnitAnimDescription animation, int times, iEffect callback, int renderQueue, Vector3 scale, bool flip, string locator, float delay) {
+        init(animation.name, times, callback, renderQueue, scale, flip, locator, delay);
+    }
+
+    /// <summary>Holds the effect back for the given seconds from now.</summary>
+    public void startInSeconds(float seconds) {
+        endsAt = Mathf.Max(endsAt, Time.time + seconds);
+    }
+
     public AnimPlayer getAnimPlayer() {
         return animPlayer;
     }
@@ -91,12 +101,4 @@ public class DefaultIEffectCallback : iEffect {
 /// <summary>The scene's layers.</summary>
 public static class Layers {
     public const int InFrontOfUI = 8;
-}
-
-/// <summary>Tells a battle effect's caller it is done, at once or after a while.</summary>
-public class EffectDone {
-}
-
-/// <summary>A unit on the battle board.</summary>
-public class Unit {
 }

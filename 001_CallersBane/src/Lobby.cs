@@ -9,6 +9,7 @@ using UnityEngine;
 public class Lobby : MonoBehaviour {
     private readonly CampaignArenaButton campaign = new CampaignArenaButton();
     private readonly TournamentPanel tournament = new TournamentPanel();
+    private readonly QuickMatchButton quickMatch = new QuickMatchButton();
 
     private void Start() {
         App.LobbyMenu.SetEnabled(true);
@@ -24,6 +25,8 @@ public class Lobby : MonoBehaviour {
         campaign.Draw(new Rect(Screen.width * 0.5f - size * 1.1f, y, size, size));
         tournament.DrawArenaButton(new Rect(Screen.width * 0.5f + size * 0.1f, y, size, size));
         float line = y + size + 20f;
+        quickMatch.Draw(new Rect(Screen.width * 0.5f - size * 0.5f, line, size, 32f));
+        line += 70f;
         foreach (InviteManager.WaitingInvite invite in App.InviteManager.Waiting) {
             if (GUI.Button(new Rect(Screen.width * 0.5f - size, line, size * 2f, 28f), invite.label, GUI.skin.button)
                 && invite.type == Invite.InviteType.TOURNAMENT) {

@@ -11,6 +11,7 @@ public static class SceneLoader {
         { "_Login", "Login" },
         { "_Lobby", "Lobby" },
         { "_CallersRoad", "CallersBane.Client.Expansion.Campaign.RoadScreen" },
+        { "_BattleMode", "BattleMode" },
     };
 
     private static string current;

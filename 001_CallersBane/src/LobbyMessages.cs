@@ -6,6 +6,8 @@
 public class ServerInfoMessage : Message {
     public string version;
     public string roles;
+    public string clientUpdates;
+    public string clientMinimum;
 }
 
 /// <summary>

@@ -7,7 +7,9 @@ using UnityEngine;
 /// The client's art and skins from the engine's Resources. A picture that is missing is a blank
 /// placeholder, so screens draw around art that is not there.
 /// </summary>
-public static class ResourceManager {
+public class ResourceManager {
+    /// <summary>The one that serves the animation bundles.</summary>
+    public static readonly ResourceManager instance = new ResourceManager();
     private static readonly Texture2D blank = new Texture2D(1, 1, TextureFormat.RGBA32, false) { name = "blank" };
 
     public static Texture2D LoadTexture(string path) {
@@ -25,6 +27,16 @@ public static class ResourceManager {
 
     public static Shader LoadShader(string name) {
         return Shader.Find(name);
+    }
+
+    /// <summary>A battle animation of the bundles by its name; no bundles ship, so it plays as a blank placeholder.</summary>
+    public UnitAnimDescription getBundledAnimationData(string name) {
+        return new UnitAnimDescription(name);
+    }
+
+    /// <summary>An animation by its path in the bundles.</summary>
+    public UnitAnimDescription getBundledAnimationData_RawPath(string path) {
+        return new UnitAnimDescription(path);
     }
 }
 

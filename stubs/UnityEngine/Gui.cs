@@ -75,6 +75,8 @@ namespace UnityEngine
 
         public static bool Button(Rect position, string text, GUIStyle style) => Press(position, text);
         public static bool Button(Rect position, GUIContent content, GUIStyle style) => Press(position, content?.text);
+        /// <summary>A click on it (as on a button) turns the value over.</summary>
+        public static bool Toggle(Rect position, bool value, string text, GUIStyle style) => Press(position, text) ? !value : value;
 
         /// <summary>
         /// True for an injected click on this label, or on the MouseUp of a left click inside the rect. A press inside
@@ -236,6 +238,7 @@ namespace UnityEngine
         public GUIStyle button { get; set; } = new GUIStyle { alignment = TextAnchor.MiddleCenter };
         public GUIStyle box { get; set; } = new GUIStyle { alignment = TextAnchor.MiddleCenter };
         public GUIStyle textField { get; set; } = new GUIStyle();
+        public GUIStyle toggle { get; set; } = new GUIStyle();
     }
 
     public enum EventType { MouseDown, MouseUp, MouseDrag, KeyDown, ScrollWheel, Repaint, Used }

@@ -45,7 +45,15 @@ namespace UnityEngine
         public static string persistentDataPath { get; set; } = Path.Combine(Path.GetTempPath(), "engine-stand-in", "persistent");
         public static string version { get; set; } = "1.0";
         public static bool isEditor => false;
+        /// <summary>The player of the machine this runs on; the caller may say another.</summary>
+        public static RuntimePlatform platform { get; set; } = OperatingSystem.IsWindows() ? RuntimePlatform.WindowsPlayer
+            : OperatingSystem.IsMacOS() ? RuntimePlatform.OSXPlayer : RuntimePlatform.LinuxPlayer;
+
+        /// <summary>Ends the player, as the engine does: the process exits.</summary>
+        public static void Quit() => Environment.Exit(0);
     }
+
+    public enum RuntimePlatform { OSXPlayer, WindowsPlayer, LinuxPlayer }
 
     /// <summary>Settings kept in memory; when FilePath is set they are read from it and Save writes them there.</summary>
     public static class PlayerPrefs

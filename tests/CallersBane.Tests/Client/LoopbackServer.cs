@@ -30,8 +30,10 @@ namespace CallersBane.Tests.Client
 
         public int Port => ((IPEndPoint)listener.LocalEndpoint).Port;
 
+        /// <summary>One connection after another, each greeted.</summary>
         private void Serve(string greeting)
         {
+            for (;;)
             try
             {
                 client = listener.AcceptTcpClient();
@@ -50,7 +52,11 @@ namespace CallersBane.Tests.Client
                     }
                 }
             }
-            catch (Exception e) when (e is SocketException || e is System.IO.IOException || e is ObjectDisposedException) { }
+            catch (Exception e) when (e is SocketException || e is System.IO.IOException || e is ObjectDisposedException || e is InvalidOperationException)
+            {
+                // Stopped: no more connections.
+                if (!listener.Server.IsBound) return;
+            }
         }
 
         private static void Write(NetworkStream stream, string text)

@@ -176,7 +176,7 @@ namespace CallersBane.Client.Expansion.Updates
         {
             // When the update is needed but cannot be taken, the game must be restarted with a
             // newer build; otherwise it simply carries on.
-            Set(needed ? UpdateState.NeedsRestart : UpdateState.UpToDate, needed ? UpdateKind.Required : UpdateKind.None, pointer, why);
+            Set(needed ? UpdateState.Unavailable : UpdateState.UpToDate, needed ? UpdateKind.Required : UpdateKind.None, pointer, why);
         }
 
         /// <summary>Why an update cannot be installed here, or <c>null</c> when the update folder can be written.</summary>
