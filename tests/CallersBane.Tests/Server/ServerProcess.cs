@@ -128,6 +128,23 @@ namespace CallersBane.Tests.Server
         [DllImport("libc", SetLastError = true)]
         private static extern int kill(int pid, int signal);
 
+        [DllImport("libc")]
+        private static extern int sigaction(int signal, IntPtr action, byte[] old);
+
+        [DllImport("libc")]
+        private static extern IntPtr signal(int signal, IntPtr handler);
+
+        /// <summary>
+        /// A test run started in the background of a shell ignores Ctrl+C, and children inherit that:
+        /// the server must see the default, so that its own Ctrl+C handling is set up.
+        /// </summary>
+        static ServerProcess()
+        {
+            if (OperatingSystem.IsWindows()) return;
+            var old = new byte[256];
+            if (sigaction(2, IntPtr.Zero, old) == 0 && BitConverter.ToInt64(old, 0) == 1) signal(2, IntPtr.Zero);
+        }
+
         /// <summary>Ctrl+C (SIGINT) and the wait for the end; the exit code, or null if it had to be killed.</summary>
         public int? Stop()
         {
