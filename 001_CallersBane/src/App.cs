@@ -37,7 +37,7 @@ public static class App {
         }
         GameObject app = new GameObject("App");
         Communicator = app.AddComponent<Communicator>();
-        AudioScript = app.AddComponent<AudioScript>();
+        AudioScript = app.AddComponent<AddonAudioScript>();
         LobbyMenu = app.AddComponent<LobbyMenu>();
         Popups = app.AddComponent<Popups>();
         Tooltip = app.AddComponent<Tooltip>();
@@ -52,16 +52,25 @@ public static class App {
         Communicator.addListener(MyProfile);
         Communicator.addListener(CardTypeManager.getInstance());
         Communicator.addListener(IdolTypeManager.getInstance());
+        Communicator.addListener(MappedStringManager.getInstance());
         Communicator.addListener(new AchievementTypesListener());
         Communicator.addListener(BattleLauncher.instance);
     }
 
-    /// <summary>Hands the achievement types the server sends at sign in to their manager.</summary>
+    /// <summary>
+    /// Hands the achievement types the server sends at sign in to their manager, and tells the player of an
+    /// achievement unlocked, looked up there.
+    /// </summary>
     private sealed class AchievementTypesListener : ICommListener {
         public void handleMessage(Message msg) {
             AchievementTypesMessage types = msg as AchievementTypesMessage;
             if (types != null && types.achievementTypes != null) {
                 AchievementTypeManager.getInstance().feed(types.achievementTypes);
+            }
+            AchievementUnlockedMessage unlocked = msg as AchievementUnlockedMessage;
+            AchievementType type = unlocked == null ? null : AchievementTypeManager.getInstance().get(unlocked.typeId);
+            if (type != null) {
+                Popups.ShowOk(new OkCancelCallback(null, null), "achievement", "Achievement unlocked", type.description, "OK");
             }
         }
 

@@ -30,6 +30,8 @@ public class Unit : MonoBehaviour {
 
     public Card card;
     public int ap, ac, hp;
+    /// <summary>The unit's picture where the game ships one for its card, else null.</summary>
+    public Texture2D sprite;
     private BattleMode battle;
     private float attackStarted = -1f;
     private bool hit;

@@ -5,6 +5,7 @@ using CallersBane.Client.Expansion.BattlePace;
 using CallersBane.Client.Expansion.Campaign;
 using CallersBane.Client.Expansion.GenericCosts;
 using CallersBane.Client.Expansion.SacrificeReminder;
+using CallersBane.Client.Expansion.UnitSprites;
 using UnityEngine;
 
 /// <summary>
@@ -408,6 +409,8 @@ public class BattleMode : MonoBehaviour, ICommListener, IGame, iEffect, IBattleM
         unit.card = card;
         CardType type = card.getCardType();
         if (type != null) {
+            string sprite = ShippedUnitSprites.For(type.name);
+            unit.sprite = sprite == null ? null : ResourceManager.LoadTexture(sprite);
             unit.ap = type.ap;
             unit.ac = type.ac;
             unit.hp = type.hp;

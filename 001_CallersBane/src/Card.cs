@@ -14,6 +14,9 @@ public class CardType {
     public int id;
     public string name;
     public string description;
+    public string flavor;
+    /// <summary>The sub types, separated by commas.</summary>
+    public string subTypesStr;
     public Kind kind;
     public int rarity;
     public int hp, ap, ac;

@@ -27,6 +27,10 @@ public class Lobby : MonoBehaviour {
         float line = y + size + 20f;
         quickMatch.Draw(new Rect(Screen.width * 0.5f - size * 0.5f, line, size, 32f));
         line += 70f;
+        if (LobbyMenu.drawButton(new Rect(Screen.width * 0.5f - size * 0.5f, line, size, 32f), "Deck Builder")) {
+            App.LobbyMenu.loadSceneWithFade("_DeckBuilderView");
+        }
+        line += 40f;
         foreach (InviteManager.WaitingInvite invite in App.InviteManager.Waiting) {
             if (GUI.Button(new Rect(Screen.width * 0.5f - size, line, size * 2f, 28f), invite.label, GUI.skin.button)
                 && invite.type == Invite.InviteType.TOURNAMENT) {

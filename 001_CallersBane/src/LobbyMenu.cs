@@ -12,6 +12,7 @@ public static class SceneLoader {
         { "_Lobby", "Lobby" },
         { "_CallersRoad", "CallersBane.Client.Expansion.Campaign.RoadScreen" },
         { "_BattleMode", "BattleMode" },
+        { "_DeckBuilderView", "DeckBuilder" },
     };
 
     private static string current;

@@ -58,9 +58,16 @@ public class DeckCardsMessage : LobbyMessage {
 }
 
 /// <summary>
-/// Saves a deck; the deck builder fills it.
+/// Saves a deck under its name; cards are the ids of its scrolls. The deck builder fills it.
 /// </summary>
 public class DeckSaveMessage : LobbyMessage {
+    public string name;
+    public string[] cards;
+
+    public DeckSaveMessage(string name, string[] cards) {
+        this.name = name;
+        this.cards = cards;
+    }
 }
 
 /// <summary>

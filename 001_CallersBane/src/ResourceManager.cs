@@ -1,6 +1,8 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
+using CallersBane.Client.Expansion.ContentArt;
 using UnityEngine;
 
 /// <summary>
@@ -41,24 +43,35 @@ public class ResourceManager {
 }
 
 /// <summary>
-/// Card pictures by image id, from the game's streaming assets (CallersBane/img/ID.png), each read
-/// once; a picture that is not there is blank.
+/// Card pictures by image id: the game's own from its streaming assets (CallersBane/img/ID.png), else fetched once
+/// from the server (see CardPictures); a picture that is not there, or not yet, is blank.
 /// </summary>
 public class AssetLoader {
-    private readonly Dictionary<long, Texture2D> cardImages = new Dictionary<long, Texture2D>();
+    private static readonly Texture2D blank = new Texture2D(1, 1, TextureFormat.RGBA32, false) { name = "card" };
+    private CardPictures pictures;
+
+    /// <summary>The fetches run on the communicator, which lasts as long as the client.</summary>
+    private CardPictures Pictures {
+        get { return pictures ?? (pictures = new CardPictures(BuiltIn, new ServerPictureDownloader(App.Communicator))); }
+    }
 
     public Texture LoadCardImage(long? imageId) {
-        long id = imageId ?? -1;
-        Texture2D image;
-        if (cardImages.TryGetValue(id, out image)) {
-            return image;
+        return (imageId == null ? null : Pictures.Get(imageId.ToString())) ?? blank;
+    }
+
+    /// <summary>Asks for the pictures before they are drawn; one whose fetch failed is asked for again.</summary>
+    public void PrefetchCardImages(IEnumerable<long?> imageIds) {
+        Pictures.Prefetch(imageIds.Where(id => id != null).Select(id => id.ToString()));
+    }
+
+    private static Texture2D BuiltIn(string imageId) {
+        string file = Path.Combine(Application.streamingAssetsPath, "CallersBane", "img", imageId + ".png");
+        if (!File.Exists(file)) {
+            return null;
         }
-        image = new Texture2D(1, 1, TextureFormat.RGBA32, false) { name = "card " + id };
-        string file = Path.Combine(Application.streamingAssetsPath, "CallersBane", "img", id + ".png");
-        if (File.Exists(file)) {
-            image.LoadImage(File.ReadAllBytes(file));
-        }
-        return cardImages[id] = image;
+        Texture2D image = new Texture2D(1, 1, TextureFormat.RGBA32, false) { name = "card " + imageId };
+        image.LoadImage(File.ReadAllBytes(file));
+        return image;
     }
 }
 
@@ -67,8 +80,18 @@ public class AssetLoader {
 /// clip and how long it plays.
 /// </summary>
 public class AudioScript : MonoBehaviour {
+    public enum ESoundType {
+        SFX,
+        MUSIC,
+    }
+
     private readonly Dictionary<string, float> playing = new Dictionary<string, float>();
+    private readonly Dictionary<string, AudioClip> injected = new Dictionary<string, AudioClip>();
     private string music;
+
+    /// <summary>Nothing to set up: no sound device stands behind the engine stand-in.</summary>
+    protected void Start() {
+    }
 
     public void PlaySFX(string name) {
         PlaySFX(name, false);
@@ -76,12 +99,31 @@ public class AudioScript : MonoBehaviour {
 
     /// <summary>A looping sound plays until it is stopped.</summary>
     public void PlaySFX(string name, bool loop) {
-        playing[name] = loop ? float.MaxValue : Time.realtimeSinceStartup + Length(name);
+        PlaySound(name, ESoundType.SFX, loop, false, 1f);
     }
 
     /// <summary>Plays the sound after the given seconds.</summary>
     public void PlaySFX(string name, float delay) {
-        playing[name] = Time.realtimeSinceStartup + delay + Length(name);
+        playing[name] = PlaySound(name, ESoundType.SFX, false, false, 1f).end + delay;
+    }
+
+    /// <summary>
+    /// Starts the sound: its clip is the one injected under its name, else the game's own; "@name" is a clip of the
+    /// game's own music and voice folders.
+    /// </summary>
+    protected virtual Sound PlaySound(string soundPath, ESoundType type, bool loop, bool fadeIn, float volume) {
+        AudioClip clip;
+        if (!injected.TryGetValue(soundPath, out clip)) {
+            clip = Resources.Load<AudioClip>(soundPath.StartsWith("@") ? soundPath.Substring(1) : soundPath);
+        }
+        Sound sound = new Sound(soundPath, clip, loop ? float.MaxValue : Time.realtimeSinceStartup + (clip == null ? 0f : clip.length));
+        playing[soundPath] = sound.end;
+        return sound;
+    }
+
+    /// <summary>From now on the sound of that name plays this clip.</summary>
+    public void InjectSound(string soundPath, AudioClip clip) {
+        injected[soundPath] = clip;
     }
 
     public void StopSound(string name, bool fadeOut) {
@@ -91,12 +133,6 @@ public class AudioScript : MonoBehaviour {
     /// <summary>Moves over from the music that plays to this one, over the given seconds.</summary>
     public void CrossfadeMusic(string name, float seconds) {
         music = name;
-    }
-
-    /// <summary>Seconds; "@name" is a clip of the game's own music and voice folders.</summary>
-    private static float Length(string name) {
-        AudioClip clip = Resources.Load<AudioClip>(name.StartsWith("@") ? name.Substring(1) : name);
-        return clip == null ? 0f : clip.length;
     }
 
     private void Update() {
