@@ -282,9 +282,10 @@ CREATE TABLE `avatar_outfits` (
   `cost_multiplier` double DEFAULT NULL,
   PRIMARY KEY (`id`)
 );
+-- A store outfit holds only store parts (buying it unlocks each part, and common parts can't be unlocked); empty slots are skipped.
 INSERT INTO `avatar_outfits` (`id`,`name`,`type`,`image`,`description`,`head`,`body`,`leg`,`arm_back`,`arm_front`,`cost_multiplier`) VALUES
-(1,'Wayfarer','STORE','wayfarer.png','A traveller''s coat.',6,7,3,4,5,1.0),
-(2,'Seer','STORE','seer.png','A long grey robe.',13,14,10,11,12,1.0);
+(1,'Wayfarer','STORE','wayfarer.png','A traveller''s coat.',6,7,NULL,NULL,NULL,1.0),
+(2,'Seer','STORE','seer.png','A long grey robe.',13,14,NULL,NULL,NULL,1.0);
 
 -- AvatarTypeEntity, MutableAvatarTypeEntity
 CREATE TABLE `avatar_types` (

@@ -146,7 +146,7 @@ namespace platform.service.store
 			{
 				// A non-public item is a personal offer and may only be bought by the profile it
 				// was made for.
-				if (!System.Convert.ToInt64(item.ProfileId()).Equals(buyer.Id()))
+				if (item.ProfileId() != buyer.Id())
 				{
 					throw new util.IllegalActionException("You can only buy personal items directed to you.");
 				}
