@@ -51,6 +51,7 @@ public class GameInfoMessage : Message {
     public string white;
     public string black;
     public string gameType;
+    public long gameId;
     public TileColor color;
     public string phase;
     public int roundTimerSeconds;

@@ -21,6 +21,8 @@ public class BattleUI {
     private ResourceGroup left = new ResourceGroup(), right = new ResourceGroup();
     private TileColor leftColor = TileColor.white;
     private string leftName = "", rightName = "";
+    /// <summary>What the game is called: its type, or its round and game in a tournament.</summary>
+    private string gameName = "";
     private int turn;
     private int secondsLeft = -1;
     private float turnStarted;
@@ -52,6 +54,7 @@ public class BattleUI {
         leftColor = info.color;
         leftName = info.color == TileColor.black ? info.black : info.white;
         rightName = info.color == TileColor.black ? info.white : info.black;
+        gameName = CallersBane.Client.Expansion.Tournament.TournamentHooks.GameTypeName(info.getGameType(), info.gameId);
         bank.Start(info.turnSeconds, info.whiteBankSeconds, info.blackBankSeconds);
         foreach (List<IdolInfo> side in new[] { info.whiteIdols, info.blackIdols }) {
             foreach (IdolInfo idol in side ?? new List<IdolInfo>()) {
@@ -92,6 +95,7 @@ public class BattleUI {
             int left = secondsLeft < 0 ? 0 : Mathf.Max(0, secondsLeft - (int)(now - turnStarted));
             clock.renderTime(turn, left, null, Color.white, secondsLeft >= 0 && left < TimeBankClock.UrgentSeconds, true);
         }
+        GUI.Label(new Rect(Screen.width * 0.35f, 30f, Screen.width * 0.3f, 24f), gameName, skin.label);
         DrawSide(10f, leftName, this.left, idols[0], true);
         DrawSide(Screen.width - 210f, rightName, right, idols[1], false);
         if (status != null) {

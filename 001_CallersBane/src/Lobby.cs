@@ -31,6 +31,10 @@ public class Lobby : MonoBehaviour {
             App.LobbyMenu.loadSceneWithFade("_DeckBuilderView");
         }
         line += 40f;
+        if (LobbyMenu.drawButton(new Rect(Screen.width * 0.5f - size * 0.5f, line, size, 32f), "Profile")) {
+            App.LobbyMenu.loadSceneWithFade("_Profile");
+        }
+        line += 40f;
         foreach (InviteManager.WaitingInvite invite in App.InviteManager.Waiting) {
             if (GUI.Button(new Rect(Screen.width * 0.5f - size, line, size * 2f, 28f), invite.label, GUI.skin.button)
                 && invite.type == Invite.InviteType.TOURNAMENT) {

@@ -13,6 +13,7 @@ public static class SceneLoader {
         { "_CallersRoad", "CallersBane.Client.Expansion.Campaign.RoadScreen" },
         { "_BattleMode", "BattleMode" },
         { "_DeckBuilderView", "DeckBuilder" },
+        { "_Profile", "ProfilePage" },
     };
 
     private static string current;

@@ -94,11 +94,11 @@ public class Avatar {
 
     private readonly AvatarInfo info;
     private readonly Gui.IGui gui = new Gui.UnityGui();
-    private string[] necklace;
+    private CallersBane.Client.Expansion.Tournament.NecklaceLayer necklace;
 
     private Avatar(AvatarInfo info) {
         this.info = info;
-        this.necklace = info.necklace;
+        SetNecklace(info.necklace);
     }
 
     /// <summary>The figure as a profile page shows it.</summary>
@@ -108,7 +108,7 @@ public class Avatar {
 
     /// <summary>The teeth worn; null wears none.</summary>
     public void SetNecklace(string[] teeth) {
-        necklace = teeth;
+        necklace = new CallersBane.Client.Expansion.Tournament.NecklaceLayer(teeth);
     }
 
     /// <summary>Moves the figure's idle motion on; nothing moves behind the engine stand-in.</summary>
@@ -128,11 +128,7 @@ public class Avatar {
             string file = "Avatar/" + info.get(part);
             pose.DrawPart(gui, part, file, rect, rect, ResourceManager.LoadTexture(file), coords, headingLeft);
         }
-        if (necklace != null) {
-            foreach (string tooth in necklace) {
-                gui.DrawTexture(rect, ResourceManager.LoadTexture("Tournament/Necklace/" + tooth));
-            }
-        }
+        necklace.Draw(gui, rect, CallersBane.Client.Expansion.Tournament.NecklaceLayout.SetOf("Avatar/" + info.get(AvatarPartName.BODY)), 0f, headingLeft);
     }
 }
 
