@@ -118,6 +118,120 @@ namespace CallersBane.Client.Expansion.Campaign
         }
 
         /// <summary>
+        /// The bar along the bottom of the road's screen: the boon and relics in their slots, the gold, the
+        /// book (which opens the deck), and the idols with their health; what the moments just landed
+        /// glows and floats up over its piece, and the drawer opens above the bar when asked for.
+        /// </summary>
+        public void Draw(HudLayout layout, CampaignModel model, CampaignHub hub)
+        {
+            this.hub = hub;
+            CampaignRoad road = model?.Road;
+            if (road == null)
+            {
+                return;
+            }
+
+            if (number == null)
+            {
+                number = new GUIStyle(styles.Heading) { alignment = TextAnchor.MiddleLeft, wordWrap = false };
+                floating = new GUIStyle(styles.Heading) { alignment = TextAnchor.MiddleCenter, wordWrap = false };
+            }
+
+            number.font = floating.font = styles.Heading.font;
+            number.fontSize = floating.fontSize = styles.Heading.fontSize;
+            float now = Time.realtimeSinceStartup;
+            HudPulse pulse = hub?.Moments?.Hud;
+            Rect bar = layout.Bar;
+            PanelStyles.Fill(bar, new Color(0.06f, 0.045f, 0.03f, 0.94f));
+            PanelStyles.Fill(new Rect(bar.x, bar.y, bar.width, 2f), new Color(PanelStyles.Gold.r, PanelStyles.Gold.g, PanelStyles.Gold.b, 0.6f));
+            float pad = bar.height * 0.14f;
+            float size = bar.height - pad * 2f;
+            float x = bar.x + pad * 2f;
+
+            // The boon and relics take up to a third of the bar from the left, under where the drawer opens.
+            List<CampaignRelic> relics = Relics(road);
+            RelicRow row = new RelicRow(new Rect(x, bar.y + pad, bar.width * 0.33f, size), relics.Count);
+            DrawRelics(row, relics, road.boon, pulse, now);
+            x += row.Count == 0 ? 0f : Mathf.Min(row.Count, row.Shown + 1) * (row.Size + row.Gap);
+            Divider(bar, ref x, pad);
+
+            int gold = pulse == null ? road.gold : pulse.ShownGold(road.gold, now);
+            PanelStyles.Icon(new Rect(x, bar.y + pad, size, size), StopChrome.Coin);
+            GoldRect = new Rect(x, bar.y + pad, size + number.CalcSize(new GUIContent("0000")).x, size);
+            GUI.Label(new Rect(x + size * 1.15f, bar.y, GoldRect.width - size, bar.height), gold.ToString(System.Globalization.CultureInfo.InvariantCulture), number);
+            x = GoldRect.xMax;
+            Divider(bar, ref x, pad);
+
+            int scrolls = road.deck == null ? 0 : road.deck.Length;
+            scrolls = pulse == null ? scrolls : pulse.ShownDeck(scrolls);
+            DeckRect = new Rect(x, bar.y + pad, size * HudLayout.BookIconAspect + number.CalcSize(new GUIContent("000")).x, size);
+            PanelStyles.Icon(new Rect(x, bar.y + pad, size * HudLayout.BookIconAspect, size), StopChrome.ScrollIcon);
+            GUI.Label(new Rect(x + size * HudLayout.BookIconAspect + pad, bar.y, DeckRect.width, bar.height), scrolls.ToString(System.Globalization.CultureInfo.InvariantCulture), number);
+            if (DeckRect.Contains(Event.current.mousePosition))
+            {
+                App.Tooltip.setText("Your deck: " + scrolls + " scrolls. Click to look through it.");
+            }
+
+            if (GUI.Button(DeckRect, GUIContent.none, GUIStyle.none))
+            {
+                viewDeck?.Invoke();
+            }
+
+            x = DeckRect.xMax + pad;
+            Divider(bar, ref x, pad);
+
+            // The idols, each with its health; while a fight is at stake the numbers warn.
+            int[] idols = road.idols ?? new int[0];
+            for (int i = 0; i < idolRects.Length; i++)
+            {
+                idolRects[i] = i < idols.Length ? new Rect(x + i * (size * 0.8f + pad), bar.y + pad, size * 0.6f, size) : default(Rect);
+                if (i >= idols.Length)
+                {
+                    continue;
+                }
+
+                GUI.DrawTextureWithTexCoords(idolRects[i], ResourceManager.LoadTexture(IdolPicture.For(IdolOf(i), idols[i])), IdolPicture.Crop);
+                Color ink = number.normal.textColor;
+                number.normal.textColor = AtStake ? PanelStyles.Warning : ink;
+                GUI.Label(new Rect(idolRects[i].x + size * 0.15f, bar.y, size * 0.6f, bar.height), idols[i].ToString(System.Globalization.CultureInfo.InvariantCulture), number);
+                number.normal.textColor = ink;
+            }
+
+            if (idols.Length > 0 && new Rect(x, bar.y, idols.Length * (size * 0.8f + pad), bar.height).Contains(Event.current.mousePosition))
+            {
+                App.Tooltip.setText(AtStake ? "Your idols carry their damage into this battle." : "Your idols' health carries from battle to battle.");
+            }
+
+            // What just landed floats up over its piece.
+            if (pulse != null)
+            {
+                float glow = pulse.Glow(HudPulse.GoldTarget, now);
+                int amount = pulse.Amount(HudPulse.GoldTarget);
+                if (glow > 0f && amount != 0)
+                {
+                    Float(GoldRect, (amount > 0 ? "+" : "") + amount, amount > 0 ? PanelStyles.Gold : PanelStyles.Warning, glow);
+                }
+
+                glow = pulse.Glow(HudPulse.DeckTarget, now);
+                if (glow > 0f && pulse.Amount(HudPulse.DeckTarget) > 0)
+                {
+                    Float(DeckRect, "+" + pulse.Amount(HudPulse.DeckTarget), PanelStyles.Bright, glow);
+                }
+
+                for (int i = 0; i < idols.Length && i < idolRects.Length; i++)
+                {
+                    glow = pulse.Glow(HudPulse.IdolTarget(i), now);
+                    if (glow > 0f)
+                    {
+                        Float(idolRects[i], "+" + pulse.Amount(HudPulse.IdolTarget(i)), Mended, glow);
+                    }
+                }
+            }
+
+            DrawerArea = DrawerOpen && relics.Count > 0 ? DrawDrawer(layout, relics, road.boon) : default(Rect);
+        }
+
+        /// <summary>
         /// The boon and every relic in one framed panel above the bar, growing with the list up to most of
         /// the map's height and scrolling past that; long names and texts wrap under the icon's indent.
         /// </summary>
