@@ -35,7 +35,14 @@ namespace CallersBane.Tests.Client.Campaign
         private static CampaignRoad Road => Hub.Model.Road;
         private static string State => Road?.state;
 
-        private static bool Run(Func<bool> done, int frames = 1200)
+        /// <summary>The music the client plays (there is no sound device to ask).</summary>
+        private static string Music => (string)typeof(client::AudioScript).GetField("music", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(App.AudioScript);
+
+        /// <summary>What the screen shows, for a failure.</summary>
+        private static string Why() => "the road is " + State + " at " + Road?.at + ", popup " + App.Popups.Text + ", line " + Hub.Voices.Current?.Text
+            + ", moment " + Hub.Moments.Current?.Kind + "\n" + string.Join("\n", EngineLoop.Errors);
+
+        private static bool Run(Func<bool> done, int frames = 2000)
         {
             for (int i = 0; i < frames && !done(); i++)
             {
@@ -58,12 +65,17 @@ namespace CallersBane.Tests.Client.Campaign
             }
         }
 
+        private static MapCamera Camera()
+        {
+            RoadScreen screen = UnityEngine.Object.FindObjectsByType<RoadScreen>(FindObjectsSortMode.None).Single();
+            return (MapCamera)typeof(RoadScreen).GetField("camera", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(screen);
+        }
+
         /// <summary>Clicks where the node is drawn on the map, standing further off until it is in view.</summary>
         private static void ClickNode(string id)
         {
             Settle();
-            RoadScreen screen = UnityEngine.Object.FindObjectsByType<RoadScreen>(FindObjectsSortMode.None).Single();
-            var camera = (MapCamera)typeof(RoadScreen).GetField("camera", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(screen);
+            MapCamera camera = Camera();
             HexCell cell = RoadScreen.LoadMap().NodeCells[id];
             Rect map = new HudLayout(Screen.width, Screen.height, 0f).Map;
             for (int i = 0; i < 8; i++)
@@ -84,7 +96,7 @@ namespace CallersBane.Tests.Client.Campaign
         private static void Press(string label, Func<bool> then)
         {
             EngineLoop.Click(label);
-            Assert.True(Run(then), label + ": the road is " + State + (App.Popups.Text == null ? "" : ", popup " + App.Popups.Text));
+            Assert.True(Run(then, 3000), label + ": " + Why());
         }
 
         private static void Hire()
@@ -93,7 +105,7 @@ namespace CallersBane.Tests.Client.Campaign
             Assert.True(Run(() => Hub.Model.State != null && Road == null));
             Settle();
             EngineLoop.ClickAt(window.x + window.width * 0.25f, window.center.y + window.height * 0.1f);
-            Assert.True(Run(() => State == "GIFT"), State + " popup " + App.Popups.Text + " line " + Hub.Voices.Current?.Text + " moment " + Hub.Moments.Current?.Kind + " playing " + Hub.Moments.Waiting + string.Join("\n", EngineLoop.Errors));
+            Assert.True(Run(() => State == "GIFT"), Why());
             Settle();
             Press("Take it", () => State == "MAP" && Road.relics.Length == 1);
         }
@@ -112,7 +124,7 @@ namespace CallersBane.Tests.Client.Campaign
         private static void FaceTheGuardian()
         {
             ClickNode("shrine");
-            Assert.True(Run(() => State == "STORY"), State + " at " + Road.at + " " + Hub.Voices.Current?.Text + " " + Hub.Moments.Current?.Kind + string.Join("\n", EngineLoop.Errors));
+            Assert.True(Run(() => State == "STORY"), Why());
             Settle();
             Press("Face the guardian", () => State == "FIGHT");
             Settle();
@@ -146,6 +158,23 @@ namespace CallersBane.Tests.Client.Campaign
                 Assert.True(Run(() => SceneLoader.getScene() == CampaignHooks.Scene));
                 Hire();
                 Assert.False(Assert.Single(Road.goals).done);
+                Assert.Equal("@Campaign/Music/Map_Growth", Music);
+
+                // The map zooms by key and wheel, and pans by the arrows.
+                MapCamera camera = Camera();
+                Assert.True(Run(() => !camera.Seeking));
+                float scale = camera.Scale;
+                EngineLoop.PressKey(KeyCode.Minus);
+                EngineLoop.Frame();
+                Assert.Equal(scale * 0.8f, camera.Scale, 3);
+                EngineLoop.Send(new Event { type = EventType.ScrollWheel, mousePosition = new HudLayout(Screen.width, Screen.height, 0f).Map.center, delta = new Vector2(0f, -3f) });
+                EngineLoop.Frame();
+                Assert.Equal(scale, camera.Scale, 3);
+                Vector2 centre = camera.Centre;
+                EngineLoop.HoldKey(KeyCode.RightArrow, true);
+                EngineLoop.Run(3);
+                EngineLoop.HoldKey(KeyCode.RightArrow, false);
+                Assert.True(camera.Centre.x > centre.x);
 
                 // A place out of reach fails in a popup.
                 Hub.Move("keep");
@@ -173,6 +202,8 @@ namespace CallersBane.Tests.Client.Campaign
                 // The seat's final battle ends the road, and the end screen starts another.
                 ClickNode("keep");
                 Assert.True(Run(() => State == "FIGHT" && Road.battle.kind == "FINAL"));
+                // The music crosses over to the land the party stands in.
+                Assert.True(Run(() => Music == "@Campaign/Music/Map_Decay"));
                 Settle();
                 Press("Win (admin)", () => State == "WON");
                 Settle();
@@ -183,7 +214,23 @@ namespace CallersBane.Tests.Client.Campaign
                 Assert.Equal("Fulfil 1 contract.", App.Popups.Text);
                 Press("OK", () => App.Popups.Text == null);
 
-                // A second road is broken off after the Ok, and the end screen leaves for the lobby.
+                // A second road's battle is fought on the battle screen and given up; what it bound may be kept.
+                Hire();
+                Shop();
+                FaceTheGuardian();
+                Press("Fight", () => SceneLoader.getScene() == "_BattleMode");
+                Assert.True(Run(() => Music == "@Campaign/Music/Battle_Growth"));
+                EngineLoop.Click("Surrender");
+                Press("Leave", () => SceneLoader.getScene() == CampaignHooks.Scene && State == "LOST");
+                Settle();
+                int kept = Road.end.keepable[0];
+                Press("Pick for next campaign", () => SceneLoader.getScene() == "_DeckBuilderView");
+                client::CardType type = client::CardTypeManager.getInstance().get(kept);
+                Press(type.name + "  (" + new client::Card(1, type).getCostTotal() + ")", () => EngineLoop.PendingClicks == 0);
+                Press("Keep 1", () => SceneLoader.getScene() == CampaignHooks.Scene && Hub.Model.State.road == null);
+                Assert.Equal(new[] { kept }, Hub.Model.State.patrons[0].kept);
+
+                // A third road is broken off after the Ok, and the end screen leaves for the lobby.
                 Hire();
                 EngineLoop.Click("Break the contract");
                 Assert.True(Run(() => App.Popups.Text != null));
