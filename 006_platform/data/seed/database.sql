@@ -983,7 +983,7 @@ CREATE TABLE `reports` (
   `reporter_id` int(11) DEFAULT NULL,
   `reported_id` int(11) DEFAULT NULL,
   `reason` text,
-  `ts` datetime DEFAULT NULL,
+  `ts` timestamp NOT NULL DEFAULT CURRENT_TIMESTAMP,
   PRIMARY KEY (`id`)
 );
 

@@ -1,3 +1,6 @@
+using System;
+using System.Security.Cryptography;
+using System.Text;
 using platform.model.entity;
 
 namespace platform.cli.admin
@@ -19,6 +22,15 @@ namespace platform.cli.admin
         protected static Profile FindProfile(string name)
         {
             return Profile.FindByNameIgnoreCase(name);
+        }
+
+        /// <summary>
+        /// A password typed in chat as the client sends it at sign-in: the lower-case hex SHA-256
+        /// of its UTF-8 bytes.
+        /// </summary>
+        protected static string ClientPasswordHash(string password)
+        {
+            return Convert.ToHexStringLower(SHA256.HashData(Encoding.UTF8.GetBytes(password)));
         }
     }
 }

@@ -6,7 +6,7 @@ using platform.model.entity.account;
 namespace platform.cli.admin
 {
     /// <summary>
-    /// Sets a new password for a user's account; the password is taken as typed.
+    /// Sets a new password for a user's account; the password is the one to type at sign-in.
     /// </summary>
     public class ResetPasswordCommand : AdminCliCommand
     {
@@ -21,7 +21,7 @@ namespace platform.cli.admin
             {
                 return new CliResponse(false, "No such username.");
             }
-            if (!AccountEntity.SetPassword(profile, argsUnchanged[1]))
+            if (!AccountEntity.SetPassword(profile, ClientPasswordHash(argsUnchanged[1])))
             {
                 return new CliResponse(false, profile.name + " has no account.");
             }

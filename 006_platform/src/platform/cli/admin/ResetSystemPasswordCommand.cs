@@ -7,7 +7,7 @@ namespace platform.cli.admin
 {
     /// <summary>
     /// Sets the password of the system account, creating the account on first use; the password
-    /// is taken as typed.
+    /// is the one to type at sign-in.
     /// </summary>
     public class ResetSystemPasswordCommand : AdminCliCommand
     {
@@ -17,7 +17,7 @@ namespace platform.cli.admin
             {
                 return new CliResponse(false, Usage());
             }
-            AccountEntity.SetSystemPassword(argsUnchanged[0]);
+            AccountEntity.SetSystemPassword(ClientPasswordHash(argsUnchanged[0]));
             return new CliResponse(true, "Set a new password for the system account.");
         }
 

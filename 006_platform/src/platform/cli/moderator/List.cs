@@ -16,12 +16,11 @@ namespace platform.cli.moderator
                 return new CliResponse(false, GetAction() + " takes one argument.");
             }
             var item = JavaLists.Get(args, 0);
-            // Only the words "ban" and "mute" are accepted, although Usage shows "bans|mutes".
-            if (JString.EqualsIgnoreCase(item, "ban"))
+            if (JString.EqualsIgnoreCase(item, "ban") || JString.EqualsIgnoreCase(item, "bans"))
             {
                 return new CliResponse(true, ModeratorService.AllBanned());
             }
-            else if (JString.EqualsIgnoreCase(item, "mute"))
+            else if (JString.EqualsIgnoreCase(item, "mute") || JString.EqualsIgnoreCase(item, "mutes"))
             {
                 return new CliResponse(true, ModeratorService.AllMuted());
             }
