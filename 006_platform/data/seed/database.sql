@@ -1016,7 +1016,7 @@ CREATE TABLE `server_games` (
   `profile2` int(11) DEFAULT NULL,
   `deck1` varchar(255) DEFAULT NULL,
   `deck2` varchar(255) DEFAULT NULL,
-  `ts` datetime DEFAULT NULL,
+  `ts` timestamp NOT NULL DEFAULT CURRENT_TIMESTAMP,
   `setup_pipe_id` int(11) DEFAULT NULL,
   `additional_code` text,
   PRIMARY KEY (`id`)

@@ -50,7 +50,7 @@ CREATE TABLE `items` (
   `label` varchar(32) NOT NULL,
   PRIMARY KEY (`id`)
 ) ENGINE=InnoDB DEFAULT CHARSET=utf8;
-INSERT INTO `items` (`id`,`owner_id`,`label`) VALUES (1,1,'axe'),(2,2,'bow'),(3,1,'cap');
+INSERT INTO `items` (`owner_id`,`label`) VALUES (1,'axe'),(2,'bow'),(1,'cap');
 ";
 
         readonly string dir = Path.Combine(Path.GetTempPath(), "cb-store-" + Guid.NewGuid().ToString("N"));

@@ -114,6 +114,9 @@ namespace CallersBane.Server.Store
 
         internal void LoadRow(object[] row, Database db)
         {
+            // an insert that leaves out the AUTO_INCREMENT id gets the next one, as in the dumped database
+            if (autoIncrementColumn >= 0 && (row[autoIncrementColumn] == SqlDumpReader.Missing || row[autoIncrementColumn] == null))
+                row[autoIncrementColumn] = nextAutoIncrement;
             // columns absent from the dump fall back to their literal or type default
             for (int c = 0; c < row.Length; c++)
                 if (row[c] == SqlDumpReader.Missing) row[c] = DefaultValue(Schema.Columns[c]);
