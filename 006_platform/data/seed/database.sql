@@ -672,6 +672,22 @@ INSERT INTO `decks` (`id`,`name`,`owner_id`,`metadata`,`resources`,`valid`,`upda
 (12,'Adventure',8,NULL,'DECAY',0,'2024-01-01 00:00:00',NULL),
 (13,'master',6,NULL,'ORDER',0,'2024-01-01 00:00:00',NULL);
 
+-- FriendBlock (service/friend/FriendStore): one user ignoring another, by user uuid
+CREATE TABLE `friend_blocks` (
+  `blocking_user_id` varchar(255) NOT NULL,
+  `target_user_id` varchar(255) NOT NULL,
+  PRIMARY KEY (`blocking_user_id`,`target_user_id`)
+);
+
+-- FriendRequest (service/friend/FriendStore): an accepted request is a friendship
+CREATE TABLE `friend_requests` (
+  `id` varchar(255) NOT NULL,
+  `requesting_user_id` varchar(255) DEFAULT NULL,
+  `target_user_id` varchar(255) DEFAULT NULL,
+  `status` enum('PENDING','ACCEPTED','DECLINED','CANCELED') DEFAULT NULL,
+  PRIMARY KEY (`id`)
+);
+
 -- GamePlayerStat
 CREATE TABLE `game_player_stats` (
   `game_id` bigint(20) NOT NULL,

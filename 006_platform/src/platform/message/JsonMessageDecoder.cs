@@ -115,6 +115,7 @@ namespace platform.message
       RegisterMessagesInPkg("platform.message.server");
       RegisterMessagesInPkg("platform.message.cluster");
       RegisterMessagesInPkg("platform.message.profile");
+      RegisterMessagesInPkg("platform.message.achievement");
       RegisterMessagesInPkg("platform.message.adventure.action");
       RegisterMessagesInPkg("platform.message.adventure");
     }

@@ -15,6 +15,7 @@ namespace platform.message.friend
         public override Message Handle()
         {
             if (requestId == null) return Fail("The argument 'requestId' is missing.");
+            if (!FriendService.GetPendingRequests(sender).Exists(r => r.request.Id() == requestId)) return Fail("No such friend request.");
             FriendRequest request = FriendService.AcceptFriend(requestId);
             if (request == null) return Fail("No such friend request.");
             FriendService.SendFriendRequestUpdate(request);

@@ -19,8 +19,8 @@ namespace platform.service.friend
 		/// Both repositories are fixed at type load, so every call goes to these instances and
 		/// nothing can swap them in.
 		/// </summary>
-		private static readonly FriendRepository repo = new DummyFriendsRepository();
-		private static readonly FriendRequestRepository requestRepo = new DummyFriendRequestRepository();
+		private static readonly FriendRepository repo = new FriendStore();
+		private static readonly FriendRequestRepository requestRepo = new FriendStore();
 
 		public static List<Person> GetFriends(Profile profile)
 		{

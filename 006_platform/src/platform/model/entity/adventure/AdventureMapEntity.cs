@@ -83,8 +83,8 @@ namespace platform.model.entity.adventure
             int index = pos.x + pos.y * this.width;
             int[] tiles = Tiles();
 
-            // Out-of-range indexes throw rather than return a default tile.
-            if (index < 0 || index >= tiles.Length)
+            // Off-map positions throw rather than return a default tile.
+            if (!IsOnMap(pos))
             {
                 throw new ArgumentException("Invalid map coordinates (out of bounds)!");
             }
@@ -93,14 +93,12 @@ namespace platform.model.entity.adventure
         }
 
         /// <summary>
-        /// Tests only the flattened index, using the same formula as GetTileId. Accepted positions
-        /// therefore never throw there.
+        /// Both coordinates within the map; a flattened index alone would let x wrap onto the next
+        /// row.
         /// </summary>
         public bool IsOnMap(Pos pos)
         {
-            int index = pos.x + pos.y * this.width;
-
-            return (index >= 0 && index < width * height);
+            return pos.x >= 0 && pos.x < width && pos.y >= 0 && pos.y < height;
         }
 	}
 }
