@@ -367,7 +367,7 @@ CREATE TABLE `campaign_roads` (
 CREATE TABLE `card_history` (
   `card_id` bigint(20) NOT NULL,
   `profile_id` int(11) NOT NULL,
-  `date` datetime DEFAULT NULL,
+  `date` timestamp NOT NULL DEFAULT CURRENT_TIMESTAMP,
   PRIMARY KEY (`card_id`,`profile_id`)
 );
 
@@ -383,7 +383,7 @@ CREATE TABLE `card_stats` (
   `unit_kills` bigint(20) DEFAULT NULL,
   `idol_kills` bigint(20) DEFAULT NULL,
   `destroyed` bigint(20) DEFAULT NULL,
-  `created` datetime DEFAULT NULL,
+  `created` timestamp NOT NULL DEFAULT CURRENT_TIMESTAMP,
   PRIMARY KEY (`card_id`)
 );
 
@@ -553,6 +553,15 @@ CREATE TABLE `custom_decks` (
   `date` datetime DEFAULT NULL,
   PRIMARY KEY (`id`)
 );
+-- A lab deck for PlaySinglePlayerLabMatch: the template's growth starter scrolls.
+INSERT INTO `custom_decks` (`id`,`profile_id`,`name`,`resources`,`date`) VALUES
+(1,1,'Lab Growth','GROWTH','2024-01-01 00:00:00');
+INSERT INTO `custom_deck_cards` (`custom_deck_id`,`card_id`) VALUES
+(1,1001),(1,1002),(1,1003),(1,1004),(1,1005),(1,1006),(1,1007),(1,1008),(1,1009),(1,1010),
+(1,1011),(1,1012),(1,1013),(1,1014),(1,1015),(1,1016),(1,1017),(1,1018),(1,1019),(1,1020),
+(1,1021),(1,1022),(1,1023),(1,1024),(1,1025),(1,1026),(1,1027),(1,1028),(1,1029),(1,1030),
+(1,1031),(1,1032),(1,1033),(1,1034),(1,1035),(1,1036),(1,1037),(1,1038),(1,1039),(1,1040),
+(1,1041),(1,1042),(1,1043),(1,1044),(1,1045),(1,1046),(1,1047),(1,1048),(1,1049),(1,1050);
 
 -- CustomGameEntity
 CREATE TABLE `custom_game` (
@@ -580,6 +589,10 @@ CREATE TABLE `custom_game` (
   `is_campaign` tinyint(1) DEFAULT NULL,
   PRIMARY KEY (`id`)
 );
+-- A single-player custom game for PlaySinglePlayerCustomQuickmatch, and a two-player one with a short turn timer.
+INSERT INTO `custom_game` (`id`,`name`,`profile_id`,`code`,`total_rates`,`total_rating`,`single_player`,`profile_name`,`compile_success`,`choose_deck_p1`,`choose_deck_p2`,`choose_difficulty`,`is_public`,`is_puzzle`,`is_campaign`) VALUES
+(1,'Sparring',1,'ai(easy)',1,3,1,'DeckTemplate',1,1,0,1,1,0,0),
+(2,'Blitz',1,'timer(3)',1,3,0,'DeckTemplate',1,1,1,0,1,0,0);
 
 -- CustomGamesWonEntity
 CREATE TABLE `custom_games_won` (
@@ -833,6 +846,8 @@ CREATE TABLE `lab_entries` (
   `claimed` tinyint(1) DEFAULT NULL,
   PRIMARY KEY (`id`)
 );
+INSERT INTO `lab_entries` (`id`,`profile_id`,`custom_deck_id`,`wins`,`losses`,`state`,`claimed`) VALUES
+(1,1,1,0,0,'ACTIVE',0);
 
 -- LimitedEntity
 CREATE TABLE `limited` (
@@ -1015,7 +1030,7 @@ CREATE TABLE `server_games` (
   `profile2` int(11) DEFAULT NULL,
   `deck1` varchar(255) DEFAULT NULL,
   `deck2` varchar(255) DEFAULT NULL,
-  `ts` datetime DEFAULT NULL,
+  `ts` timestamp NOT NULL DEFAULT CURRENT_TIMESTAMP,
   `setup_pipe_id` int(11) DEFAULT NULL,
   `additional_code` text,
   PRIMARY KEY (`id`)

@@ -90,9 +90,10 @@ namespace platform.service.gold
 			input.TotalGameTimeMs = totalGameTimeMS;
 			input.IdolsDestroyed = idolsDestroyed;
 			input.MayReceiveMultiplayerChallengeReward = true;
-			// Robot players and lab games get a reward computed with no reward vars.
+			// Robot players and lab games get no reward (Scoring needs the reward vars for a lab
+			// game's player, so it is not asked).
 			if (input.IsRobot || type == Game.GameType.SP_LABMATCH)
-				return GoldReward.Of(Scoring.CalcReward(input, null));
+				return new GoldReward();
 
 			if (type == Game.GameType.MP_UNRANKED)
 			{
