@@ -890,7 +890,7 @@ CREATE TABLE `limited_deck` (
   `name` varchar(255) DEFAULT NULL,
   `metadata` text,
   `resources` varchar(255) DEFAULT NULL,
-  `updated` datetime DEFAULT NULL,
+  `updated` timestamp NOT NULL DEFAULT CURRENT_TIMESTAMP ON UPDATE CURRENT_TIMESTAMP,
   PRIMARY KEY (`limited_id`)
 );
 

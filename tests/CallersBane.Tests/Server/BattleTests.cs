@@ -17,7 +17,7 @@ namespace CallersBane.Tests.Server
         private static string Msg(JsonObject m) => m?["msg"]?.ToString();
 
         /// <summary>The first effect of that name in a NewEffects message, or null.</summary>
-        private static JsonObject Effect(JsonObject m, string name) =>
+        internal static JsonObject Effect(JsonObject m, string name) =>
             Msg(m) == "NewEffects" ? m["effects"].AsArray().Select(e => e[name] as JsonObject).FirstOrDefault(e => e != null) : null;
 
         /// <summary>Asks for a battle as the lobby does, follows the redirect (this server) and joins it: its GameInfo.</summary>
@@ -41,7 +41,7 @@ namespace CallersBane.Tests.Server
         /// One turn as a plain player: ends the pre-main phase, sacrifices the first card for growth
         /// and plays each other card that CardInfo says is affordable on its first tile, then ends the turn.
         /// </summary>
-        private static void PlayTurn(GameClient player)
+        internal static void PlayTurn(GameClient player)
         {
             player.Send("EndPhase");
             player.Send("HandView");
