@@ -266,6 +266,9 @@ CREATE TABLE `animation_bundles` (
   `hash` varchar(255) DEFAULT NULL,
   PRIMARY KEY (`id`)
 );
+-- Card 1's art, as ImportGraphics stores it (served over HTTP at /img/1 and /anim/1).
+INSERT INTO `animation_bundles` (`id`,`data`,`hash`) VALUES
+(1,0x504B0304140000000800CBB48D5DD9A684C016000000140000001000000073707269746573706F732E6279746573E360126092E2E360146090605060D2603260B2600200504B0304140000000800CBB48D5D84886A2532000000400000000B000000616E696D732E6279746573E3B2E362C94CC94915656070709432E46010D215609060D0F80F038CA10C0C0DF6B10C0C0C0CA9202217C42D05B16A410400504B0304140000000800CBB48D5D000EB8F545000000470000000B000000737072697465732E706E67EB0CF073E7E592E2626060E0F5F470096260606002610E10F9F7CAAC620606063E4F17C7908A39C9168C6C3C025C0C8EEB38139997CF3DCCC0C0C0E0E9EAE7B2CE29A10900504B01021403140000000800CBB48D5DD9A684C01600000014000000100000000000000000000000A4810000000073707269746573706F732E6279746573504B01021403140000000800CBB48D5D84886A2532000000400000000B0000000000000000000000A48144000000616E696D732E6279746573504B01021403140000000800CBB48D5D000EB8F545000000470000000B0000000000000000000000A4819F000000737072697465732E706E67504B05060000000003000300B00000000D0100000000,'f9b26a8c5a1e314b0dceaa903a69d31e');
 
 -- AvatarOutfitEntity
 CREATE TABLE `avatar_outfits` (
@@ -417,7 +420,7 @@ CREATE TABLE `card_types` (
 -- Rarities are spread over 0-2 and every card is public, so that a legal deck (50 scrolls, at most 3 of a type) can be built
 -- and the store, packs and limited mode find scrolls of each rarity.
 INSERT INTO `card_types` (`id`,`name`,`flavor`,`type`,`kind`,`rarity`,`hp`,`ap`,`ac`,`cost_decay`,`cost_order`,`cost_growth`,`cost_energy`,`set`,`limited_weight`,`rules`,`tags`,`card_image_id`,`animation_preview_image_id`,`animation_preview_info`,`animation_bundle_id`,`public`) VALUES
-(1,'Kinfolk Brave',NULL,'Human,Kinfolk','CREATURE',0,3,2,2,0,0,2,0,1,1.0,'AttackForward,Move','',NULL,NULL,NULL,NULL,1),
+(1,'Kinfolk Brave',NULL,'Human,Kinfolk','CREATURE',0,3,2,2,0,0,2,0,1,1.0,'AttackForward,Move','',1,NULL,NULL,1,1),
 (2,'Beast Rat',NULL,'Beast,Rat','CREATURE',0,2,1,1,0,0,1,0,1,1.0,'AttackForward,Move','',NULL,NULL,NULL,NULL,1),
 (3,'Ragged Wolf',NULL,'Beast,Wolf','CREATURE',0,2,2,2,0,0,2,0,1,1.0,'AttackForward,Move','',NULL,NULL,NULL,NULL,1),
 (4,'Brother of the Wolf',NULL,'Human,Kinfolk','CREATURE',1,3,1,3,0,0,3,0,1,1.0,'AttackForward,Move,SummonWolf','',NULL,NULL,NULL,NULL,1),
@@ -443,6 +446,23 @@ INSERT INTO `card_types` (`id`,`name`,`flavor`,`type`,`kind`,`rarity`,`hp`,`ap`,
 (24,'Mangy Rat',NULL,'Beast,Rat','CREATURE',0,1,1,1,0,0,1,0,1,1.0,'AttackForward,Move','',NULL,NULL,NULL,NULL,1),
 (25,'Owl',NULL,'Beast','CREATURE',0,1,1,1,0,1,0,0,1,1.0,'AttackForward,Move','',NULL,NULL,NULL,NULL,1),
 (26,'Echomaton',NULL,'Automaton','CREATURE',0,2,2,2,0,0,0,2,1,1.0,'AttackForward,Move','',NULL,NULL,NULL,NULL,1);
+-- Enchantments and untargeted spells of each resource, which the tower generator picks from for its themes.
+INSERT INTO `card_types` (`id`,`name`,`flavor`,`type`,`kind`,`rarity`,`hp`,`ap`,`ac`,`cost_decay`,`cost_order`,`cost_growth`,`cost_energy`,`set`,`limited_weight`,`rules`,`tags`,`card_image_id`,`animation_preview_image_id`,`animation_preview_info`,`animation_bundle_id`,`public`) VALUES
+(60,'Mossy Pelt',NULL,'','ENCHANTMENT',0,0,0,0,0,0,2,0,1,1.0,'BearPaw','',NULL,NULL,NULL,NULL,1),
+(61,'Oaken Circlet',NULL,'','ENCHANTMENT',1,0,0,0,0,0,3,0,1,1.0,'CrownOfStrength','',NULL,NULL,NULL,NULL,1),
+(62,'Riveted Mail',NULL,'','ENCHANTMENT',0,0,0,0,0,2,0,0,1,1.0,'PlateArmor','',NULL,NULL,NULL,NULL,1),
+(63,'Seal of Grace',NULL,'','ENCHANTMENT',1,0,0,0,0,1,0,0,1,1.0,'DivineMark','',NULL,NULL,NULL,NULL,1),
+(64,'Cog Heart',NULL,'','ENCHANTMENT',0,0,0,0,0,0,0,2,1,1.0,'MetalHeart','',NULL,NULL,NULL,NULL,1),
+(65,'Boiler Strain',NULL,'','ENCHANTMENT',1,0,0,0,0,0,0,1,1,1.0,'Overdrive','',NULL,NULL,NULL,NULL,1),
+(66,'Creaking Joints',NULL,'','ENCHANTMENT',0,0,0,0,2,0,0,0,1,1.0,'Arthritis','',NULL,NULL,NULL,NULL,1),
+(67,'Tainted Blood',NULL,'','ENCHANTMENT',0,0,0,0,1,0,0,0,1,1.0,'PoisonEnchantment','',NULL,NULL,NULL,NULL,1),
+(68,'Green Tidings',NULL,'','SPELL',0,0,0,0,0,0,2,0,1,1.0,'NaturalAdvantage','',NULL,NULL,NULL,NULL,1),
+(69,'Ground Swell',NULL,'','SPELL',1,0,0,0,0,0,3,0,1,1.0,'Rumble','',NULL,NULL,NULL,NULL,1),
+(70,'Muster Call',NULL,'','SPELL',0,0,0,0,0,2,0,0,1,1.0,'Rallying','',NULL,NULL,NULL,NULL,1),
+(71,'Heralds Call',NULL,'','SPELL',1,0,0,0,0,2,0,0,1,1.0,'RoyalInspiration','',NULL,NULL,NULL,NULL,1),
+(72,'Static Lash',NULL,'','SPELL',1,0,0,0,0,0,0,3,1,1.0,'SurgeDischarge','',NULL,NULL,NULL,NULL,1),
+(73,'Grave Tide',NULL,'','SPELL',2,0,0,0,5,0,0,0,1,1.0,'Necrogeddon','',NULL,NULL,NULL,NULL,1),
+(74,'Rattling March',NULL,'','SPELL',0,0,0,0,2,0,0,0,1,1.0,'RestlessBones','',NULL,NULL,NULL,NULL,1);
 
 -- Card
 CREATE TABLE `cards` (
@@ -803,6 +823,9 @@ CREATE TABLE `images` (
   `hash` varchar(255) DEFAULT NULL,
   PRIMARY KEY (`id`)
 );
+-- Card 1's art, as ImportGraphics stores it (served over HTTP at /img/1 and /anim/1).
+INSERT INTO `images` (`id`,`data`,`hash`) VALUES
+(1,0x89504E470D0A1A0A0000000D4948445200000002000000020802000000FDD49A730000001049444154789C634898E606440C100A00230604F15C6346510000000049454E44AE426082,'d5d88265d44e06411536ca596e37d375');
 
 -- JobEntity
 CREATE TABLE `jobs` (
@@ -1005,6 +1028,22 @@ INSERT INTO `rule_descs` (`name`,`displayName`,`description`,`isPassive`) VALUES
 ('IronWhip','Iron whip','Deals 1 damage to a unit, lowers its countdown and raises its attack this turn.',0),
 ('LocklingBrood','Fragile','It is destroyed when a spell or enchantment targets it.',0),
 ('MonstrosityModifier','Monstrous','Its attack rises for each monstrosity next to it and falls for each other creature next to it.',0);
+INSERT INTO `rule_descs` (`name`,`displayName`,`description`,`isPassive`) VALUES
+('BearPaw','Bear paw','Its unit gains attack, health and a shorter countdown.',0),
+('CrownOfStrength','Crown of strength','Its unit gains health and attack and becomes a knight.',0),
+('PlateArmor','Plate armor','Its unit gains armor and health.',0),
+('DivineMark','Divine mark','A mark that acts when its unit leaves the board.',0),
+('MetalHeart','Metal heart','Its creature becomes an automaton.',0),
+('Overdrive','Overdrive','Its structure acts sooner but takes damage each turn.',0),
+('Arthritis','Arthritis','Its unit is hurt whenever it deals damage.',0),
+('PoisonEnchantment','Poison enchantment','Its unit takes poison damage each turn.',0),
+('NaturalAdvantage','Natural advantage','Gives a growth resource and draws a scroll.',0),
+('Rumble','Rumble','Every enemy unit is struck.',0),
+('Rallying','Rallying','Lowers the countdown of every own unit.',0),
+('RoyalInspiration','Royal inspiration','Draws a knight, and a soldier under dominion.',0),
+('SurgeDischarge','Surge discharge','Strikes random enemy units.',0),
+('Necrogeddon','Necrogeddon','Turns every own creature into a husk.',0),
+('RestlessBones','Restless bones','Own undead act sooner and strike harder.',0);
 
 -- ServerGame
 CREATE TABLE `server_games` (

@@ -11,6 +11,9 @@ namespace platform
 	{
 		public static readonly long startTime = java.lang.JavaSystem.CurrentTimeMillis();
 
+		// A static constructor makes startTime the time Main is first called, not that of its first read.
+		static Server() { }
+
 		/// <summary>
 		/// Services start by role; a node with several roles runs each matching one.
 		/// </summary>

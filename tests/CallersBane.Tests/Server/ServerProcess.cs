@@ -85,7 +85,7 @@ namespace CallersBane.Tests.Server
         }
 
         /// <summary>The seed folder of the checkout the tests run from.</summary>
-        private static string SeedDir()
+        internal static string SeedDir()
         {
             for (var dir = new DirectoryInfo(AppContext.BaseDirectory); dir != null; dir = dir.Parent)
             {

@@ -33,6 +33,18 @@ namespace CallersBane.Server.Host
             }
             string competitiveOut = config.Get("export.competitive");
             if (!string.IsNullOrEmpty(competitiveOut)) return CompetitiveExportCommand.Run(config, competitiveOut);
+            string tool = config.Get("tool");
+            if (!string.IsNullOrEmpty(tool))
+            {
+                // A tool that works on the store (ImportGraphics, the scripts) runs its own Main on
+                // the store the server opens from the same settings; disposing it persists the work.
+                using (var db = Store.Database.Open(config.DatabaseOptions()))
+                {
+                    Persistence.Use(db);
+                    typeof(ServerHost).Assembly.GetType(tool, true).GetMethod("Main").Invoke(null, new object[] { Array.Empty<string>() });
+                }
+                return 0;
+            }
             Start(config);
             var stop = new ManualResetEventSlim();
             // Cancel is set so Ctrl+C does not end the process at once; the main thread stops the

@@ -233,16 +233,16 @@ namespace platform.message.server
 	}
 
 	/// <summary>
-	/// Carries an encoded message between server components. A key that is random per process marks
-	/// wrappers created by this process.
+	/// Carries an encoded message between server components. The nodes' shared key marks wrappers
+	/// created by a node of this cluster.
 	/// </summary>
 	public class RelayWrapperMessage : ReceivableMessage
 	{
 		/// <summary>
-		/// Regenerated at every start, so wrappers made before a restart, or by any other process,
-		/// fail Init.
+		/// The relay.key setting, the same on every node; without it the key is random per process,
+		/// so only this process's own wrappers pass Init.
 		/// </summary>
-		private static readonly string RELAY_KEY = Guid.NewGuid().ToString();
+		private static readonly string RELAY_KEY = java.lang.JavaSystem.GetProperty("relay.key") ?? Guid.NewGuid().ToString();
 		private string key;
 		private string messageStr;
 
