@@ -25,7 +25,8 @@ namespace CallersBane.Tests.Server
             File.WriteAllText(fixtures,
                 "INSERT INTO `profiles` (`id`,`uuid`,`user_uuid`,`name`,`admin_role`,`created`) VALUES (400,'high','high','Highflyer','None','2024-01-01 00:00:00'),(401,'low','low','Lowrider','None','2024-01-01 00:00:00');\n" +
                 "INSERT INTO `profile_data` (`profile_id`,`gold`,`real_quick`,`real_ranked`,`alpha_ranked`) VALUES (400,0,1500,1700,1.0),(401,0,1500,1300,0.5);\n" +
-                "INSERT INTO `mutes` VALUES (400,'2020-01-01 00:00:00',0),(401,'2999-01-01 00:00:00',0);\n");
+                "INSERT INTO `mutes` VALUES (400,'2020-01-01 00:00:00',0),(401,'2999-01-01 00:00:00',0);\n" +
+                "INSERT INTO `custom_game` (`id`,`name`,`profile_id`,`code`,`single_player`,`compile_success`) VALUES (900,'Plain',400,'difficulty(easy);starts(P1)',1,0),(901,'Broken',400,'noSuchFunction(1)',1,1);\n");
             try
             {
                 using (var server = ServerProcess.Start(dir, "-Ddb.fixtures=" + fixtures))
@@ -63,6 +64,10 @@ namespace CallersBane.Tests.Server
                 Assert.Equal(new[] { "EASY", "HARD", "MEDIUM" }, used.Select(r => (string)r["difficulty"]).OrderBy(d => d));
                 var pipes = ToolsTests.Rows(dir, "setup_pipes").Select(r => (string)r["code"]).ToList();
                 Assert.All(used, trial => Assert.Contains((string)trial["code"], pipes));
+                // The custom games are compiled again on start.
+                var compiled = ToolsTests.Rows(dir, "custom_game").ToDictionary(r => Convert.ToInt32(r["id"]), r => r["compile_success"]);
+                Assert.Equal(1L, compiled[900]);
+                Assert.Equal(0L, compiled[901]);
             }
             finally
             {
