@@ -12,6 +12,8 @@ public static class SceneLoader {
         { "_Lobby", "Lobby" },
         { "_CallersRoad", "CallersBane.Client.Expansion.Campaign.RoadScreen" },
         { "_BattleMode", "BattleMode" },
+        { "_DeckBuilderView", "DeckBuilder" },
+        { "_Profile", "ProfilePage" },
     };
 
     private static string current;
