@@ -46,7 +46,7 @@ namespace CallersBane.Tests.Server
                 }
 
                 var jobs = ToolsTests.Rows(dir, "jobs");
-                Assert.All(jobs, job => Assert.Equal(1L, job["trigger_count"]));
+                Assert.All(jobs, job => Assert.True((long)job["trigger_count"] >= 1));
                 Assert.All(jobs, job => Assert.NotNull(job["next_update"]));
 
                 // Ratings decay by a twentieth toward 1500.

@@ -36,7 +36,7 @@ namespace CallersBane.Server.Host
             string tool = config.Get("tool");
             if (!string.IsNullOrEmpty(tool))
             {
-                // A tool that works on the store (ImportGraphics, the scripts) runs its own Main on
+                // A tool that works on the store (ImportGraphics, TowerGenerator, the scripts) runs its own Main on
                 // the store the server opens from the same settings; disposing it persists the work.
                 using (var db = Store.Database.Open(config.DatabaseOptions()))
                 {
