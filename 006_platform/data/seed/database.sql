@@ -612,7 +612,7 @@ CREATE TABLE `custom_game` (
 );
 -- A single-player custom game for PlaySinglePlayerCustomQuickmatch, and a two-player one with a short turn timer.
 INSERT INTO `custom_game` (`id`,`name`,`profile_id`,`code`,`total_rates`,`total_rating`,`single_player`,`profile_name`,`compile_success`,`choose_deck_p1`,`choose_deck_p2`,`choose_difficulty`,`is_public`,`is_puzzle`,`is_campaign`) VALUES
-(1,'Sparring',1,'ai(easy)',1,3,1,'DeckTemplate',1,1,0,1,1,0,0),
+(1,'Sparring',1,'difficulty(easy)',1,3,1,'DeckTemplate',1,1,0,1,1,0,0),
 (2,'Blitz',1,'timer(3)',1,3,0,'DeckTemplate',1,1,1,0,1,0,0);
 
 -- CustomGamesWonEntity
