@@ -425,11 +425,11 @@ namespace CallersBane.Gameplay
             handler?.OnEnd();
             if (!isSimulation) lastStateChange = Timers.Now();
             // This must be read before handler is replaced. The spectate copy is created exactly
-            // once, on leaving Init, and before the next phase begins.
+            // once, on leaving Init, once the first turn has begun.
             bool fromInit = handler != null && handler.Type == GamePhaseType.Init;
             handler = next;
-            if (fromInit) Platform?.CreateSpectate(this);
             next.OnBegin();
+            if (fromInit) Platform?.CreateSpectate(this);
             PostNewPhase();
         }
 

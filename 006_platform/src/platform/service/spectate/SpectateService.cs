@@ -112,12 +112,6 @@ namespace platform.service.spectate
 			{
 				return;
 			}
-			if (action is EndPhase endPhase && endPhase.phase == CallersBane.Gameplay.GamePhaseType.PreMain)
-			{
-				// EndPhase(DRAW) actions are replaced by DealCards and StartPhase(MAIN) actions during processing.
-				// These two actions are to be posted for spectatable games.
-				return;
-			}
 			SpectateInfo si = spectateJob.Get(game);
 			if (si != null)
 			{
@@ -129,12 +123,6 @@ namespace platform.service.spectate
 		{
 			if (!IsSpectatable(game) || game.IsSpectateClone())
 			{
-				return;
-			}
-			if (action is CallersBane.Gameplay.EndPhase endPhase && endPhase.Phase == CallersBane.Gameplay.GamePhaseType.PreMain)
-			{
-				// End phase actions are replaced by deal cards and start phase actions during processing.
-				// These two actions are to be posted for spectatable games.
 				return;
 			}
 			SpectateInfo si = spectateJob.Get(game);
