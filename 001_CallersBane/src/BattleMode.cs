@@ -76,8 +76,9 @@ public class BattleMode : MonoBehaviour, ICommListener, IGame, iEffect, IBattleM
         get { return current; }
     }
 
+    /// <summary>Turn 0 is the first phase, in which the players only tell they are ready.</summary>
     private bool myTurn {
-        get { return info != null && activeColor == info.color && !gameOver; }
+        get { return info != null && turn > 0 && activeColor == info.color && !gameOver; }
     }
 
     private GameType gameType {
@@ -246,6 +247,10 @@ public class BattleMode : MonoBehaviour, ICommListener, IGame, iEffect, IBattleM
             sacrificed = false;
             deselect();
             pause = pace.Pause(0.8f, 0.4f);
+            // The player's turn begins in its pre-main phase, which he ends at once: without timers the rules wait for it.
+            if (myTurn) {
+                App.Communicator.send(new EndPhaseMessage());
+            }
         }
         else if (effect is EMHandUpdate) {
             handManager.SetHand(((EMHandUpdate)effect).cards);

@@ -280,7 +280,7 @@ public class BattleLauncher : ICommListener {
 public class QuickMatchButton : ICommListener {
     public const string Label = "Quick match vs AI";
     /// <summary>The computer opponent, a system profile of the server.</summary>
-    public const string Robot = "RobotHard";
+    public const string Robot = "RobotMedium";
 
     private static BattleSpeedDropdown speed;
     private static Communicator speedFor;

@@ -1,16 +1,19 @@
 // The engine's part for the game client, and no more: it makes the client's start component (Login) and runs frames,
 // typing the sign in that the arguments give. Usage:
-//   dotnet run --project examples/Client -- HOST:PORT NAME PASSWORD     signs in to a running server
-//   dotnet run --project examples/Client -- offline                     starts the offline server and signs in to it
+//   dotnet run --project examples/Client -- HOST:PORT NAME PASSWORD [SWITCHES]   signs in to a running server
+//   dotnet run --project examples/Client -- offline [SWITCHES]                   starts the offline server and signs in to it
+// SWITCHES are the client's own, which it reads from the command line (-battlebot, -no-autologin, -update-url URL...).
 // It prints what the lobby received and ends with 0 once the client is in the lobby, 1 when the sign in is refused
-// (with the server's words) or the lobby is not reached in time.
+// (with the server's words) or the lobby is not reached in time. With -battlebot it then clicks the lobby's quick match
+// against the AI, lets the client's BattleBot play it, leaves the battle once it is over and ends back in the lobby.
 using System;
 using System.Threading;
 using UnityEngine;
 
+args = System.Linq.Enumerable.ToArray(System.Linq.Enumerable.TakeWhile(args, a => !a.StartsWith("-")));
 if (args.Length != 1 && args.Length != 3)
 {
-    Console.Error.WriteLine("usage: HOST:PORT NAME PASSWORD | offline");
+    Console.Error.WriteLine("usage: HOST:PORT NAME PASSWORD | offline, then the client's switches");
     return 2;
 }
 EngineLoop.Create<Login>("_Login");
@@ -52,4 +55,16 @@ Console.WriteLine("In the lobby as " + App.MyProfile.ProfileInfo.name + " (" + A
 Console.WriteLine("Card types: " + System.Linq.Enumerable.Count(CardTypeManager.getInstance().getAll()));
 Console.WriteLine("Campaign: " + (App.CallersRoad.Model.ServerHasCampaign ? "offered" : "not offered"));
 Console.WriteLine("Tournament: " + (App.Tournaments.Model.ServerHasTournaments ? "offered" : "not offered"));
-return 0;
+if (!BattleMode.BotPlays) return 0;
+
+EngineLoop.Click(QuickMatchButton.Label);
+if (!Run(() => SceneLoader.getScene() == BattleMode.Scene, 60f))
+{
+    Console.WriteLine("No battle: " + (App.Popups.Text ?? "no answer from the server"));
+    return 1;
+}
+Console.WriteLine("In a quick match against the AI; the bot plays it");
+EngineLoop.Click("Leave");
+bool back = Run(() => SceneLoader.getScene() == "_Lobby", 3600f);
+Console.WriteLine(back ? "The battle is over; back in the lobby" : "The battle did not end in time");
+return back ? 0 : 1;

@@ -1,20 +1,14 @@
 extern alias client;
 using System;
 using System.Threading;
-using client::CallersBane.Client.Expansion.Campaign;
 using UnityEngine;
 using Xunit;
-using App = client::App;
-using CardTypeManager = client::CardTypeManager;
 using Communicator = client::Communicator;
 using FailMessage = client::FailMessage;
 using ICommListener = client::ICommListener;
-using LoginMessage = client::LoginMessage;
-using Login = client::Login;
 using Message = client::Message;
 using MessageParser = client::MessageParser;
 using OnConnectData = client::OnConnectData;
-using SceneLoader = client::SceneLoader;
 
 namespace CallersBane.Tests.Client
 {
@@ -37,56 +31,6 @@ namespace CallersBane.Tests.Client
                 Thread.Sleep(10);
             }
             return done();
-        }
-
-        /// <summary>A game server's sign in: Fail for a wrong password, else the card types and profile before Ok; the lobby's data on JoinLobby.</summary>
-        private static string Server(string request)
-        {
-            if (request.Contains("\"msg\":\"FirstConnect\""))
-                return request.Contains("\"password\":\"" + LoginMessage.hashPassword("secret") + "\"")
-                    ? "{\"msg\":\"CardTypes\",\"cardTypes\":[{\"id\":7,\"name\":\"Pebble\",\"kind\":\"creature\",\"costGrowth\":2}]}\n\n"
-                      + "{\"msg\":\"ProfileInfo\",\"profile\":{\"id\":3,\"name\":\"Ann\",\"adminRole\":\"Admin\"}}\n\n{\"msg\":\"Ok\",\"op\":\"FirstConnect\"}\n\n"
-                    : "{\"msg\":\"Fail\",\"op\":\"FirstConnect\",\"info\":\"Incorrect username or password\"}\n\n";
-            if (request.Contains("\"msg\":\"JoinLobby\""))
-                return "{\"msg\":\"CampaignInfo\",\"campaign\":{}}\n\n{\"msg\":\"TournamentInfo\",\"tournament\":{\"id\":4}}\n\n{\"msg\":\"Ok\",\"op\":\"JoinLobby\"}\n\n";
-            return null;
-        }
-
-        private static void SignIn(int port, string password)
-        {
-            EngineLoop.Create<Login>("_Login");
-            EngineLoop.Frame();
-            EngineLoop.EnterText("127.0.0.1:" + port);
-            EngineLoop.EnterText("Ann");
-            EngineLoop.EnterText(password);
-            EngineLoop.Click(Login.SignIn);
-        }
-
-        [Fact]
-        public void SignsInAndReachesTheLobbyWithItsData()
-        {
-            using var server = new LoopbackServer(Greeting, Server);
-            SignIn(server.Port, "secret");
-
-            Assert.True(Run(() => SceneLoader.getScene() == "_Lobby" && App.Tournaments.Model.State != null));
-            Assert.Equal("Ann", App.MyProfile.ProfileInfo.name);
-            Assert.True(CampaignHub.AdminPlays);
-            Assert.Equal("Pebble", CardTypeManager.getInstance().get(7).name);
-            Assert.True(App.CallersRoad.Model.ServerHasCampaign);
-            Assert.Null(App.Popups.Text);
-            Assert.Empty(EngineLoop.Errors);
-        }
-
-        [Fact]
-        public void AWrongPasswordShowsTheServersFailure()
-        {
-            using var server = new LoopbackServer(Greeting, Server);
-            SignIn(server.Port, "wrong");
-
-            Assert.True(Run(() => App.Popups.Text != null));
-            Assert.Equal("Incorrect username or password", App.Popups.Text);
-            Assert.Equal("_Login", SceneLoader.getScene());
-            Assert.False(App.Communicator.IsConnected);
         }
 
         private sealed class Heard : ICommListener

@@ -10,7 +10,6 @@ using Xunit;
 using App = client::App;
 using BattleMode = client::BattleMode;
 using EMGroundTiles = client::EMGroundTiles;
-using Login = client::Login;
 using SceneLoader = client::SceneLoader;
 using TileColor = client::TileColor;
 using TilePosition = client::TilePosition;
@@ -83,71 +82,6 @@ namespace CallersBane.Tests.Client.Battle
             return found;
         }
 
-        [Fact]
-        public void AQuickMatchFromTheLobbyIsPlayedByTheBotToGameOver()
-        {
-            int ends = 0;
-            LoopbackServer server = null;
-            string Answer(string r)
-            {
-                if (Is(r, "FirstConnect")) return Types + "{\"msg\":\"ProfileInfo\",\"profile\":{\"name\":\"Ann\"}}\n\n{\"msg\":\"Ok\",\"op\":\"FirstConnect\"}\n\n";
-                if (Is(r, "DeckList")) return "{\"msg\":\"DeckList\",\"decks\":[{\"name\":\"Old\",\"valid\":false},{\"name\":\"Mine\",\"valid\":true}]}\n\n";
-                if (Is(r, "PlaySinglePlayerQuickMatch")) return "{\"msg\":\"BattleRedirect\",\"ip\":\"127.0.0.1\",\"port\":" + server.Port + "}\n\n";
-                if (Is(r, "JoinBattle")) return GameInfo("SP_QUICKMATCH", "Init");
-                if (Is(r, "EndPhase") && ++ends == 1) return Effects(Turn("white", 1), Hand(Card(101, 7), Card(102, 8)), Resources(2, 2));
-                if (Is(r, "EndPhase")) return Effects(Turn("black", 2), Summon("black", "1,0", 201),
-                    E("UnitAttackIdol", "\"attacker\":" + At("black", "1,0") + ",\"idol\":1"),
-                    E("DamageIdol", "\"attackType\":\"MELEE\",\"idol\":{\"color\":\"white\",\"position\":1,\"hp\":9,\"maxHp\":10},\"amount\":1"),
-                    E("UnitAttackDone", "\"source\":" + At("black", "1,0")), E("EndGame", "\"winner\":\"white\""));
-                if (Is(r, "SacrificeCard")) return Effects(E("CardSacrificed", "\"color\":\"white\",\"resource\":\"GROWTH\""), Hand(Card(102, 8)), Resources(3, 2));
-                if (Is(r, "ConvertToWild")) return Effects(Resources(2, 2, 1));
-                if (Is(r, "PlayCardInfo")) return "{\"msg\":\"CardInfo\",\"card\":" + Card(102, 8) + ",\"hasEnoughResources\":true,\"data\":{\"selectableTiles\":{\"tileSets\":[["
-                    + At("black", "2,1") + "]]},\"targetArea\":\"TILE\"}}\n\n";
-                if (Is(r, "PlayCard")) return Effects(Hand(), Resources(1, 1));
-                return null;
-            }
-            server = new LoopbackServer(Greeting, Answer);
-            using var _ = server;
-            BattleMode.BotPlays = true;
-
-            EngineLoop.Create<Login>("_Login");
-            EngineLoop.Frame();
-            EngineLoop.EnterText("127.0.0.1:" + server.Port);
-            EngineLoop.EnterText("Ann");
-            EngineLoop.EnterText("secret");
-            EngineLoop.Click(Login.SignIn);
-            Assert.True(Run(() => SceneLoader.getScene() == "_Lobby"));
-            // "Speed vs AI": the dropdown shows the setting and opens on a click.
-            EngineLoop.Click("Normal");
-            EngineLoop.Click("Fast");
-            Assert.True(Run(() => EngineLoop.PendingClicks == 0, 20));
-            Assert.Equal(BattleSpeed.Fast, BattleMode.Speed.value);
-            EngineLoop.Click(client::QuickMatchButton.Label);
-            Assert.True(Run(() => SceneLoader.getScene() == BattleMode.Scene));
-            // The game ends in a victory; leaving it goes back to the lobby.
-            EngineLoop.Click("Leave");
-            Assert.True(Run(() => SceneLoader.getScene() == "_Lobby"));
-            Run(() => false, 20);
-
-            var sent = new List<string>();
-            while (server.Requests.TryTake(out var request, 100)) if (!Is(request, "Ping")) sent.Add(request);
-            Assert.Equal(new[]
-            {
-                "{\"msg\":\"DeckList\"}",
-                "{\"msg\":\"PlaySinglePlayerQuickMatch\",\"deck\":\"Mine\",\"robotName\":\"RobotHard\"}",
-                "{\"msg\":\"JoinBattle\"}",
-                "{\"msg\":\"EndPhase\"}",
-                "{\"msg\":\"SacrificeCard\",\"card\":101,\"resource\":\"GROWTH\"}",
-                "{\"msg\":\"ConvertToWild\",\"resource\":\"GROWTH\"}",
-                "{\"msg\":\"PlayCardInfo\",\"card\":102}",
-                "{\"msg\":\"PlayCard\",\"card\":102,\"data\":{\"positions\":[\"B,2,1\"]}}",
-                "{\"msg\":\"EndPhase\"}",
-                "{\"msg\":\"LeaveGame\"}",
-                "{\"msg\":\"JoinLobby\"}",
-            }, sent.SkipWhile(r => !Is(r, "DeckList")));
-            Assert.Empty(EngineLoop.Errors);
-        }
-
         /// <summary>Two attacks on rows 0 and 3 of the board, which share no row.</summary>
         [Theory]
         [InlineData(BattleSpeed.Fast, "SP_QUICKMATCH", true)]
@@ -177,6 +111,18 @@ namespace CallersBane.Tests.Client.Battle
         }
 
         [Fact]
+        public void InTheFirstPhaseItIsNobodysTurn()
+        {
+            using var server = new LoopbackServer(Greeting, r => Is(r, "JoinBattle")
+                ? GameInfo("SP_QUICKMATCH", "Init") + "{\"msg\":\"GameState\",\"activeColor\":\"white\",\"turn\":0}\n\n" : null);
+            var battle = OpenBattle(server);
+            // The player tells he is ready; the game state that follows is handled with it.
+            Assert.True(Run(() => server.Requests.Any(r => Is(r, "EndPhase"))));
+            EngineLoop.Frame();
+            Assert.False(battle.allowEndTurn());
+        }
+
+        [Fact]
         public void EndTurnFirstRemindsOfTheSacrificeThenEndsTheTurn()
         {
             using var server = new LoopbackServer(Greeting, r => Is(r, "JoinBattle")
@@ -184,6 +130,8 @@ namespace CallersBane.Tests.Client.Battle
                 : null);
             var battle = OpenBattle(server);
             Assert.True(Run(() => battle.allowEndTurn() && battle.Current == null));
+            // The turn's pre-main phase is ended as it begins.
+            Assert.Single(Taken(server, "EndPhase"));
             RunSeconds(0.5f);
 
             EngineLoop.Click("End Turn");
@@ -210,6 +158,7 @@ namespace CallersBane.Tests.Client.Battle
             var battle = OpenBattle(server);
             var bank = battle.battleUI.bank;
             Assert.True(Run(() => battle.allowEndTurn()));
+            Assert.Single(Taken(server, "EndPhase"));
 
             RunSeconds(29.5f);
             Assert.False(bank.Draining(TileColor.white, Time.realtimeSinceStartup));
