@@ -64,7 +64,7 @@ namespace CallersBane.Offline {
                 System.Func<CardType, int> cost = t => basic.costGrowth > 0 ? t.costGrowth : basic.costEnergy > 0 ? t.costEnergy : basic.costOrder > 0 ? t.costOrder : t.costDecay;
                 // Monsters first, then cheapest by that cost, ties by id; cards costing none of
                 // that resource are left out.
-                foreach(CardType other in CardType.AllPublic().Where(t => t != basic && cost(t) > 0).OrderBy(t => t.kind == CardType.Kind.Monster ? 0 : 1).ThenBy(cost).ThenBy(t => t.Id())) {
+                foreach(CardType other in CardType.AllPublic().Where(t => t != basic && cost(t) > 0).OrderBy(t => t.kind == CardType.Kind.CREATURE ? 0 : 1).ThenBy(cost).ThenBy(t => t.Id())) {
                     // Three copies of each card until 50 are reached, so with the three basics the
                     // list stops at 50, e.g. 3 + 15 cards × 3 + 2.
                     for(int i = 0; i < 3 && list.Count < 50; i++) {
@@ -115,7 +115,7 @@ namespace CallersBane.Offline {
             Profile existing = Profile.FindByName(DevProfileName.ToLowerInvariant()) ?? Profile.FindByName(DevProfileName);
             if(existing == null) {
                 existing = new Profile(DevProfileName, DevProfileName, DevProfileName);
-                existing.adminRole = Profile.AdminRole.admin;
+                existing.adminRole = Profile.AdminRole.Admin;
                 existing = existing.Save();
             }
             // The profile is cached for the process, so the admin is looked up or created only

@@ -22,10 +22,13 @@ public static class Unity6Offline
     {
         Directory.CreateDirectory(DataFolder);
         OfflineServer.Start(DataFolder, SeedFolder, null);
-        while (OfflineServer.Status == OfflineServer.State.Starting)
+        // At least one frame passes first: a start that fails at once must not answer inside the
+        // Login's click, before it marks the offline start as begun.
+        do
         {
             yield return null;
         }
+        while (OfflineServer.Status == OfflineServer.State.Starting);
         if (OfflineServer.Status != OfflineServer.State.Running)
         {
             ready(0, OfflineServer.Error);
