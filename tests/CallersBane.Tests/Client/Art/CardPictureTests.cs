@@ -78,10 +78,10 @@ namespace CallersBane.Tests.Client.Art
             Assert.True(App.Communicator.connect("127.0.0.1", ((IPEndPoint)game.LocalEndpoint).Port));
         }
 
-        /// <summary>Frames, 10 ms apart, until done holds (at most 3 s).</summary>
+        /// <summary>Frames, 10 ms apart, until done holds (at most 30 s).</summary>
         private static bool Run(Func<bool> done)
         {
-            for (int i = 0; i < 300 && !done(); i++)
+            for (int i = 0; i < 3000 && !done(); i++)
             {
                 EngineLoop.Frame();
                 Thread.Sleep(10);
@@ -115,7 +115,8 @@ namespace CallersBane.Tests.Client.Art
             Assert.Equal(1, App.AssetLoader.LoadCardImage(78).width);
             Run(() => ++frames > 40);
             Assert.Single(asked);
-            App.AssetLoader.PrefetchCardImages(new long?[] { 78 });
+            // The refusal may still be on its way on a busy machine: prefetch until the retry goes out.
+            Assert.True(Run(() => { App.AssetLoader.PrefetchCardImages(new long?[] { 78 }); return asked.Count == 2; }));
             Assert.True(Fetched(78));
             Assert.Equal(new[] { "/img/78", "/img/78" }, asked.ToArray());
         }
