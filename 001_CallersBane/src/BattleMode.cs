@@ -11,7 +11,8 @@ using UnityEngine;
 /// <summary>
 /// The battle screen (scene "_BattleMode"). It joins the battle the server prepared, shows the effects the server
 /// sends one after another (paced by BattlePaceDriver), keeps the board, the hand and the resources, and sends the
-/// player's actions. Started with -battlebot, a BattleBot plays the player's turns.
+/// player's actions. Started with -battlebot, a BattleBot plays the player's turns. A game the player watches
+/// (GameMode.Spectate) is only shown: no action is sent.
 /// </summary>
 public class BattleMode : MonoBehaviour, ICommListener, IGame, iEffect, IBattleModeUICallback, IBattlePaceHost, Sacrificer {
     public enum SubState {
@@ -53,6 +54,7 @@ public class BattleMode : MonoBehaviour, ICommListener, IGame, iEffect, IBattleM
     private float shake;
     private BattleBot bot;
     private int botTurn = -1;
+    private GameMode mode;
 
     private GameInfoMessage info;
     private TileColor activeColor = TileColor.unknown;
@@ -78,7 +80,7 @@ public class BattleMode : MonoBehaviour, ICommListener, IGame, iEffect, IBattleM
 
     /// <summary>Turn 0 is the first phase, in which the players only tell they are ready.</summary>
     private bool myTurn {
-        get { return info != null && turn > 0 && activeColor == info.color && !gameOver; }
+        get { return mode == GameMode.Play && info != null && turn > 0 && activeColor == info.color && !gameOver; }
     }
 
     private GameType gameType {
@@ -86,6 +88,7 @@ public class BattleMode : MonoBehaviour, ICommListener, IGame, iEffect, IBattleM
     }
 
     private void Awake() {
+        mode = BattleLauncher.instance.Spectated == null ? GameMode.Play : GameMode.Spectate;
         App.Communicator.addListener(this);
         battleUI = new BattleUI(this);
         handManager = new HandManager(gameObject);
@@ -113,7 +116,7 @@ public class BattleMode : MonoBehaviour, ICommListener, IGame, iEffect, IBattleM
     }
 
     private void Start() {
-        App.Communicator.send(new JoinBattleMessage());
+        App.Communicator.send(mode == GameMode.Spectate ? new SpectateGameMessage(BattleLauncher.instance.Spectated.gameId) : (Message)new JoinBattleMessage());
     }
 
     private void OnDestroy() {
@@ -131,7 +134,7 @@ public class BattleMode : MonoBehaviour, ICommListener, IGame, iEffect, IBattleM
             pace.Configure(PaceProfile.For(gameType, Speed.value, false));
             CampaignHooks.BattleMusic(gameType, null);
             // In the first phase the player tells he is ready.
-            if (info.phase != null && info.phase.StartsWith("init", StringComparison.OrdinalIgnoreCase)) {
+            if (mode == GameMode.Play && info.phase != null && info.phase.StartsWith("init", StringComparison.OrdinalIgnoreCase)) {
                 App.Communicator.send(new EndPhaseMessage());
             }
         }
@@ -530,9 +533,9 @@ public class BattleMode : MonoBehaviour, ICommListener, IGame, iEffect, IBattleM
         App.Communicator.send(new EndPhaseMessage());
     }
 
-    /// <summary>Leaves the battle that is over, back to the road or to the lobby.</summary>
+    /// <summary>Leaves the battle that is over, or the watched game, back to the road or to the lobby.</summary>
     private void leave() {
-        App.Communicator.send(new LeaveGameMessage());
+        App.Communicator.send(mode == GameMode.Spectate ? new SpectateLeaveGameMessage() : (Message)new LeaveGameMessage());
         BattleLauncher.instance.backToLobbyServer();
         if (!CampaignHooks.ReturnToRoad(gameType)) {
             App.Communicator.joinLobby(true);
@@ -546,19 +549,24 @@ public class BattleMode : MonoBehaviour, ICommListener, IGame, iEffect, IBattleM
     }
 
     private void OnGUI() {
-        battleUI.Draw(gameOver ? null : info == null ? "Joining the battle..." : myTurn ? "Your turn" : "Opponent's turn");
+        battleUI.Draw(gameOver ? null : info == null ? "Joining the battle..." : mode == GameMode.Spectate ? "Watching" : myTurn ? "Your turn" : "Opponent's turn");
         CampaignHooks.DrawInBattle(gameType, !gameOver);
         GUIStyle button = GUI.skin.button;
         if (gameOver) {
             GUI.Label(new Rect(Screen.width * 0.4f, Screen.height * 0.4f, Screen.width * 0.2f, 40f),
-                info != null && winner == info.color ? "Victory" : "Defeat", GUI.skin.label);
+                mode == GameMode.Spectate ? winner + " wins" : info != null && winner == info.color ? "Victory" : "Defeat", GUI.skin.label);
             if (GUI.Button(new Rect(Screen.width * 0.45f, Screen.height * 0.5f, Screen.width * 0.1f, 32f), "Leave", button)) {
                 leave();
             }
             return;
         }
-        if (info != null && GUI.Button(new Rect(Screen.width - 130f, Screen.height * 0.9f, 120f, 30f), "Surrender", button)) {
-            App.Communicator.send(new SurrenderMessage());
+        if (info != null && GUI.Button(new Rect(Screen.width - 130f, Screen.height * 0.9f, 120f, 30f), mode == GameMode.Spectate ? "Leave" : "Surrender", button)) {
+            if (mode == GameMode.Spectate) {
+                leave();
+            }
+            else {
+                App.Communicator.send(new SurrenderMessage());
+            }
         }
         foreach (Tile tile in tiles.Values) {
             if (tile.unit != null) {

@@ -221,9 +221,28 @@ public class TileSelector {
     }
 }
 
+/// <summary>The game server that runs a game the player asked to watch (SpectateGameRequest).</summary>
+public class SpectateRedirectMessage : BattleRedirectMessage {
+    public long gameId;
+}
+
+/// <summary>Starts watching the game on its server; the server answers with GameInfo and the game's state.</summary>
+public class SpectateGameMessage : Message {
+    public long gameId;
+
+    public SpectateGameMessage(long gameId) {
+        this.gameId = gameId;
+    }
+}
+
+/// <summary>Stops watching.</summary>
+public class SpectateLeaveGameMessage : Message {
+}
+
 /// <summary>
-/// Takes the player into the battle a BattleRedirect names. A battle on another server is joined there: the client
-/// connects and signs in again, and goes back to the lobby's server when it leaves.
+/// Takes the player into the battle a BattleRedirect names, or to the game a SpectateRedirect names to watch it. A
+/// battle on another server is joined there: the client connects and signs in again, and goes back to the lobby's
+/// server when it leaves.
 /// </summary>
 public class BattleLauncher : ICommListener {
     public static readonly BattleLauncher instance = new BattleLauncher();
@@ -231,11 +250,15 @@ public class BattleLauncher : ICommListener {
     private string lobbyHost;
     private int lobbyPort;
 
+    /// <summary>The game to watch, when the last redirect was to watch one.</summary>
+    public SpectateRedirectMessage Spectated { get; private set; }
+
     public void handleMessage(Message msg) {
         BattleRedirectMessage redirect = msg as BattleRedirectMessage;
         if (redirect == null) {
             return;
         }
+        Spectated = redirect as SpectateRedirectMessage;
         Communicator communicator = App.Communicator;
         if (redirect.ip != communicator.Host || redirect.port != communicator.Port) {
             if (lobbyHost == null) {
