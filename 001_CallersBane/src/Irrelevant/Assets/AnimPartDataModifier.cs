@@ -1,4 +1,4 @@
-using Animation.Serialization;
+using asset.animation.serialization.proto;
 
 namespace Irrelevant.Assets
 {
