@@ -23,15 +23,7 @@ namespace CallersBane.Tests.Client
         public void Dispose() => EngineLoop.Reset();
 
         /// <summary>Frames at real-time pace until done holds or the seconds run out.</summary>
-        private static bool Run(Func<bool> done, float seconds = 10f)
-        {
-            for (float waited = 0f; waited < seconds && !done(); waited += 0.01f)
-            {
-                EngineLoop.Frame();
-                Thread.Sleep(10);
-            }
-            return done();
-        }
+        private static bool Run(Func<bool> done, float seconds = 10f) => Frames.Until(done, (int)(seconds * 100), 10);
 
         private sealed class Heard : ICommListener
         {

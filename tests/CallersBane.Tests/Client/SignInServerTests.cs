@@ -21,15 +21,7 @@ namespace CallersBane.Tests.Client
 
         public void Dispose() => EngineLoop.Reset();
 
-        private static bool Run(Func<bool> done, int frames = 1000)
-        {
-            for (int i = 0; i < frames && !done(); i++)
-            {
-                EngineLoop.Frame();
-                Thread.Sleep(5);
-            }
-            return done();
-        }
+        private static bool Run(Func<bool> done, int frames = 1000) => Frames.Until(done, frames, 5);
 
         private static void SignIn(int port, string password)
         {

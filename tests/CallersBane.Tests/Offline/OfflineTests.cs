@@ -46,15 +46,7 @@ namespace CallersBane.Tests.Offline
             try { Directory.Delete(work, true); } catch (IOException) { }
         }
 
-        private static bool Run(Func<bool> done, float seconds = 60f)
-        {
-            for (float waited = 0f; waited < seconds && !done(); waited += 0.01f)
-            {
-                EngineLoop.Frame();
-                Thread.Sleep(10);
-            }
-            return done();
-        }
+        private static bool Run(Func<bool> done, float seconds = 60f) => CallersBane.Tests.Client.Frames.Until(done, (int)(seconds * 100), 10);
 
         private static JsonObject Ask(GameClient client, string msg, object fields = null)
         {

@@ -79,15 +79,7 @@ namespace CallersBane.Tests.Client.Art
         }
 
         /// <summary>Frames, 10 ms apart, until done holds (at most 30 s).</summary>
-        private static bool Run(Func<bool> done)
-        {
-            for (int i = 0; i < 3000 && !done(); i++)
-            {
-                EngineLoop.Frame();
-                Thread.Sleep(10);
-            }
-            return done();
-        }
+        private static bool Run(Func<bool> done) => Frames.Until(done, 3000, 10);
 
         private static bool Fetched(long id) => Run(() => App.AssetLoader.LoadCardImage(id).width == 3);
 

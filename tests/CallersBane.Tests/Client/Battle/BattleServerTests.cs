@@ -54,15 +54,7 @@ namespace CallersBane.Tests.Client.Battle
             public void onConnect(client::OnConnectData data) { }
         }
 
-        private static bool Run(Func<bool> done, int frames)
-        {
-            for (int i = 0; i < frames && !done(); i++)
-            {
-                EngineLoop.Frame();
-                Thread.Sleep(2);
-            }
-            return done();
-        }
+        private static bool Run(Func<bool> done, int frames) => Frames.Until(done, frames, 2);
 
         [Fact]
         public void TheBotPlaysAQuickMatchAgainstTheAiToGameOverAndTheClientGoesBackToTheLobby()

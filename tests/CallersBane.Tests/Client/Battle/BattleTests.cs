@@ -54,15 +54,7 @@ namespace CallersBane.Tests.Client.Battle
                + phase + "\"," + timers + ",\"whiteIdols\":[{\"color\":\"white\",\"position\":1,\"hp\":10,\"maxHp\":10}]}\n\n";
 
         /// <summary>Frames (FrameTime apart on the engine's clock) until done holds.</summary>
-        private static bool Run(Func<bool> done, int frames = 3000)
-        {
-            for (int i = 0; i < frames && !done(); i++)
-            {
-                EngineLoop.Frame();
-                Thread.Sleep(4);
-            }
-            return done();
-        }
+        private static bool Run(Func<bool> done, int frames = 3000) => Frames.Until(done, frames, 4);
 
         private static void RunSeconds(float seconds) => EngineLoop.Run((int)Math.Round(seconds / EngineLoop.FrameTime));
 

@@ -42,15 +42,7 @@ namespace CallersBane.Tests.Client.Campaign
         private static string Why() => "the road is " + State + " at " + Road?.at + ", popup " + App.Popups.Text + ", line " + Hub.Voices.Current?.Text
             + ", moment " + Hub.Moments.Current?.Kind + "\n" + string.Join("\n", EngineLoop.Errors);
 
-        private static bool Run(Func<bool> done, int frames = 2000)
-        {
-            for (int i = 0; i < frames && !done(); i++)
-            {
-                EngineLoop.Frame();
-                Thread.Sleep(5);
-            }
-            return done();
-        }
+        private static bool Run(Func<bool> done, int frames = 2000) => Frames.Until(done, frames, 5);
 
         /// <summary>Lets the moments play out and reads each line the road says (Space), until the screen waits on the player.</summary>
         private static void Settle()

@@ -42,15 +42,7 @@ namespace CallersBane.Tests.Client.DeckFilters
 
         public void Dispose() => EngineLoop.Reset();
 
-        private static bool Run(Func<bool> done)
-        {
-            for (int i = 0; i < 500 && !done(); i++)
-            {
-                EngineLoop.Frame();
-                Thread.Sleep(5);
-            }
-            return done();
-        }
+        private static bool Run(Func<bool> done) => Frames.Until(done, 500, 5);
 
         /// <summary>The deck builder scene opened on a connected client, once the player's scrolls have arrived.</summary>
         private static DeckBuilder Open(LoopbackServer server)

@@ -40,15 +40,7 @@ namespace CallersBane.Tests.Client.RememberMe
                 : request.Contains("\"msg\":\"JoinLobby\"") ? "{\"msg\":\"Ok\",\"op\":\"JoinLobby\"}\n\n" : null;
 
         /// <summary>Frames at real-time pace until done holds or the seconds run out.</summary>
-        public static bool Run(Func<bool> done, float seconds = 10f)
-        {
-            for (float waited = 0f; waited < seconds && !done(); waited += 0.01f)
-            {
-                EngineLoop.Frame();
-                Thread.Sleep(10);
-            }
-            return done();
-        }
+        public static bool Run(Func<bool> done, float seconds = 10f) => Frames.Until(done, (int)(seconds * 100), 10);
 
         [Fact]
         public void ASignInKeptByRememberMeSignsInAgainAtStartOnItsServer()

@@ -50,15 +50,7 @@ namespace CallersBane.Tests.Client.Tournament
             public void onConnect(client::OnConnectData data) { }
         }
 
-        private static bool Run(Func<bool> done, int frames)
-        {
-            for (int i = 0; i < frames && !done(); i++)
-            {
-                EngineLoop.Frame();
-                Thread.Sleep(2);
-            }
-            return done();
-        }
+        private static bool Run(Func<bool> done, int frames) => Frames.Until(done, frames, 2);
 
         private static JsonObject TurnBegin(GameClient c, string color) => c.WaitFor(m => m["msg"]?.ToString() == "NewEffects"
             && m["effects"].AsArray().Any(e => e["TurnBegin"]?["color"]?.ToString() == color), 30000);

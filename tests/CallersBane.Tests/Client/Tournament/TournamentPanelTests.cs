@@ -43,15 +43,7 @@ namespace CallersBane.Tests.Client.Tournament
 
         public void Dispose() => EngineLoop.Reset();
 
-        private static bool Run(Func<bool> done)
-        {
-            for (int i = 0; i < 500 && !done(); i++)
-            {
-                EngineLoop.Frame();
-                Thread.Sleep(5);
-            }
-            return done();
-        }
+        private static bool Run(Func<bool> done) => Frames.Until(done, 500, 5);
 
         /// <summary>The lobby of a client connected to the server, which greets it with these messages.</summary>
         private static LoopbackServer Lobby(string greeting)
