@@ -1,24 +1,42 @@
 // The engine's part for the game client, and no more: it makes the client's start component (Login) and runs frames,
-// typing the sign in that the arguments give. Usage:
-//   dotnet run --project examples/Client -- HOST:PORT NAME PASSWORD [SWITCHES]   signs in to a running server
-//   dotnet run --project examples/Client -- offline [SWITCHES]                   starts the offline server and signs in to it
+// typing the sign in that the arguments give. PlayerPrefs are kept in <persistentDataPath>/PlayerPrefs.json, as the
+// engine keeps them between runs. Usage:
+//   dotnet run --project examples/Client -- HOST:PORT NAME PASSWORD [remember] [SWITCHES]   signs in to a running server
+//                                                                      ("Remember me" ticked with remember)
+//   dotnet run --project examples/Client -- offline [SWITCHES]         starts the offline server and signs in to it
+//   dotnet run --project examples/Client -- [SWITCHES]                 types nothing: the client signs in by itself
+//                                                                      with the login remembered for its server
 // SWITCHES are the client's own, which it reads from the command line (-battlebot, -no-autologin, -update-url URL...).
 // It prints what the lobby received and ends with 0 once the client is in the lobby, 1 when the sign in is refused
 // (with the server's words) or the lobby is not reached in time. With -battlebot it then clicks the lobby's quick match
 // against the AI, lets the client's BattleBot play it, leaves the battle once it is over and ends back in the lobby.
 using System;
 using System.Threading;
+using CallersBane.Client.Expansion.RememberMe;
+using CallersBane.Client.Expansion.Updates;
 using UnityEngine;
 
 args = System.Linq.Enumerable.ToArray(System.Linq.Enumerable.TakeWhile(args, a => !a.StartsWith("-")));
-if (args.Length != 1 && args.Length != 3)
+bool offline = args.Length == 1 && args[0] == "offline", remember = args.Length == 4 && args[3] == "remember";
+if (args.Length != 0 && !offline && args.Length != 3 && !remember)
 {
-    Console.Error.WriteLine("usage: HOST:PORT NAME PASSWORD | offline, then the client's switches");
+    Console.Error.WriteLine("usage: HOST:PORT NAME PASSWORD [remember] | offline | nothing, then the client's switches");
     return 2;
 }
-EngineLoop.Create<Login>("_Login");
+PlayerPrefs.FilePath = System.IO.Path.Combine(Application.persistentDataPath, "PlayerPrefs.json");
+Login login = EngineLoop.Create<Login>("_Login");
 EngineLoop.Frame();
-if (args.Length == 1 && args[0] == "offline")
+// A release build on the mac or Windows player checks for an update at start: its answer is logged before going on.
+Run(() => App.Updates.Updater == null || App.Updates.Updater.Status.State is not (UpdateState.Idle or UpdateState.Checking), 30f);
+if (args.Length == 0)
+{
+    if (AutoLogin.ForThisClient().For(login.server) == null)
+    {
+        Console.WriteLine("No sign in remembered for " + login.server);
+        return 1;
+    }
+}
+else if (offline)
 {
     EngineLoop.Click(Login.LocalOffline);
 }
@@ -27,6 +45,7 @@ else
     EngineLoop.EnterText(args[0]);
     EngineLoop.EnterText(args[1]);
     EngineLoop.EnterText(args[2]);
+    if (remember) EngineLoop.Click(Login.RememberMe);
     EngineLoop.Click(Login.SignIn);
 }
 

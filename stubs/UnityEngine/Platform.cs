@@ -45,9 +45,10 @@ namespace UnityEngine
         public static string persistentDataPath { get; set; } = Path.Combine(Path.GetTempPath(), "engine-stand-in", "persistent");
         public static string version { get; set; } = "1.0";
         public static bool isEditor => false;
-        /// <summary>The player of the machine this runs on; the caller may say another.</summary>
-        public static RuntimePlatform platform { get; set; } = OperatingSystem.IsWindows() ? RuntimePlatform.WindowsPlayer
-            : OperatingSystem.IsMacOS() ? RuntimePlatform.OSXPlayer : RuntimePlatform.LinuxPlayer;
+        /// <summary>The player named by ENGINE_PLATFORM (OSXPlayer, WindowsPlayer, LinuxPlayer), else the player of the
+        /// machine this runs on; the caller may say another.</summary>
+        public static RuntimePlatform platform { get; set; } = Enum.TryParse(Environment.GetEnvironmentVariable("ENGINE_PLATFORM"), out RuntimePlatform named) ? named
+            : OperatingSystem.IsWindows() ? RuntimePlatform.WindowsPlayer : OperatingSystem.IsMacOS() ? RuntimePlatform.OSXPlayer : RuntimePlatform.LinuxPlayer;
 
         /// <summary>Ends the player, as the engine does: the process exits.</summary>
         public static void Quit() => Environment.Exit(0);

@@ -53,9 +53,8 @@ namespace CallersBane.Tests.Server
             DbDir = dbDir ?? Path.Combine(Path.GetTempPath(), "cb-server-" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(DbDir);
             string fixtures = Path.Combine(DbDir, "fixtures.sql");
-            File.WriteAllText(fixtures,
-                "INSERT INTO `profiles` (`id`,`uuid`,`user_uuid`,`name`,`admin_role`,`created`) VALUES (100,'" + Admin + "','" + Admin + "','" + Admin + "','Admin','2024-01-01 00:00:00');\n" +
-                "INSERT INTO `accounts` VALUES (100,'" + org.mindrot.jbcrypt.BCrypt.Hashpw(Hash(AdminPassword), org.mindrot.jbcrypt.BCrypt.Gensalt()) + "');\n");
+            // The README's first admin (admin-fixture.sql beside the seed) is the one the tests sign in as.
+            File.Copy(Path.Combine(SeedDir(), "admin-fixture.sql"), fixtures, true);
             Port = FreePortPair();
             var start = new ProcessStartInfo(Environment.GetEnvironmentVariable("DOTNET_HOST_PATH") ?? "dotnet")
             {
