@@ -117,23 +117,27 @@ namespace CallersBane.Tests.Server
         }
 
         [Fact]
-        public void ALimitedRunEndsAfterTwoLossesAndItsRewardIsShown()
+        public void ALimitedRunEndsAfterTwoLossesAndItsRewardIsPaidOnce()
         {
             var players = Enumerable.Range(0, 4).Select(_ => server.SignInNew("limited")).ToArray();
             foreach (var p in players)
                 Assert.Equal("Ok", Msg(p.Request("DeckSaveLimited", new { name = "run", metadata = "{}", cards = Draft(p).Take(30) })));
             Assert.Equal(1, (int)LimitedMatch(players[0], players[1])[1]["wins"]);
             LimitedMatch(players[2], players[3]);
+            int gold = (int)Ask(players[0], "ProfileDataInfo")["profileData"]["gold"], library = Ask(players[0], "LibraryView")["cards"].AsArray().Count;
             // The two runs with one loss are level, so they meet at once.
             Assert.Equal(2, (int)LimitedMatch(players[0], players[2])[0]["losses"]);
 
-            Assert.Equal(0, (int)Ask(players[0], "DeckListLimited")["decks"][0]["gamesLeft"]);
-            Assert.Contains("completed", players[0].Request("PlayMultiPlayerLimited", new { deck = "run" })["info"].ToString());
+            // The lobby after the last game tells the reward and pays it, once; the run is over and a new one may begin.
+            var reward = players[0].WaitFor("RewardLimited");
+            Assert.Equal((0, 150, 2), ((int)reward["wins"], (int)reward["reward"]["gold"], (int)reward["reward"]["common"]));
+            Assert.Equal(library + 2, Ask(players[0], "LibraryView")["cards"].AsArray().Count);
+            Assert.Empty(Ask(players[0], "DeckListLimited")["decks"].AsArray());
             using var again = server.Connect();
             again.SignIn(players[0].Name, "password1");
-            var reward = again.WaitFor("RewardLimited");
-            Assert.Equal(0, (int)reward["wins"]);
-            Assert.True((int)reward["reward"]["gold"] > 0);
+            Assert.Equal(gold + 150, (int)again.WaitFor("ProfileDataInfo")["profileData"]["gold"]);
+            Assert.Null(again.WaitFor("RewardLimited", 500));
+            Assert.Equal("EnterLimited", Msg(Ask(again, "EnterLimited")));
             foreach (var p in players) p.Dispose();
         }
 

@@ -17,6 +17,7 @@ using platform.model.entity.vars;
 using platform.service;
 using platform.service.achievement;
 using platform.service.friend;
+using platform.service.limited;
 using platform.util;
 
 namespace platform.message.lobby
@@ -24,7 +25,8 @@ namespace platform.message.lobby
   using Server = platform.model.entity.Server;
   /// <summary>
   /// Sets up the sender on entering the lobby: grants cards where configured, makes sure avatar and
-  /// idols exist, and pushes profile, rewards, tournament, campaign, messages and stored whispers.
+  /// idols exist, pays and pushes limited rewards, then pushes profile, tournament, campaign,
+  /// messages and stored whispers.
   /// </summary>
   public class JoinLobby : LobbyMessage
   {
@@ -55,12 +57,14 @@ namespace platform.message.lobby
       AvatarEntity.FindOrCreate(sender);
       IdolSetupEntity.FindOrCreate(sender, IdolSetupEntity.IdolSetupType.DEFAULT);
 
-      MessageCenter.Post(new ProfileDataInfo(sender), sender);
-
       foreach (var unclaimed in LimitedEntity.FindUnclaimed(sender))
       {
         MessageCenter.Post(new RewardLimited(unclaimed), sender);
+        LimitedService.ClaimReward(sender, unclaimed);
       }
+
+      // After the rewards, so the gold shown includes them.
+      MessageCenter.Post(new ProfileDataInfo(sender), sender);
 
       // Tournament and campaign info are sent only while that service exists.
       TournamentService tournament = ServerContainer.GetContainer().GetComponent<TournamentRegistry>().Service;

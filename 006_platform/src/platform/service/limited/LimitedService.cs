@@ -88,9 +88,12 @@ namespace platform.service.limited
 			return LimitedEntity.FindUnsaved(profile) != null;
 		}
 
+		/// <summary>
+		/// A deck of a claimed run is over, so it does not count.
+		/// </summary>
 		public static bool HasDeck(Profile profile)
 		{
-			return LimitedDeckEntity.DecksFor(profile).Count != 0;
+			return LimitedDeckEntity.ActiveFor(profile).Count != 0;
 		}
 
 		public static List<Card> GetCollectionCards(Profile profile)
@@ -327,6 +330,26 @@ namespace platform.service.limited
 			default:
 				return new LimitedService.Reward(150, 0, 0, 2);
 			}
+		}
+
+		/// <summary>
+		/// Pays a finished run's reward, its gold and its scrolls by rarity, and marks the run
+		/// claimed so it is paid once.
+		/// </summary>
+		public static void ClaimReward(Profile profile, LimitedEntity le)
+		{
+			LimitedService.Reward reward = CalculateReward(le.wins.GetValueOrDefault());
+			TransactionService.AddGold(profile, reward.gold);
+			int[] counts = { reward.common, reward.uncommon, reward.rare };
+			for (int rarity = 0; rarity < counts.Length; rarity++)
+			{
+				for (int i = 0; i < counts[rarity]; i++)
+				{
+					CardCreationUtil.GiveCardsAndSave(1, profile, CardCreationUtil.RandomForRarity(rarity), true);
+				}
+			}
+			le.claimed = true;
+			le.Save();
 		}
 
 		public static List<LimitedService.Reward> GetRewardLevels()
