@@ -78,9 +78,13 @@ namespace CallersBane.Tests.Server
             road = Act(player, "CampaignChoose", new { choice = "answer:0" });
             Assert.Equal("FIGHT", road["state"].ToString());
             Assert.Equal("shrine-guardian", road["battle"]["ref"].ToString());
-            Fight(player);
-            admin.Send("RoomChatMessage", new { roomName = "road-admin", text = "/campaign win " + player.Name });
-            Assert.Contains("wins", admin.WaitFor("CliResponse")["text"].ToString());
+            // It is won in the player's own turn: the game ends as the robot's loss.
+            string color = Fight(player);
+            player.Send("EndPhase");
+            Assert.NotNull(player.WaitFor(m => BattleTests.Effect(m, "TurnBegin")?["color"]?.ToString() == color, 60000));
+            Assert.Contains("wins", Say(admin, "/campaign win " + player.Name));
+            Assert.Equal(color, BattleTests.Effect(player.WaitFor(m => BattleTests.Effect(m, "EndGame") != null), "EndGame")["winner"].ToString());
+            Assert.Equal("That player's campaign has no battle now.", Say(admin, "/campaign win " + player.Name));
             road = player.WaitFor(m => Msg(m) == "CampaignInfo" && m["campaign"]["road"]?["state"]?.ToString() == "PICK")["campaign"]["road"];
             int deck = road["deck"].AsArray().Count, copies = (int)road["offerCopies"][0];
             road = Act(player, "CampaignPick", new { card = (int)road["offer"][0] });
@@ -123,14 +127,20 @@ namespace CallersBane.Tests.Server
             Assert.Null(Act(player, "CampaignClose"));
         }
 
-        /// <summary>Asks for the road's battle, is sent to it (this server) and joins it.</summary>
-        private void Fight(GameClient player)
+        /// <summary>Asks for the road's battle, is sent to it (this server) and joins it: the player's color.</summary>
+        private string Fight(GameClient player)
         {
             player.Send("CampaignFight");
             var redirect = player.WaitFor(m => Msg(m) == "BattleRedirect" || Msg(m) == "Fail");
             Assert.True(Msg(redirect) == "BattleRedirect", redirect.ToJsonString());
             player.Send("JoinBattle");
-            Assert.NotNull(player.WaitFor("GameInfo"));
+            return player.WaitFor("GameInfo")["color"].ToString();
+        }
+
+        private static string Say(GameClient admin, string text)
+        {
+            admin.Send("RoomChatMessage", new { roomName = "road-admin", text });
+            return admin.WaitFor("CliResponse")["text"].ToString();
         }
     }
 }

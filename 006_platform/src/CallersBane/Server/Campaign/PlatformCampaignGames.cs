@@ -59,11 +59,13 @@ namespace CallersBane.Server.Campaign {
       if (game == null || profile == null || game.IsGameOver()) {
         return false;
       }
-      // The surrender is raised on behalf of the opponent as the action handler reads it; null
-      // from Handle means success.
-      Profile opponent = GameUtil.OpponentFor(game, profile).profile;
-      return new platform.message.battle.action.Surrender(game, opponent,
-          CallersBane.Gameplay.Surrender.SurrenderState.USER).Handle() == null;
+      // The opponent surrenders in the core, as a replaced game is ended, past the platform's
+      // turn check: it loses in either player's turn.
+      lock (game) {
+        game.Core.Surrender(GameUtil.OpponentFor(game, profile).board.Color,
+            CallersBane.Gameplay.Surrender.SurrenderState.USER, true);
+      }
+      return true;
     }
   }
 }
