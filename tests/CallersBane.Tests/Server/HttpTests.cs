@@ -5,6 +5,7 @@ using System.Net;
 using System.Net.Http;
 using System.Text.Json.Nodes;
 using Xunit;
+using static CallersBane.Tests.Server.ProfileFriendsTests;
 
 namespace CallersBane.Tests.Server
 {
@@ -18,6 +19,8 @@ namespace CallersBane.Tests.Server
         public HttpTests(ServerProcess server) => this.server = server;
 
         private HttpResponseMessage Get(string path) => http.GetAsync("http://127.0.0.1:" + server.HttpPort + path).Result;
+
+        private JsonNode Api(string route) => JsonNode.Parse(Get("/api/" + route).Content.ReadAsStringAsync().Result);
 
         [Fact]
         public void ServesTheCardArtOfTheSeed()
@@ -42,11 +45,21 @@ namespace CallersBane.Tests.Server
             var scrolls = JsonNode.Parse(Get("/api/server/scrollstatsall").Content.ReadAsStringAsync().Result);
             Assert.True((int)scrolls["growth"]["Rarity 0"]["total"] > 0);
             Assert.Equal("\"Someone\"", Get("/api/player/Someone/info").Content.ReadAsStringAsync().Result);
+            foreach (string wrong in new[] { "card/999", "player/Nobody/decks", "internal/Nobody/Someone" })
+                Assert.NotNull(Api(wrong)["error"]);
 
             using (var client = server.SignInNew("timed"))
+            using (var other = server.SignInNew("timed"))
             {
                 client.Send("Ping");
                 client.WaitFor("Ping");
+                // A card type and a player's decks as the messages give them; a game of two players started as a challenge accepted.
+                Assert.True(JsonNode.DeepEquals(Ask(client, "CardTypes")["cardTypes"].AsArray().Single(t => (int)t["id"] == 1), Api("card/1")));
+                Assert.True(JsonNode.DeepEquals(Ask(client, "DeckList")["decks"], Api("player/" + client.Name + "/decks")));
+                Assert.NotNull(Api("internal/" + client.Name + "/" + other.Name)["started"]);
+                other.WaitFor("BattleRedirect");
+                other.Send("JoinBattle");
+                Assert.Equal("MP_UNRANKED", other.WaitFor("GameInfo")["gameType"].ToString());
             }
             Assert.Contains("Ping: ", Get("/performance/messages").Content.ReadAsStringAsync().Result);
         }

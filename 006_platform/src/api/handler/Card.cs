@@ -1,6 +1,8 @@
 using System;
 using java.lang;
 using api;
+using com.google.gson;
+using CardType = platform.model.entity.card.CardType;
 
 namespace api.handler {
 class Card {
@@ -8,11 +10,17 @@ class Card {
   }
 
   /// <summary>
-  /// Returns null, so any call to this route ends in an exception.
+  /// The card type of that id, as the card types message gives it.
   /// </summary>
   [Mount("card/{id}")]
   internal static String Info(Parameters p) {
-    return null;
+    CardType cardType = CardType.Find(JavaNumbers.ParseShort(p.Get("id")));
+    if (cardType == null) {
+      JsonObject o = new JsonObject();
+      o.AddProperty("error", "No card type with id " + p.Get("id"));
+      return o.ToString();
+    }
+    return platform.message.JsonMessageEncoder.Gson().ToJson(cardType);
   }
 }
 }

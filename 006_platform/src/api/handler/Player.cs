@@ -1,6 +1,7 @@
 using java.lang;
 using api;
 using com.google.gson;
+using platform.model.entity.deck;
 
 namespace api.handler {
 class Player {
@@ -15,9 +16,18 @@ class Player {
     return new JsonPrimitive(p.Get("name"));
   }
 
+  /// <summary>
+  /// The named player's decks, as the deck list message gives them.
+  /// </summary>
   [Mount("player/{name}/decks")]
   internal static JsonElement Decks(Parameters p) {
-    return null;
+    platform.model.entity.Profile profile = platform.model.entity.Profile.FindByName(p.Get("name"));
+    if (profile == null) {
+      JsonObject o = new JsonObject();
+      o.AddProperty("error", "No player named " + p.Get("name"));
+      return o;
+    }
+    return platform.message.JsonMessageEncoder.Gson().ToJsonTree(DeckEntity.FindDeckInfoFor(profile));
   }
 }
 }
