@@ -59,6 +59,8 @@ public class BattleMode : MonoBehaviour, ICommListener, IGame, iEffect, IBattleM
     private GameInfoMessage info;
     private TileColor activeColor = TileColor.unknown;
     private int turn;
+    /// <summary>The turn of the last TurnBegin received, -1 once the game's end is: the shown effects may still lag behind.</summary>
+    private int serverTurn;
     private bool sacrificed;
     private bool endTurnSent;
     private CardInfoMessage cardInfo;
@@ -80,7 +82,7 @@ public class BattleMode : MonoBehaviour, ICommListener, IGame, iEffect, IBattleM
 
     /// <summary>Turn 0 is the first phase, in which the players only tell they are ready.</summary>
     private bool myTurn {
-        get { return mode == GameMode.Play && info != null && turn > 0 && activeColor == info.color && !gameOver; }
+        get { return mode == GameMode.Play && info != null && turn > 0 && activeColor == info.color && !gameOver && turn == serverTurn; }
     }
 
     private GameType gameType {
@@ -145,6 +147,7 @@ public class BattleMode : MonoBehaviour, ICommListener, IGame, iEffect, IBattleM
             foreach (EffectMessage effect in ((NewEffectsMessage)msg).effects) {
                 if (effect != null) {
                     queue.Add(effect);
+                    serverTurn = effect is EMEndGame ? -1 : effect is EMTurnBegin ? ((EMTurnBegin)effect).turn : serverTurn;
                 }
             }
         }
@@ -171,7 +174,7 @@ public class BattleMode : MonoBehaviour, ICommListener, IGame, iEffect, IBattleM
     /// <summary>The board, the resources and the turn as the server states them, as when a battle is joined again.</summary>
     private void setState(GameStateMessage state) {
         activeColor = state.activeColor;
-        turn = state.turn;
+        turn = serverTurn = state.turn;
         sacrificed = state.hasSacrificed;
         foreach (GameStateMessage.PlayerGameState player in new[] { state.whiteGameState, state.blackGameState }) {
             if (player == null || player.board == null) {
@@ -222,12 +225,17 @@ public class BattleMode : MonoBehaviour, ICommListener, IGame, iEffect, IBattleM
         }
     }
 
+    /// <summary>The bot acts, and ends the turn, only while the turn it was started for is the current one.</summary>
     private IEnumerator botPlays() {
-        yield return bot.PlayTurn();
-        while (!bot.Idle() || queue.Count > 0 || current != null || pace.InSection) {
+        int started = turn;
+        IEnumerator play = bot.PlayTurn();
+        while (turn == started && myTurn && play.MoveNext()) {
+            yield return play.Current;
+        }
+        while (turn == started && (!bot.Idle() || queue.Count > 0 || current != null || pace.InSection)) {
             yield return null;
         }
-        if (myTurn && !endTurnSent) {
+        if (turn == started && myTurn && !endTurnSent) {
             endTurn();
         }
     }
@@ -476,10 +484,16 @@ public class BattleMode : MonoBehaviour, ICommListener, IGame, iEffect, IBattleM
         if (card == null || !myTurn) {
             return;
         }
+        // A set of tiles that offers none leaves the card nothing to be played on.
+        if (!tileSelector.hasPickedAll()) {
+            deselect();
+            return;
+        }
         CardType type = card.getCardType();
         ResourceGroup pool = battleUI.GetLeftPlayerResources();
         if (type != null && GenericCostRule.CanAfford(pool, type.getResource(), type.getCost(), type.costGeneric)) {
             GenericCostRule.Pay(pool, type.getResource(), type.getCost(), type.costGeneric);
+            handManager.UpdateEnabled(pool);
         }
         App.Communicator.send(new PlayCardMessage(card.getCardInfo().getId(), tileSelector.getPicked()));
         deselect();

@@ -2,6 +2,7 @@ extern alias client;
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Reflection;
 using System.Threading;
 using client::CallersBane.Client.Expansion.BattlePace;
 using client::CallersBane.Client.Expansion.Ground;
@@ -171,7 +172,7 @@ namespace CallersBane.Tests.Client.Battle
         public void AGenericCostIsPaidFromTheConvertedWildThenTheFullestPool()
         {
             using var server = new LoopbackServer(Greeting, r =>
-                Is(r, "JoinBattle") ? Types + GameInfo("SP_QUICKMATCH") + Effects(Turn("white", 1), Hand(Card(102, 8)), Resources(1, 2, 1))
+                Is(r, "JoinBattle") ? Types + GameInfo("SP_QUICKMATCH") + Effects(Turn("white", 1), Hand(Card(102, 8), Card(103, 8)), Resources(1, 2, 1))
                 : Is(r, "PlayCardInfo") ? "{\"msg\":\"CardInfo\",\"card\":" + Card(102, 8) + ",\"hasEnoughResources\":true,\"data\":{\"selectableTiles\":{\"tileSets\":[]}}}\n\n"
                 : null);
             var battle = OpenBattle(server);
@@ -184,6 +185,40 @@ namespace CallersBane.Tests.Client.Battle
             var pool = battle.battleUI.GetLeftPlayerResources();
             Assert.Equal((0, 1, 0, 0), (pool.ORDER, pool.GROWTH, pool.convertedWild, pool.SPECIAL));
             Assert.Equal("{\"msg\":\"PlayCard\",\"card\":102}", Taken(server, "PlayCard").Single());
+            // The other Gale is marked unusable at once: no order is left for it.
+            var other = battle.transform.Find("Card 103").gameObject.GetComponent<client::CardView>();
+            Assert.False((bool)typeof(client::CardView).GetField("enabledLook", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(other));
+        }
+
+        [Fact]
+        public void TheBotPlaysNoCardWhoseTargetSetOffersNoTile()
+        {
+            BattleMode.BotPlays = true;
+            using var server = new LoopbackServer(Greeting, r =>
+                Is(r, "JoinBattle") ? Types + GameInfo("SP_QUICKMATCH") + Effects(Turn("white", 1), Hand(Card(102, 8)), Resources(0, 3))
+                : Is(r, "PlayCardInfo") ? "{\"msg\":\"CardInfo\",\"card\":" + Card(102, 8) + ",\"hasEnoughResources\":true,\"data\":{\"selectableTiles\":{\"tileSets\":[[]]}}}\n\n"
+                : null);
+            OpenBattle(server);
+            // The bot tries the card, then ends its turn after the pre-main phase.
+            Assert.True(Run(() => server.Requests.Count(r => Is(r, "EndPhase")) == 2));
+            Assert.Contains(server.Requests, r => Is(r, "PlayCardInfo"));
+            Assert.DoesNotContain(server.Requests, r => Is(r, "PlayCard"));
+        }
+
+        [Fact]
+        public void NothingIsSentOnceTheGameIsOverThoughItsEndIsNotShownYet()
+        {
+            using var server = new LoopbackServer(Greeting, r => Is(r, "JoinBattle") ? GameInfo("SP_QUICKMATCH") + Effects(Turn("white", 1))
+                : Is(r, "Surrender") ? Effects(Turn("black", 2), Turn("white", 3), E("EndGame", "\"winner\":\"black\"")) : null);
+            var battle = OpenBattle(server);
+            Assert.True(Run(() => battle.allowEndTurn() && battle.Current == null));
+            Assert.Single(Taken(server, "EndPhase"));
+
+            // The turn shown after the surrender, before its end, is not the player's to play: its pre-main phase is not ended.
+            EngineLoop.Click("Surrender");
+            EngineLoop.Click("Leave");
+            Assert.True(Run(() => EngineLoop.PendingClicks == 0));
+            Assert.Empty(Taken(server, "EndPhase"));
         }
 
         [Fact]
