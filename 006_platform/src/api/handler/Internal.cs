@@ -27,7 +27,11 @@ class Internal {
       String deck1 = DeckEntity.FindDeckInfoFor(profile1)[0].name, deck2 = DeckEntity.FindDeckInfoFor(profile2)[0].name;
       ChallengeService.CreateChallenge(profile1, profile2, deck1, null, null);
       String error = ChallengeService.AcceptChallenge(profile1, profile2, deck2);
-      o.AddProperty(error.Length == 0 ? "started" : "error", error.Length == 0 ? profile1.name + " vs " + profile2.name : error);
+      if (error.Length == 0) {
+        o.AddProperty("started", profile1.name + " vs " + profile2.name);
+      } else {
+        o.AddProperty("error", error);
+      }
     } catch (platform.util.IllegalActionException e) {
       o.AddProperty("error", e.Message);
     }
