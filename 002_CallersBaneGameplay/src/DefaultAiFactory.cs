@@ -14,8 +14,8 @@ public class DefaultAiFactory
 
     public AiModules Create(AiDifficulty difficulty)
     {
-        // Easy gets no modules, so it only ends its turn.
-        if (difficulty == EASY)
+        // None (the passive AI) gets no modules, so it only ends its turn.
+        if (difficulty == NONE)
         {
             return new AiModules();
         }

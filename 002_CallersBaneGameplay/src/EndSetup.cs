@@ -116,9 +116,8 @@ namespace CallersBane.Gameplay {
 				return;
 			}
 			bool isWinner = player == game.Winner;
-			// Eligibility is judged on the winner's gold reward, even when the loser is the one
-			// rolling.
-			GoldReward reward = game.Winner == game.White ? rewards.WhiteReward : rewards.BlackReward;
+			// Eligibility is judged on the rolling player's own gold reward.
+			GoldReward reward = player == game.White ? rewards.WhiteReward : rewards.BlackReward;
 			if (reward.MatchCompletionReward > 0) {
 				var cards = GiveRandomCard(game, player.ProfileId);
 				if (isWinner) {

@@ -1196,10 +1196,10 @@ namespace CallersBane.Gameplay
             private void ExhaustSiftingRules()
             {
                 int iterations = 0;
-                // The pre-increment stops the loop after 15 handled rules even though the cap is
-                // 16, so a sift rule that keeps re-adding rules cannot loop forever. Any rules
-                // still pending after that are left in SiftRules.
-                while (Game.SiftRules.Count > 0 && ++iterations < MaxSiftIterations)
+                // The loop stops after MaxSiftIterations handled rules, so a sift rule that keeps
+                // re-adding rules cannot loop forever. Any rules still pending after that are left
+                // in SiftRules.
+                while (Game.SiftRules.Count > 0 && iterations++ < MaxSiftIterations)
                 {
                     long? defaultAction = Game.SiftRules[0].GetDefaultAction();
                     if (defaultAction.HasValue) HandleSift(defaultAction.Value);

@@ -48,11 +48,9 @@ namespace CallersBane.Gameplay
 
             // cards reward
             List<Card> givenCards = new List<Card>();
-            // Each call replaces givenCards, so only the last card type's result is kept and
-            // counted.
             foreach (CardType c in game.SetupPipe().GetCardReward())
             {
-                givenCards = services.GiveCards(1, winner, c, true);
+                givenCards.AddRange(services.GiveCards(1, winner, c, true));
             }
 
             TowerLevel towerLevel = services.FindTowerLevel(towerLevelId);

@@ -126,11 +126,10 @@ namespace CallersBane.Gameplay.Client
 			for (int i = tmpEffectId + 1; i < tmpEffects.Count; ++i)
 			{
 				var e = tmpEffects[i];
-				// Delay and StatsUpdate are skipped, but other types do not stop the search. This
-				// returns true if any later message in the same packet has the type, so a run of
+				// Delay and StatsUpdate are skipped; the first other effect decides, so a run of
 				// summons or enchants gets a single delay after the last one.
 				if (e.Type == "Delay" || e.Type == "StatsUpdate") continue;
-				if (e.Type == type) return true;
+				return e.Type == type;
 			}
 			return false;
 		}

@@ -1142,7 +1142,7 @@ INSERT INTO `setup_pipes` (`id`,`name`,`code`) VALUES
 (11,'mp_unranked',''),
 (12,'mp_limited','limitedDeck(P1);limitedDeck(P2);limitedEnd'),
 (20,'tutorial_1','ai(tutorial);starts(P1);deck(P1,1,2,3,4,5,16,20,24,1,2,3,4,5,16,20,24,1,2,3,4);deck(P2,17,18,19,21,17,18,19,21,17,18,19,21,17,18,19,21,17,18,19,21);gold(50);towerEnd'),
-(21,'trial_1','ai(easy);gold(50);towerEnd'),
+(21,'trial_1','ai(easy);gold(50);cardReward(Kinfolk Brave,Beast Rat);towerEnd'),
 (22,'trial_2','ai(medium);gold(100);towerEnd'),
 (30,'daily_easy','ai(easy,Daily Easy);starts(P1);gold(50);towerEnd'),
 (31,'daily_medium','ai(medium,Daily Medium);starts(P1);gold(100);towerEnd'),

@@ -42,7 +42,7 @@ namespace CallersBane.Tests.Gameplay
             var posted = new List<Effect>();
             game.EffectsPosted += posted.AddRange;
 
-            game.AttachRobots(AiRobot.Create(1, AiDifficulty.MEDIUM), AiRobot.Create(2, AiDifficulty.MEDIUM));
+            game.AttachRobots(AiRobot.Create(1, AiDifficulty.EASY), AiRobot.Create(2, AiDifficulty.MEDIUM));
 
             Assert.True(game.IsGameOver);
             Assert.Equal(Game.IdolsToWin, game.Loser.Board.CountDestroyedIdols());

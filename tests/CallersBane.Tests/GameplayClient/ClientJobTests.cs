@@ -66,6 +66,17 @@ namespace CallersBane.Tests.GameplayClient
         }
 
         [Fact]
+        public void ARobotsSummonWaitsUnlessTheNextEffectIsASummon()
+        {
+            var queue = new ClientEffectQueue("white", 1, true);
+            var data = new Dictionary<string, object>();
+            queue.ReceiveNewEffects(new[] { "SummonUnit", "StatsUpdate", "SummonUnit", "MoveUnit", "SummonUnit" }
+                .Select(type => new Dictionary<string, object> { [type] = data }));
+            Assert.Equal(new[] { "SummonUnit", "StatsUpdate", "SummonUnit", "Delay", "MoveUnit", "Delay", "SummonUnit", "Delay" },
+                queue.Pending.Select(e => e.Type));
+        }
+
+        [Fact]
         public void BundleZipReadsABundleTheTestWrites()
         {
             byte[] sprites = Enumerable.Range(0, 300).Select(i => (byte)i).ToArray();

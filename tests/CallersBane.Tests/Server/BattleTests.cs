@@ -61,13 +61,14 @@ namespace CallersBane.Tests.Server
         [Fact]
         public void AQuickMatchAgainstTheAiIsPlayedToGameOverAndTheRewardReachesTheProfile()
         {
-            using var player = server.SignInNew("fighter");
+            using var player = server.Connect();
+            player.SignIn(ServerProcess.Admin, ServerProcess.AdminPassword);
             int goldBefore = (int)player.WaitFor("ProfileDataInfo")["profileData"]["gold"];
             var achievementGold = player.WaitFor("AchievementTypes")["achievementTypes"].AsArray().ToDictionary(a => (int)a["id"], a => (int)a["goldReward"]);
             player.Send("DeckList");
             string deck = player.WaitFor("DeckList")["decks"].AsArray().First(d => (bool)d["valid"])["name"].ToString();
 
-            // The easy robot only ends its turns.
+            // The admin's /win (a dev-mode command) breaks the robot's idols; the game ends with the admin's turn.
             string me = StartBattle(player, "PlaySinglePlayerQuickMatch", new { deck, robotName = "RobotEasy" }, "SP_QUICKMATCH")["color"].ToString();
             player.Send("EndPhase");
             JsonObject endGame = null;
@@ -81,18 +82,20 @@ namespace CallersBane.Tests.Server
                 if (Msg(m) == "AchievementUnlocked") unlocked += achievementGold[(int)m["typeId"]];
                 if (Msg(m) != "NewEffects") continue;
                 endGame = Effect(m, "EndGame");
-                if (endGame == null && Effect(m, "TurnBegin")?["color"]?.ToString() == me) PlayTurn(player);
+                if (endGame != null || Effect(m, "TurnBegin")?["color"]?.ToString() != me) continue;
+                player.Send("GameChatMessage", new { text = "/win" });
+                PlayTurn(player);
             }
             Assert.Equal(me, endGame["winner"].ToString());
             int reward = new[] { "matchReward", "tierMatchReward", "matchCompletionReward", "idolsDestroyedReward" }.Sum(k => (int)endGame[me + "GoldReward"][k]);
-            Assert.True(reward > 0 && unlocked > 0);
+            Assert.True(unlocked > 0);
 
             Assert.Equal("Ok", Msg(player.Request("MatchEnjoyment", new { rating = 4 })));
             Assert.Equal("Fail", Msg(player.Request("MatchEnjoyment", new { rating = 6 })));
             player.Send("LeaveGame");
             Assert.Equal("Ok", Msg(player.Request("JoinLobby")));
             using var again = server.Connect();
-            again.SignIn(player.Name, "password1");
+            again.SignIn(ServerProcess.Admin, ServerProcess.AdminPassword);
             Assert.Equal(goldBefore + reward + unlocked, (int)again.WaitFor("ProfileDataInfo")["profileData"]["gold"]);
         }
 

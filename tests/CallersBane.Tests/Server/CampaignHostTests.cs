@@ -1,7 +1,10 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Text.Json.Nodes;
+using CallersBane.Gameplay;
+using CallersBane.Server.Campaign;
 using Xunit;
 
 namespace CallersBane.Tests.Server
@@ -125,6 +128,20 @@ namespace CallersBane.Tests.Server
             Assert.Equal("ABANDONED", road["end"]["outcome"].ToString());
             Assert.Equal("The road is over.", Fails(player, "CampaignMove", new { node = "shrine" }));
             Assert.Null(Act(player, "CampaignClose"));
+        }
+
+        [Fact]
+        public void AMagicMerchantStocksNoCreature()
+        {
+            CardDatabase cards = GameContent.Cards(false);
+            var engine = new RoadEngine(CampaignContentLoader.FromDirectory(ContentDir(), new List<string>()), cards);
+            Road road = engine.Start(1, "ysolde", 7, 0);
+            engine.Choose(road, RoadEngine.GiftChoice + road.Gift[0], 0);
+            road.Dealt["s1"] = new DealtStop(StopKind.Merchant, null);
+            engine.Move(road, "s1");
+            // The content's land and patron offer creatures alone, so this merchant has nothing to sell.
+            Assert.Equal(StopKind.Merchant, road.Stop.Kind);
+            Assert.DoesNotContain(road.Stop.Items, i => cards.ById(int.Parse(i.Ref)).Kind == CardKind.CREATURE);
         }
 
         /// <summary>Asks for the road's battle, is sent to it (this server) and joins it: the player's color.</summary>

@@ -144,12 +144,16 @@ namespace CallersBane.Tests.Server
         [Fact]
         public void TowerLevelsListTheDailyTrialAndAWonMatchCompletesItsLevel()
         {
-            using var me = server.SignInNew("climber");
+            // The admin's first win is this one: a server of its own, as the quick match test's admin wins too.
+            using var own = ServerProcess.Start(null);
+            using var me = own.Connect();
+            me.SignIn(ServerProcess.Admin, ServerProcess.AdminPassword);
             Assert.All(Ask(me, "GetTutorialInfo")["levels"].AsArray(), l => Assert.Equal("TUTORIAL", l["type"].ToString()));
             var levels = Ask(me, "GetTowerInfo")["levels"].AsArray();
             // The daily trial job has put a generated trial (tower_daily) into each daily level.
             Assert.Contains(levels, l => l["type"].ToString() == "DAILY" && l["description"].ToString() == "A lone easy robot.");
             Assert.False((bool)levels.Single(l => (int)l["id"] == 2)["isCompleted"]);
+            Assert.Equal(2, (int)levels.Single(l => (int)l["id"] == 2)["cardRewardCount"]);
             var unlockedBefore = Ask(me, "GetUnlockedAchievements")["unlockedAchievementIds"].AsArray().Count;
 
             me.Send("PlaySinglePlayerTowerMatch", new { deck = "Growth Starter", levelId = 2 });
@@ -160,14 +164,19 @@ namespace CallersBane.Tests.Server
             string color = info["color"].ToString();
             me.Send("EndPhase");
             var clock = Stopwatch.StartNew();
-            for (JsonObject end = null; end == null;)
+            JsonObject end = null;
+            while (end == null)
             {
                 Assert.True(clock.Elapsed < TimeSpan.FromMinutes(3), "the game did not end");
                 var m = me.WaitFor(x => Msg(x) == "NewEffects", 30000);
                 end = BattleTests.Effect(m, "EndGame");
-                if (end == null && BattleTests.Effect(m, "TurnBegin")?["color"]?.ToString() == color) BattleTests.PlayTurn(me);
-                else if (end != null) Assert.Equal(color, end["winner"].ToString());
+                if (end != null || BattleTests.Effect(m, "TurnBegin")?["color"]?.ToString() != color) continue;
+                me.Send("GameChatMessage", new { text = "/win" });
+                BattleTests.PlayTurn(me);
             }
+            // The admin's /win won it; both scrolls of the level's reward are given and counted.
+            Assert.Equal(color, end["winner"].ToString());
+            Assert.Equal((2, 2), (end["cardRewards"].AsArray().Count, (int)end["challengeInfo"]["cardRewardCount"]));
             me.Send("LeaveGame");
             Assert.Equal("Ok", Msg(me.Request("JoinLobby")));
             Assert.True((bool)Ask(me, "GetTowerInfo")["levels"].AsArray().Single(l => (int)l["id"] == 2)["isCompleted"]);

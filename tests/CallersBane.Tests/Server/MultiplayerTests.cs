@@ -153,6 +153,11 @@ namespace CallersBane.Tests.Server
             var update = black.WaitFor("RatingUpdate");
             Assert.Equal((150, 0), ((int)update["blackRatingChange"], (int)update["whiteRatingChange"]));
             Assert.Equal((9, 10), ((int)update["blackWinsForRank"], (int)update["whiteWinsForRank"]));
+            // A gg after the game earns GG (68) for the winner only.
+            white.Send("GameChatMessage", new { text = "gg" });
+            black.Send("GameChatMessage", new { text = "gg wp" });
+            Assert.NotNull(black.WaitFor(m => Msg(m) == "AchievementUnlocked" && (int)m["typeId"] == 68));
+            Assert.Null(white.WaitFor(m => Msg(m) == "AchievementUnlocked" && (int)m["typeId"] == 68, 1000));
             foreach (var p in new[] { white, black }) { p.Send("LeaveGame"); Assert.Equal("Ok", Msg(p.Request("JoinLobby"))); }
             Assert.Equal(150, (int)black.WaitFor(m => Msg(m) == "ProfileDataInfo" && (int)m["profileData"]["rating"] > 0)["profileData"]["rating"]);
 

@@ -1034,9 +1034,9 @@ namespace CallersBane.Server.Campaign
             return items;
         }
 
-        /// <summary>A scroll a weaver trades in: a creature or a spell.</summary>
+        /// <summary>A scroll a weaver trades in: a spell or an enchantment.</summary>
         public static bool IsMagic(CardType card)
-            => card != null && (card.Kind == CardKind.CREATURE || card.Kind == CardKind.SPELL);
+            => card != null && (card.Kind == CardKind.SPELL || card.Kind == CardKind.ENCHANTMENT);
 
         /// <summary>The battle waiting at a road, where one waits.</summary>
         public EncounterDef BattleEncounter(Road road)

@@ -32,7 +32,7 @@ namespace platform.message.chat {
 			if (game.GetGameType().IsMultiplayer()) {
 				string lower;
 				// A greeting in the first two turns of a live multiplayer game earns GLHF. Only
-				// the losing player can earn GG, and only after the game is over.
+				// the winning player can earn GG, and only after the game is over.
 				if (game.GetTurn() <= 2 && !game.IsGameOver()) {
 					lower = java.lang.JString.ToLowerCase(text);
 					// These are prefix checks, so "glhf everyone" counts but "hi, glhf" does not.
@@ -40,7 +40,7 @@ namespace platform.message.chat {
 							lower.StartsWith("gl & hf", StringComparison.Ordinal) || lower.StartsWith("good luck, have fun", StringComparison.Ordinal) || lower.StartsWith("good luck have fun", StringComparison.Ordinal)) {
 							Achievements.GLHF.Unlock(sender);
 					}
-				} else if (game.IsGameOver() && sender.Equals(game.Loser().profile)) {
+				} else if (game.IsGameOver() && sender.Equals(game.Winner().profile)) {
 					lower = java.lang.JString.ToLowerCase(text);
 					if (lower.StartsWith("gg", StringComparison.Ordinal) || lower.StartsWith("g g", StringComparison.Ordinal) || lower.StartsWith("good game", StringComparison.Ordinal)) {
 						Achievements.GG.Unlock(sender);

@@ -290,10 +290,8 @@ private static readonly Dictionary<GameType, MatchingQueue>matchQueues = new Dic
                         {
                             MessageCenter.Post(new GameMatchTimeout(), p);
                         }
-                        // The match is added once per player, so each accepting player can be
-                        // rejoined twice; the later AddToQueue replaces the earlier queue entry.
-                        rejoin.Add(match);
                     }
+                    rejoin.Add(match);
                 }
             }
         }
