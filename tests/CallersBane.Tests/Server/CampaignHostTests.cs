@@ -130,8 +130,9 @@ namespace CallersBane.Tests.Server
             Assert.Null(Act(player, "CampaignClose"));
         }
 
+        /// <summary>The engine on the content, in this process: static, so no server is started for it.</summary>
         [Fact]
-        public void AMagicMerchantStocksNoCreature()
+        public static void AMagicMerchantStocksNoCreature()
         {
             CardDatabase cards = GameContent.Cards(false);
             var engine = new RoadEngine(CampaignContentLoader.FromDirectory(ContentDir(), new List<string>()), cards);
