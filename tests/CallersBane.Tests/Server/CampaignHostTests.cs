@@ -140,9 +140,14 @@ namespace CallersBane.Tests.Server
             engine.Choose(road, RoadEngine.GiftChoice + road.Gift[0], 0);
             road.Dealt["s1"] = new DealtStop(StopKind.Merchant, null);
             engine.Move(road, "s1");
-            // The content's land and patron offer creatures alone, so this merchant has nothing to sell.
             Assert.Equal(StopKind.Merchant, road.Stop.Kind);
+            Assert.NotEmpty(road.Stop.Items);
             Assert.DoesNotContain(road.Stop.Items, i => cards.ById(int.Parse(i.Ref)).Kind == CardKind.CREATURE);
+            MerchantItem item = road.Stop.Items[0];
+            int gold = road.Gold, deck = road.Deck.Count;
+            engine.Choose(road, RoadEngine.ItemChoice + 0, 0);
+            Assert.Equal(gold - item.Price, road.Gold);
+            Assert.Equal(deck + item.Copies, road.Deck.Count);
         }
 
         /// <summary>Asks for the road's battle, is sent to it (this server) and joins it: the player's color.</summary>
