@@ -45,7 +45,6 @@ namespace CallersBane.Client.Expansion.Campaign
             if (counting || App.AudioScript == null) return;
             counting = true;
             App.AudioScript.PlaySFX(CoinsLoop, true);
-            App.AudioScript.PlaySFX(CoinsLoop, true);
         }
 
         /// <summary>Stops the tally loop, with the closing chime if asked.</summary>
