@@ -943,7 +943,7 @@ namespace CallersBane.Gameplay
                 // Updates the end condition before GameOverCheck, so a game decided during the
                 // previous turn ends before this turn starts.
                 Game.CheckGameOver();
-                GameOverCheck();
+                if (GameOverCheck()) return;
                 Active.ResetResources();
                 PlayerStatsEvents.BeginTurn(Game, beginTime);
                 List<Effect> effects = Game.Rules.EvalMainBegin();
@@ -951,7 +951,7 @@ namespace CallersBane.Gameplay
                 effects.AddRange(Active.DrawCards(DrawPerTurn));
                 effects.AddRange(Game.Rules.ProcessResourceChanges());
                 Game.Post(effects);
-                GameOverCheck();
+                if (GameOverCheck()) return;
                 // The main timer is created last, so game-over checks and begin-of-turn effects do
                 // not use up the player's time.
                 timer = TimerFactory.CreateMainTimer(this, TurnTimer().SecondsLeft());

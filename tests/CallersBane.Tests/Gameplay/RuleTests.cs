@@ -110,6 +110,23 @@ namespace CallersBane.Tests.Gameplay
         }
 
         [Fact]
+        public void AGameDecidedAtTheStartOfATurnDrawsNoCard()
+        {
+            CardDatabase cards = GameContent.Cards(false);
+            var game = new Game(cards, 35, GameJobTests.Deck(cards, GameJobTests.GrowthDeck, 1, 1000),
+                GameJobTests.Deck(cards, GameJobTests.OrderDeck, 2, 2000), setupCode: "ecSurvive(P2,2)");
+            Do(game, "ready white");
+            Do(game, "ready black");
+            for (int i = 0; i < 4; i++)
+                Do(game, "end"); // white's turn and black's turn
+            int hand = game.White.Hand.Count;
+            Do(game, "end"); // round 2 begins: black has survived
+            Assert.True(game.IsGameOver);
+            Assert.Equal(GamePhaseType.End, game.PhaseType);
+            Assert.Equal(hand, game.White.Hand.Count);
+        }
+
+        [Fact]
         public void ACostTableThatDisagreesWithTheCardsIsNotApplied()
         {
             CardDatabase cards = GameContent.Cards(false);
