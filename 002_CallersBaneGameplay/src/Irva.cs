@@ -29,7 +29,7 @@ namespace CallersBane.Gameplay
       // Plays this unit's animation before the ranged attack.
       var effects = new List<Effect> { UnitPlayAnimation.Action(Tile()) };
       // The 2 damage is a ranged attack from this unit.
-      effects.AddRange(Electrify.RangedAttack(Unit(), 2, Unit().Card, DamageType.COMBAT));
+      effects.AddRange(Electrify.RangedAttack(Unit(), 2, Unit().Card, DamageType.MAGICAL));
       return effects;
     }
   }
