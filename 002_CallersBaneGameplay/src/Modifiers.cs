@@ -559,6 +559,12 @@ namespace CallersBane.Gameplay
                 this.action = action;
             }
 
+            public override void Init(Game game, Unit unit)
+            {
+                action.Init(game, unit);
+                base.Init(game, unit);
+            }
+
             public override HashSet<ModifierType> Types()
             {
                 return modifierTypes;
