@@ -58,7 +58,6 @@ namespace CallersBane.Gameplay
             var t = RuleFactory.CreateSelectableTileRuleFor(Game, TheCard);
             TileValidationUtil.Validate(Game, t.GetSelectableTiles(), Data, t.GetTargetArea());
 
-            player.Available.Sub(price);
             throw new InvalidOperationException("Card not in hand");
         }
 
