@@ -72,10 +72,23 @@ namespace CallersBane.Gameplay.Client.Art
 
 		private void BuildFrameMesh(int frame)
 		{
-			// Indexes the frame list by frame number, which assumes frames are stored in order
-			// from 0.
-			var parts = anim.Frames[frame].Parts;
+			// Gathers the parts of every entry carrying this frame number; a number with no
+			// entry gets an empty mesh.
+			var entries = anim.Frames.FindAll(f => f.Frame == frame);
+			if (entries.Count == 0)
+			{
+				frameMeshes[frame] = FrameMesh.Empty;
+				return;
+			}
+			var parts = CopyParts(entries[0].Parts);
+			for (int i = 1; i < entries.Count; i++)
+				parts.AddRange(entries[i].Parts);
 			frameMeshes[frame] = parts.Count > 0 ? FrameMesh.Combine(parts) : FrameMesh.Empty;
+		}
+
+		private static List<T> CopyParts<T>(IEnumerable<T> parts)
+		{
+			return new List<T>(parts);
 		}
 
 		private void UpdateMinMaxLayers()

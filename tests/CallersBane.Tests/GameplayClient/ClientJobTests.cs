@@ -109,6 +109,38 @@ namespace CallersBane.Tests.GameplayClient
         }
 
         [Fact]
+        public void BundleZipExtractsABundleWithFolderEntries()
+        {
+            var stream = new MemoryStream();
+            using (var zip = new ZipArchive(stream, ZipArchiveMode.Create, true))
+            {
+                zip.CreateEntry("sub/");
+                Add(zip, "sub/" + BundleZip.AnimsFile, new byte[] { 7 }, CompressionLevel.Optimal);
+            }
+            string folder = Path.Combine(Path.GetTempPath(), "bundle-" + Guid.NewGuid().ToString("N"));
+            try
+            {
+                BundleZip.ExtractTo(stream.ToArray(), folder);
+                Assert.Equal(new byte[] { 7 }, File.ReadAllBytes(Path.Combine(folder, "sub", BundleZip.AnimsFile)));
+            }
+            finally
+            {
+                Directory.Delete(folder, true);
+            }
+        }
+
+        [Fact]
+        public void AClipMeshesEachFrameByItsNumber()
+        {
+            var anim = new Anim { Name = "idle" };
+            anim.Frames.Add(new AnimFrame { Frame = 1, Parts = { new AnimFramePart { A = 1, D = 1 } } });
+            var atlas = new Atlas { Width = 1, Height = 1, Items = new List<AtlasItem> { new AtlasItem { W = 1, H = 1, RealW = 1, RealH = 1 } } };
+            AnimClip clip = new UnitAnimDescription(atlas, new AnimCollection { Animations = new List<Anim> { anim } }).GetAnimation(0);
+            Assert.Equal(0, clip.GetMeshForFrame(0).VertexCount);
+            Assert.Equal(4, clip.GetMeshForFrame(1).VertexCount);
+        }
+
+        [Fact]
         public void TheClientsSacrificeRuleAgreesWithTheGame()
         {
             Game game = GameJobTests.TextGame(42, GameContent.Cards(false));
