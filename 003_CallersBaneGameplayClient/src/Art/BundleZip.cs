@@ -99,6 +99,9 @@ namespace CallersBane.Gameplay.Client.Art
 				var dir = Path.GetDirectoryName(path);
 				if (!string.IsNullOrEmpty(dir))
 					Directory.CreateDirectory(dir);
+				// Directory entries only need their folder, which was just created.
+				if (file.Key.EndsWith("/") || file.Key.EndsWith("\\"))
+					continue;
 				File.WriteAllBytes(path, file.Value);
 			}
 		}
