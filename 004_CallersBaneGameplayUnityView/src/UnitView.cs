@@ -293,9 +293,9 @@ namespace CallersBane.Gameplay.UnityView
             // tween to a stand-off distance then a short final charge
             float startTime = (Mathf.Abs(transform.position.z - attackTo.z) - StopDistance) / ChargeSpeed;
             // A negative start time means the unit already stands inside the stand-off distance.
-            // Infinity minus any dt stays infinity, so Tick() never counts this timer below zero.
+            // Such a unit attacks from where it stands, so the timer starts at zero.
             // A start time of exactly zero fires PreAttackTweenComplete() on the next Tick().
-            preAttackTimer = startTime >= 0f ? startTime : float.PositiveInfinity;
+            preAttackTimer = Mathf.Max(0f, startTime);
             if (startTime > 0f)
             {
                 // DirectionMod puts the stand-off point on the unit's own side of the target, for
