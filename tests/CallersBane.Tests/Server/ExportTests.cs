@@ -61,6 +61,20 @@ namespace CallersBane.Tests.Server
         }
 
         [Fact]
+        public void TheCompetitiveExportLeavesAMissingWinnerNull()
+        {
+            string fixtures = Path.Combine(work, "games.sql");
+            File.WriteAllText(fixtures,
+                "INSERT INTO `profiles` (`id`,`uuid`,`user_uuid`,`name`,`admin_role`,`created`) VALUES (500,'w','w','Whitehand','None','2024-01-01 00:00:00'),(501,'b','b','Blackfoot','None','2024-01-01 00:00:00');\n" +
+                "INSERT INTO `competitive_games` (`game_id`,`kind`,`white_profile_id`,`black_profile_id`,`winner`) VALUES (78,'RANKED',500,501,NULL);\n");
+            string output = Path.Combine(work, "out", "competitive.json");
+            var run = ToolsTests.Run(work, "-Ddb.inmemory=true", "-Ddb.dump=" + ServerProcess.SeedDir(), "-Ddb.fixtures=" + fixtures, "-Dexport.competitive=" + output);
+            Assert.Equal(0, run.code);
+
+            Assert.Null(JsonNode.Parse(File.ReadAllText(output))["games"][0]["winner"]);
+        }
+
+        [Fact]
         public void TheCompetitiveExportNeedsAStoreInDbDir()
         {
             var (code, output) = ToolsTests.Run(work, "-Ddb.dir=" + Path.Combine(work, "none"), "-Dexport.competitive=" + Path.Combine(work, "c.json"));

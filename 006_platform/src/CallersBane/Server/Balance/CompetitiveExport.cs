@@ -70,9 +70,10 @@ namespace CallersBane.Server.Balance
                     game.AddProperty("endedAt", gameRows.Long(row, "ended_at"));
                     game.AddProperty("rounds", gameRows.Long(row, "rounds"));
                     game.AddProperty("buildId", gameRows.String(row, "build_id"));
-                    // A stored winner of 0 is white; any other value, including a missing one read
-                    // as 0 by Long, is handled the same way, so null means white.
-                    game.AddProperty("winner", gameRows.Long(row, "winner") == 0 ? "white" : "black");
+                    // A stored winner of 0 is white and any other value is black; a missing one
+                    // is exported as null.
+                    long? winner = gameRows.NullableLong(row, "winner");
+                    game.AddProperty("winner", winner == null ? null : winner == 0 ? "white" : "black");
                     game.AddProperty("endReason", gameRows.String(row, "end_reason"));
                     foreach (string seat in new[] { "white", "black" })
                     {
