@@ -110,7 +110,7 @@ namespace CallersBane.Server.Store
         static byte[] ReadAt(string path, long offset, int length)
         {
             var bytes = new byte[length];
-            using (var fs = new FileStream(path, FileMode.Open, FileAccess.Read, FileShare.Read))
+            using (var fs = new FileStream(path, FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
             {
                 fs.Seek(offset, SeekOrigin.Begin);
                 int done = 0;
