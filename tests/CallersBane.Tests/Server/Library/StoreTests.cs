@@ -128,5 +128,30 @@ INSERT INTO `items` (`owner_id`,`label`) VALUES (1,'axe'),(2,'bow'),(1,'cap');
             Assert.Equal(1, em.Query<ItemEntity>().Count());
             Assert.Throws<ArgumentException>(() => em.Query<ItemEntity>().Where(r => r["nope"] == null).Count());
         }
+
+        [Fact]
+        public void NamesWithEmojiAreFoundIgnoringCase()
+        {
+            var options = Options();
+            options.InMemory = true;
+            var em = Open(Database.Open(options));
+            em.Persist(new PlayerEntity { name = "Cy\U0001F600", rank = PlayerEntity.Rank.Novice, active = true });
+            Assert.Single(em.Query<PlayerEntity>().Where(r => Sql.Eq(r["name"], "CY\U0001F600")).GetResultList());
+        }
+
+        [Fact]
+        public void QuotedBlobKeepsItsBytes()
+        {
+            Directory.CreateDirectory(dir);
+            string path = Path.Combine(dir, "blob.sql");
+            var dump = new List<byte>(System.Text.Encoding.ASCII.GetBytes(
+                "CREATE TABLE `images` (\n  `id` bigint(20) NOT NULL,\n  `data` longblob,\n  PRIMARY KEY (`id`)\n);\nINSERT INTO `images` VALUES (1,'"));
+            dump.AddRange(new byte[] { 0xFF, 0xD8 });   // not UTF-8
+            dump.AddRange(System.Text.Encoding.ASCII.GetBytes("');\n"));
+            File.WriteAllBytes(path, dump.ToArray());
+            object data = null;
+            new SqlDumpReader(path, TimeZoneInfo.Utc).Read((schema, row) => data = row[1]);
+            Assert.Equal(new byte[] { 0xFF, 0xD8 }, ((Blob)data).Get());
+        }
     }
 }

@@ -52,6 +52,8 @@ namespace CallersBane.Server.Store
         public static char Weight(char c)
         {
             if (c < 0x100) return Latin1[c];
+            // A surrogate half cannot be normalized on its own and weighs as itself.
+            if (char.IsSurrogate(c)) return c;
             // Only the first decomposed character counts, so a letter with a combining mark weighs
             // as its base letter; this allocates a string for every such character.
             return char.ToUpperInvariant(c.ToString().Normalize(NormalizationForm.FormD)[0]);
