@@ -171,7 +171,11 @@ namespace CallersBane.Server.Store
         /** <summary>Add the tables present in the dump but not in the store, with their rows.</summary> */
         public IReadOnlyList<Table> AddMissingTables(string dumpPath)
         {
-            return AddTables(ReadSeed(dumpPath, Array.Empty<string>()));
+            IReadOnlyList<Table> added = AddTables(ReadSeed(dumpPath, Array.Empty<string>()));
+            // Under the commit lock, as Checkpoint is, so no commit's journal entry is cut off by
+            // the snapshot it missed.
+            lock (commitLock) if (added.Count > 0 && persistence != null) persistence.AddTables(this, added);
+            return added;
         }
 
         /**
