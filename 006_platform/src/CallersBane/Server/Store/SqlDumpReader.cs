@@ -320,10 +320,10 @@ public sealed class SqlDumpReader
         {
             pos++;
             string text = ReadString();
-            // A quoted blob holds the UTF-8 re-encoding of the decoded text.  Bytes that are not
-            // valid UTF-8 will not survive this.
+            // A quoted blob holds the unescaped bytes exactly as read, which ReadString leaves in
+            // scratch.
             return col.Kind == ColumnKind.Blob
-                ? (object)new Blob(Encoding.UTF8.GetBytes(text))
+                ? (object)new Blob(scratch.ToArray())
                 : Values.FromLiteralString(col, text, zone);
         }
 
