@@ -214,7 +214,7 @@ namespace CallersBane.Server.Store
                 // String parts hash by collation key so that spellings the collation treats as
                 // equal meet in the same bucket.
                 int part = p is string s ? Collation.Key(s).GetHashCode()
-                    : p is long l ? l.GetHashCode() : (p == null ? 0 : Convert.ToDouble(p, CultureInfo.InvariantCulture).GetHashCode());
+                    : (p == null ? 0 : Convert.ToDouble(p, CultureInfo.InvariantCulture).GetHashCode());
                 h = h * 31 + part;
             }
             return h;
