@@ -35,7 +35,11 @@ namespace CallersBane.Server.Tournament
                 java.lang.JavaSystem.Clock, java.lang.JavaRandoms.NewRandom(),
                 () => platform.model.entity.vars.Vars.RewardMultiplierAll());
             // Restores saved state before anything can broadcast or step.
-            InTransaction(service.Recover);
+            bool recovered = false;
+            InTransaction(() => { service.Recover(); recovered = true; });
+            // Without its saved state the loop would open a second event over the saved one, so
+            // tournaments stay off (the server still starts) until a restart recovers them.
+            if (!recovered) return null;
             service.Changed += () => Broadcast(service);
             var host = new TournamentHost(service, registry);
             registry.Host = host;
