@@ -58,8 +58,8 @@ namespace adventure
       if (!Pos.IsAdjacent(entity.x, entity.y, target)) {
         throw new IllegalActionException("Trying to move to a non adjacent tile - or the current.");
       }
-      AdventureTileTypeEntity targetTile = GetTile(target);
-      if (!targetTile.IsWalkable()) {
+      AdventureTileTypeEntity targetTile = entity.map.IsOnMap(target) ? GetTile(target) : null;
+      if (targetTile == null || !targetTile.IsWalkable()) {
         throw new IllegalActionException("Trying to move to a non walkable tile.");
       }
       // Position and turn change before the visibility update and the save, so the saved discovery

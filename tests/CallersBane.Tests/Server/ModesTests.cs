@@ -58,11 +58,8 @@ namespace CallersBane.Tests.Server
         {
             using var me = server.SignInNew("edge");
             Assert.Equal("Ok", Msg(me.Request("AdventureStart", new { mapName = "Meadow" })));
-            me.Send("AdventureMove", new { targetX = 0, targetY = -1 });
-            Assert.Contains("out of bounds", me.WaitFor("FatalFail")["info"].ToString());
-            using var again = server.Connect();
-            again.SignIn(me.Name, "password1");
-            Assert.Equal((0, 0), Pos(Ask(again, "AdventureData")["position"]));
+            Assert.Equal("Fail", Msg(Move(me, 0, -1)));
+            Assert.Equal((0, 0), Pos(Ask(me, "AdventureData")["position"]));
         }
 
         /// <summary>Enters a limited run and picks the first offered scroll until the collection is full: its card ids.</summary>
