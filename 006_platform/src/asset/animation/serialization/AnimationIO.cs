@@ -40,8 +40,7 @@ namespace asset.animation.serialization
 			{
 				return false;
 			}
-			FileUtil.BytesToFile(JsonBytesToProtoZipBytes(NewString(atlasDescBytes), NewString(animDataBytes), imageBytes), outfile);
-			return true;
+			return FileUtil.BytesToFile(JsonBytesToProtoZipBytes(NewString(atlasDescBytes), NewString(animDataBytes), imageBytes), outfile);
 		}
 
 		/// <summary>

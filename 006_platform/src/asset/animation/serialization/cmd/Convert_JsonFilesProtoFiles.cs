@@ -27,8 +27,12 @@ public class Convert_JsonFilesProtoFiles {
 
     Bundle bundle = AnimationIO.BundleFromJson(atlasJson, animationsJson);
     Console.WriteLine("path: " + path + " -- " + bundle);
-    FileUtil.BytesToFile(bundle.GetAtlasBytes(), Path.Combine(path, "spritespos.bytes"));
-    FileUtil.BytesToFile(bundle.GetAnimationsBytes(), Path.Combine(path, "anims.bytes"));
+    bool ok = FileUtil.BytesToFile(bundle.GetAtlasBytes(), Path.Combine(path, "spritespos.bytes"));
+    ok &= FileUtil.BytesToFile(bundle.GetAnimationsBytes(), Path.Combine(path, "anims.bytes"));
+    if (!ok) {
+      Console.Error.WriteLine("failed to write output files in " + path);
+      Environment.ExitCode = 1;
+    }
   }
 
   /// <summary>
