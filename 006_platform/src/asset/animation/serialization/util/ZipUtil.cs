@@ -16,7 +16,10 @@ namespace asset.animation.serialization.util
 			byte[] bytes = null;
 			try
 			{
-				bytes = ReadBytesFromZip(new ZipInputStream(new BufferedStream(new FileStream(zip, FileMode.Open, FileAccess.Read))), filename);
+				using (FileStream fs = new FileStream(zip, FileMode.Open, FileAccess.Read))
+				{
+					bytes = ReadBytesFromZip(new ZipInputStream(new BufferedStream(fs)), filename);
+				}
 			}
 			catch (IOException e)
 			{
