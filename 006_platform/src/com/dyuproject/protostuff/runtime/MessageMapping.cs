@@ -52,7 +52,7 @@ namespace com.dyuproject.protostuff.runtime
 
             foreach (Type t in chain)
             {
-                FieldInfo[] declared = t.GetFields(BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance);
+                FieldInfo[] declared = t.GetFields(BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly);
                 // GetFields promises no order; sorting by metadata token gives declaration order,
                 // which the sequential numbers depend on.
                 Array.Sort(declared, (a, b) => a.MetadataToken.CompareTo(b.MetadataToken));
@@ -243,6 +243,24 @@ namespace com.dyuproject.protostuff.runtime
             else if (type == typeof(char))
             {
                 output.WriteUInt32(number, (char) value);
+            }
+            else if (type == typeof(byte))
+            {
+                output.WriteUInt32(number, (byte) value);
+            }
+            else if (type == typeof(ushort))
+            {
+                output.WriteUInt32(number, (ushort) value);
+            }
+            else if (type == typeof(uint))
+            {
+                // A uint widens to a non-negative long, which has the same varint bytes.
+                output.WriteInt64(number, (uint) value);
+            }
+            else if (type == typeof(ulong))
+            {
+                // A ulong keeps its 64 bits as a long, which has the same varint bytes.
+                output.WriteInt64(number, unchecked((long) (ulong) value));
             }
             else if (type == typeof(long))
             {
