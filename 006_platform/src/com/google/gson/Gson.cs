@@ -599,10 +599,12 @@ namespace com.google.gson
                 try
                 {
                     if (type == typeof(decimal)) return decimal.Parse(p.GetAsString(), NumberStyles.Float, CultureInfo.InvariantCulture);
-                    // Only long parses to 64 bits; every other integral type goes through int, so
-                    // uint or ulong values above int.MaxValue fail to parse rather than read.
-                    long l = p.IsString() ? (type == typeof(long) ? JavaNumbers.ParseLong(p.GetAsString()) : JavaNumbers.ParseInt(p.GetAsString()))
-                                          : (type == typeof(long) ? p.GetAsLong() : p.GetAsInt());
+                    // long, uint and ulong parse to 64 bits; the other integral types go through
+                    // int. A ulong above long.MaxValue is read directly from its digits.
+                    bool wide = type == typeof(long) || type == typeof(uint) || type == typeof(ulong);
+                    if (type == typeof(ulong) && ulong.TryParse(p.GetAsString(), NumberStyles.None, CultureInfo.InvariantCulture, out ulong u)) return u;
+                    long l = p.IsString() ? (wide ? JavaNumbers.ParseLong(p.GetAsString()) : JavaNumbers.ParseInt(p.GetAsString()))
+                                          : (wide ? p.GetAsLong() : p.GetAsInt());
                     // Narrowing casts are unchecked: 300 read into a byte becomes 44 and -1 into a
                     // uint becomes 4294967295.
                     if (type == typeof(int)) return (int)l;
