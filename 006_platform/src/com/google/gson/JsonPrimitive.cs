@@ -208,6 +208,13 @@ namespace com.google.gson
 
         public override int GetHashCode()
         {
+            if (IsNumber())
+            {
+                // Hashed at float precision: Equals also matches a float with a double of the
+                // same text (0.1f and 0.1), whose double values differ.
+                float f = (float)ToDouble(value);
+                return f == 0 ? 0 : f.GetHashCode();
+            }
             return GetAsString().GetHashCode();
         }
     }
