@@ -87,6 +87,16 @@ namespace com.valralor.commons.system
 
             if (type == null)
             {
+                // An interface target is found among the interfaces runtimeClass implements,
+                // whose arguments the runtime has already substituted along the hierarchy.
+                foreach (System.Type i in runtimeClass.GetInterfaces())
+                {
+                    if (i.IsGenericType && i.GetGenericTypeDefinition() == genericSuperClass)
+                    {
+                        ResolveParameterized(i);
+                        return i;
+                    }
+                }
                 // If the target never appeared, its own parameters are resolved; unmapped ones end
                 // up as null.
                 return genericSuperClass;
