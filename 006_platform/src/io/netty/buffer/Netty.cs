@@ -408,7 +408,13 @@ namespace io.netty.bootstrap {
             try {
                 // The decoder adds frames to the list as it goes, so frames completed before a
                 // throw are kept and delivered.
-                p.FrameDecoder.ChannelRead(ctx, buf, n, frames);
+                if (p.FrameDecoder != null) {
+                    p.FrameDecoder.ChannelRead(ctx, buf, n, frames);
+                } else {
+                    var whole = new ByteBuf(Math.Max(n, 1));
+                    whole.WriteBytes(buf, 0, n);
+                    frames.Add(whole);
+                }
             } catch (Exception e) {
                 decodeError = e;
             }
