@@ -298,7 +298,14 @@ namespace javax.persistence {
     public void Persist(object entity) {
       if (entity == null) throw new ArgumentException("attempt to persist null");
       // Persisting a managed entity only revives one marked removed; it is not inserted again.
-      if (byRef.TryGetValue(entity, out var e)) { if (e.Removed) e.Removed = false; return; }
+      if (byRef.TryGetValue(entity, out var e)) {
+        if (!e.Removed) return;
+        e.Removed = false;
+        foreach (var p in e.Mapping.Properties)
+          if (p.Kind == PropertyMapping.Kinds.OneToMany && p.Cascade && p.Field.GetValue(entity) is IEnumerable cs)
+            foreach (var c in new List<object>(Cast(cs))) if (byRef.ContainsKey(c)) Persist(c);
+        return;
+      }
       Insert(MappingOf(entity.GetType()), entity);
     }
 
