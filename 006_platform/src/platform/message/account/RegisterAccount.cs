@@ -27,6 +27,7 @@ namespace platform.message.account {
 		/// The throttle check comes first so a throttled IP gets no feedback on names or passwords.
 		/// </summary>
 		public override Message Handle() {
+			lock( millisecondTimestampsForLastRegistrations ) {
 			if( IsThrottled() )
 				return Fail( "You must wait before creating additional accounts." );
 
@@ -52,6 +53,7 @@ namespace platform.message.account {
 			// Only successful sign-ups are counted; failed attempts do not use up the quota.
 			MarkThrottle();
 			return Ok();
+			}
 		}
 
 		private bool IsThrottled() {
