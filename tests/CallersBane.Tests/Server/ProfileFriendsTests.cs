@@ -54,6 +54,16 @@ namespace CallersBane.Tests.Server
         }
 
         [Fact]
+        public void TheIdolSetupIsAnsweredBeforeTheLobbyIsJoined()
+        {
+            using var me = server.Connect();
+            string name = "idols" + server.Port;
+            Assert.Equal("Ok", Msg(me.Request("RegisterAccount", new { username = name, password = ServerProcess.Hash("password1") })));
+            Assert.Equal("Ok", Msg(me.Request("FirstConnect", new { email = name, password = ServerProcess.Hash("password1") })));
+            Assert.Equal(5, Ask(me, "GetIdolSetup")["idolTypes"].AsArray().Count);
+        }
+
+        [Fact]
         public void LockedAvatarPartsAndIdolsAreRefused()
         {
             using var me = server.SignInNew("locked");

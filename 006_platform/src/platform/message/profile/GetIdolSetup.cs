@@ -10,7 +10,7 @@ namespace platform.message.profile {
 
         public override Message Handle() {
             // Always reads the DEFAULT setup; any setupType sent by the client is overwritten.
-            IdolSetupEntity idolSetup  = IdolSetupEntity.Find(sender, IdolSetupEntity.IdolSetupType.DEFAULT);
+            IdolSetupEntity idolSetup  = IdolSetupEntity.FindOrCreate(sender, IdolSetupEntity.IdolSetupType.DEFAULT);
 
             setupType = idolSetup.Type();
             idolTypes = idolSetup.GetIdolTypes();
