@@ -74,7 +74,14 @@ namespace platform.service
 		/// </summary>
 		static LobbyLookupService()
 		{
-			UpdateActive();
+			try
+			{
+				UpdateActive();
+			}
+			catch (System.Exception e)
+			{
+				LogUtil.game.Error("Exception in LobbyLookupService initial lookup.", e);
+			}
 			new UpdateActiveThread().Start();
 		}
 		
