@@ -198,11 +198,20 @@ namespace platform.service
 
             // profileNumber counts distinct ratings seen before this player, so players tied on
             // rating land in the same tier.
-            int profileNumber = 0;
+            int profileNumber = -1;
             int lastProfileRating = int.MinValue;
 
             foreach (Profile top in topPlayers)
             {
+                // The counter starts at -1 and is advanced before the award, so the first player is
+                // checked with 0, which places them in the top-10 tier.
+                int profileRating = ProfileData.GetRating(top);
+                if (profileRating != lastProfileRating)
+                {
+                    profileNumber++;
+                    lastProfileRating = profileRating;
+                }
+
                 if (profileNumber < 10)
                 {
                     // We give the top 1-10 winners a full set of avatar parts
@@ -218,15 +227,6 @@ namespace platform.service
                 { // The rest gets double parts 
                     if (GiveAvatarParts(top, top50PlusAvatars))
                         Whisper.SystemWhisper(top.name, "Congratulations you are in the top 50! You've been awarded special torso and leg avatar parts.");
-                }
-
-                // The counter is advanced after the award, so the first player is checked with 0,
-                // which places them in the top-10 tier.
-                int profileRating = ProfileData.GetRating(top);
-                if (profileRating != lastProfileRating)
-                {
-                    profileNumber++;
-                    lastProfileRating = profileRating;
                 }
             }
         }
