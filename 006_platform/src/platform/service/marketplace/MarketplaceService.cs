@@ -123,18 +123,21 @@ namespace platform.service.marketplace
 		}
 
 		public void Claim([NotNull]Profile seller, long? transactionId) {
-			ObjectHelper.VerifyNotNull("Profile", seller);
-			var transaction = transactionFinder.FindForSeller(seller, transactionId);
-			if(transaction == null){
-				throw new System.ArgumentException("Could not find deal to claim.");
+			lock (LOCK) {
+				ObjectHelper.VerifyNotNull("Profile", seller);
+				var transaction = transactionFinder.FindForSeller(seller, transactionId);
+				if(transaction == null){
+					throw new System.ArgumentException("Could not find deal to claim.");
+				}
+				if(transaction.IsClaimed()){
+					throw new IllegalActionException("The transaction has already been claimed.");
+				}
+				transaction.Claim();
+				int sellPrice = transaction.GetSellPrice().Value;
+				goldTransferer.AddAmount(seller, sellPrice, feeCalculator.CalculateFee(sellPrice));
+				Achievements.SellBlackMarket.Unlock(seller);
+				Dao.Commit();
 			}
-			if(transaction.IsClaimed()){
-				throw new IllegalActionException("The transaction has already been claimed.");
-			}
-			transaction.Claim();
-			int sellPrice = transaction.GetSellPrice().Value;
-			goldTransferer.AddAmount(seller, sellPrice, feeCalculator.CalculateFee(sellPrice));
-			Achievements.SellBlackMarket.Unlock(seller);
 		}
 	}
 }
