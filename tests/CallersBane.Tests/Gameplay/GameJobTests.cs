@@ -4,7 +4,7 @@ using Xunit;
 
 namespace CallersBane.Tests.Gameplay
 {
-    /// Job 17: a game between two decks of the shipped catalog, played to its end.
+    /// A game between two decks of the shipped catalog, played to its end.
     public class GameJobTests
     {
         internal const string GrowthDeck = "Kinfolk Brave x8, Beast Rat x8, Ragged Wolf x6, Brother of the Wolf x4, Gusty Izulr x4";

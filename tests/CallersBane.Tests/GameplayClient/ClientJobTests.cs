@@ -11,7 +11,7 @@ using Xunit;
 
 namespace CallersBane.Tests.GameplayClient
 {
-    /// Job 18: a game's wire effects through the client effect queue and its animation timings,
+    /// A game's wire effects through the client effect queue and its animation timings,
     /// and an art bundle through BundleZip.
     public class ClientJobTests
     {

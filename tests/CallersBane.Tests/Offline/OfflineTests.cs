@@ -24,7 +24,7 @@ namespace CallersBane.Tests.Offline
     [CollectionDefinition("Offline", DisableParallelization = true)]
     public class OfflineCollection { }
 
-    /// <summary>Job 20: the offline server (005) that the client's "Local (offline)" starts, its account and admin toolbox.</summary>
+    /// <summary>The offline server (005) that the client's "Local (offline)" starts, its account and admin toolbox.</summary>
     [Collection("Offline")]
     public class OfflineTests : IDisposable
     {

@@ -3,7 +3,7 @@ using Xunit;
 
 namespace CallersBane.Tests.Server
 {
-    /// <summary>Jobs 1 and 2 of the server: its start and store, and accounts, over its TCP protocol.</summary>
+    /// <summary>The server: its start and store, and accounts, over its TCP protocol.</summary>
     [Collection("Server")]
     public class AccountTests
     {

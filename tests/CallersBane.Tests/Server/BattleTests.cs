@@ -6,7 +6,7 @@ using Xunit;
 
 namespace CallersBane.Tests.Server
 {
-    /// <summary>Job 6 of the server: single-player battles against the AI, over its TCP protocol.</summary>
+    /// <summary>The server: single-player battles against the AI, over its TCP protocol.</summary>
     [Collection("Server")]
     public class BattleTests
     {

@@ -9,7 +9,7 @@ using Xunit;
 
 namespace CallersBane.Tests.Server
 {
-    /// <summary>Job 12 of the server: the campaign road host on the content folder beside it, over the protocol.</summary>
+    /// <summary>The server: the campaign road host on the content folder beside it, over the protocol.</summary>
     public class CampaignHostTests : IDisposable
     {
         private readonly ServerProcess server = ServerProcess.Start(null, "-Dcampaign.dir=" + ContentDir());

@@ -11,7 +11,7 @@ using AdminRole = platform.model.entity.Profile.AdminRole;
 
 namespace CallersBane.Tests.Server
 {
-    /// <summary>Job 4 of the server: chat commands typed as "/word args" in room chat, and the mod log.</summary>
+    /// <summary>The server: chat commands typed as "/word args" in room chat, and the mod log.</summary>
     [Collection("Server")]
     public class ChatCommandTests
     {

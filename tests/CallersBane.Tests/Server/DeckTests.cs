@@ -4,7 +4,7 @@ using Xunit;
 
 namespace CallersBane.Tests.Server
 {
-    /// <summary>Job 5 of the server: cards, library and decks, over its TCP protocol.</summary>
+    /// <summary>The server: cards, library and decks, over its TCP protocol.</summary>
     [Collection("Server")]
     public class DeckTests
     {

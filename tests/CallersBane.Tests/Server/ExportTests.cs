@@ -7,7 +7,7 @@ using Xunit;
 
 namespace CallersBane.Tests.Server
 {
-    /// <summary>Job 1's one-shot modes of the server: export.seed and export.competitive.</summary>
+    /// <summary>The server's one-shot modes: export.seed and export.competitive.</summary>
     public class ExportTests : IDisposable
     {
         private readonly string work = Path.Combine(Path.GetTempPath(), "cb-export-" + Guid.NewGuid().ToString("N"));

@@ -9,7 +9,7 @@ using static CallersBane.Tests.Server.ProfileFriendsTests;
 
 namespace CallersBane.Tests.Server
 {
-    /// <summary>Job 13 of the server: its HTTP resource port (game port + 1).</summary>
+    /// <summary>The server: its HTTP resource port (game port + 1).</summary>
     [Collection("Server")]
     public class HttpTests
     {

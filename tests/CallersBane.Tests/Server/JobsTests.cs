@@ -9,7 +9,7 @@ using Xunit;
 namespace CallersBane.Tests.Server
 {
     /// <summary>
-    /// Job 14 of the server: the JOBS role's threads run on start (the seed's jobs rows are due) and
+    /// The server: the JOBS role's threads run on start (the seed's jobs rows are due) and
     /// do their work on the store, which the test reads after the server has stopped.
     /// </summary>
     public class JobsTests

@@ -6,7 +6,7 @@ using Xunit;
 
 namespace CallersBane.Tests.Server
 {
-    /// <summary>Job 3 of the server: lobby, rooms, room chat and whispers, over its TCP protocol.</summary>
+    /// <summary>The server: lobby, rooms, room chat and whispers, over its TCP protocol.</summary>
     [Collection("Server")]
     public class LobbyTests
     {

@@ -8,7 +8,7 @@ using static CallersBane.Tests.Server.ProfileFriendsTests;
 
 namespace CallersBane.Tests.Server
 {
-    /// <summary>Job 10 of the server: adventure mode, limited mode, the tower and the daily trial, over its TCP protocol.</summary>
+    /// <summary>The server: adventure mode, limited mode, the tower and the daily trial, over its TCP protocol.</summary>
     [Collection("Server")]
     public class ModesTests
     {

@@ -9,7 +9,7 @@ using Xunit;
 
 namespace CallersBane.Tests.Server
 {
-    /// <summary>Job 7 of the server: queues, matches, challenges, rejoin, spectating and replays over its TCP protocol.</summary>
+    /// <summary>The server: queues, matches, challenges, rejoin, spectating and replays over its TCP protocol.</summary>
     [Collection("Server")]
     public class MultiplayerTests
     {

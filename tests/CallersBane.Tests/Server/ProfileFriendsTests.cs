@@ -4,7 +4,7 @@ using Xunit;
 
 namespace CallersBane.Tests.Server
 {
-    /// <summary>Job 9 of the server: profile, avatar and idols, achievements, friends and ignores, over its TCP protocol.</summary>
+    /// <summary>The server: profile, avatar and idols, achievements, friends and ignores, over its TCP protocol.</summary>
     [Collection("Server")]
     public class ProfileFriendsTests
     {

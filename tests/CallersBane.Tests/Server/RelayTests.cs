@@ -5,7 +5,7 @@ using Xunit;
 namespace CallersBane.Tests.Server
 {
     /// <summary>
-    /// Job 16 of the server: two nodes on loopback, each its own process and store, with the same
+    /// The server: two nodes on loopback, each its own process and store, with the same
     /// relay.key. Node A knows from its servers and server_profiles rows that a profile is signed
     /// in on node B, and relays a whisper to it over B's game port.
     /// </summary>

@@ -11,7 +11,7 @@ using Xunit;
 namespace CallersBane.Tests.Server
 {
     /// <summary>
-    /// Job 15 of the server: its tools, each on a small input the test makes. Tools that work on the
+    /// The server: its tools, each on a small input the test makes. Tools that work on the
     /// store run as the README starts them (the program with -Dtool=class, on a db.dir); the others
     /// are their own Main, which the README starts with -p:StartupObject.
     /// </summary>

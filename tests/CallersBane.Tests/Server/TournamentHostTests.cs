@@ -8,7 +8,7 @@ using Xunit;
 namespace CallersBane.Tests.Server
 {
     /// <summary>
-    /// Job 11 of the server: the weekly tournament host over the protocol, on a server of its own whose events the
+    /// The server: the weekly tournament host over the protocol, on a server of its own whose events the
     /// admin's /tournament command opens. Its two test classes run side by side, as each waits a minute for a start.
     /// </summary>
     public abstract class TournamentServer : IDisposable

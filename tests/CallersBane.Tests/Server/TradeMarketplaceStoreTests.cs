@@ -7,7 +7,7 @@ using Xunit;
 
 namespace CallersBane.Tests.Server
 {
-    /// <summary>Job 8 of the server: trade between players, the marketplace and the store, over its TCP protocol.</summary>
+    /// <summary>The server: trade between players, the marketplace and the store, over its TCP protocol.</summary>
     [Collection("Server")]
     public class TradeMarketplaceStoreTests
     {
