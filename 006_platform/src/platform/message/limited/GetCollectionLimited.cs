@@ -20,7 +20,7 @@ namespace platform.message.limited
             MessageCenter.Post(this, sender);
 
             // A null collection throws here, after the reply is already posted.
-            if (cards.Count < 35)
+            if (cards.Count < LimitedService.COLLECTION_SIZE)
             {
                 MessageCenter.Post(new NextCardsLimited(sender), sender);
             }

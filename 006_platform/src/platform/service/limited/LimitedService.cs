@@ -48,7 +48,7 @@ namespace platform.service.limited
 			ENTRANCE_FEE_STORE_ITEM_ID = ((long) limitedStoreItem.Id());
 			// Fills one reward entry for each win count from 0 to 5, so index i of rewardLevels is
 			// the reward for i wins.
-			for (int i = 0; i <= 5; i++)
+			for (int i = 0; i <= MAX_NUMBER_OF_WINS; i++)
 			{
 				rewardLevels.Add(CalculateReward(i));
 			}
@@ -66,16 +66,16 @@ namespace platform.service.limited
 			}
 			// The fee is charged only when the profile already has a limited entry, so the first
 			// entry is free.
-			bool flag = false;
+			bool chargeFee = false;
 			if (LimitedEntity.HasLimited(profile))
 			{
-				flag = true;
+				chargeFee = true;
 			}
 			// The random seed stored here drives every later card offer, so the same collection
 			// state always yields the same choices. The entry starts with 6 games left.
-			LimitedEntity le = new LimitedEntity(profile, (long) RandomUtil.Rnd(2147483647), (sbyte) 6);
+			LimitedEntity le = new LimitedEntity(profile, RandomUtil.Rnd(int.MaxValue), NUMBER_OF_GAMES);
 			le.Save();
-			if (flag)
+			if (chargeFee)
 			{
 				// Gold is taken after the entry is saved, so if SubGold throws, the saved entry
 				// remains.
@@ -113,7 +113,7 @@ namespace platform.service.limited
 			}
 			List<long?> cardIds = LimitedCollectionEntity.Find(limited);
 			// A collection holds at most 35 cards, matching COLLECTION_SIZE.
-			if (cardIds.Count >= 35L)
+			if (cardIds.Count >= COLLECTION_SIZE)
 			{
 				throw new IllegalActionException("You are trying to select a card for a complete collection.");
 			}
@@ -207,7 +207,7 @@ namespace platform.service.limited
 
 		private static List<short> GetNextSelectableCardTypes(Profile profile)
 		{
-			return GetNextCardTypes(profile, 4);
+			return GetNextCardTypes(profile, CARDS_PER_ROW);
 		}
 
 		private static List<short> GetNextCardTypes(Profile profile, int numberOfCards)
@@ -226,14 +226,14 @@ namespace platform.service.limited
 			List<short> selectable = new List<short>();
 			// Limits offers to 4 per remaining slot. Example: with 34 cards taken, at most 4 types
 			// are returned even if 12 are asked for.
-			numberOfCards = Math.Min((35 - existing) * 4, numberOfCards);
+			numberOfCards = Math.Min((COLLECTION_SIZE - existing) * CARDS_PER_ROW, numberOfCards);
 			double rareProb = Vars.LimitedRareProbability();
 			double uncommonProb = Vars.LimitedUncommonProbability();
 			for (int i = 0; i < numberOfCards; i++)
 			{
 				// Every 4 cards the generator is reseeded and the duplicate list is cleared, so
 				// types are unique within a row but may repeat across rows.
-				if (i % 4 == 0)
+				if (i % CARDS_PER_ROW == 0)
 				{
 					rnd.SetSeed(seed);
 					seed += 10066331L;
@@ -288,13 +288,13 @@ namespace platform.service.limited
 			// gamesLeft never goes below 0. played counts the games done so far, including this
 			// one, out of 6.
 			sbyte games = (sbyte) Math.Max(0, le.gamesLeft.Value - 1);
-			sbyte played = (sbyte) (6 - games);
+			sbyte played = (sbyte) (NUMBER_OF_GAMES - games);
 			if (game.Winner.ProfileId == le.profileId.GetValueOrDefault() && le.profileId != null)
 			{
 				le.wins++;
 				Achievements.WonLimited(Profile.FindById(player.ProfileId), le.wins.Value);
 				// Reaching 5 wins ends the run at once.
-				if (le.wins >= 5)
+				if (le.wins >= MAX_NUMBER_OF_WINS)
 				{
 					games = 0;
 				}
@@ -303,7 +303,7 @@ namespace platform.service.limited
 			{
 				// Losses are played minus wins; reaching 2 ends the run. Example: 3 played with 1
 				// win gives 2 losses, so gamesLeft becomes 0.
-				if (played - le.wins.Value >= 2)
+				if (played - le.wins.Value >= MAX_NUMBER_OF_LOSSES)
 				{
 					games = 0;
 				}
