@@ -29,21 +29,21 @@ namespace platform.util
 		public static void EnsureAllCards(Profile p, bool tradable, int numberPerType)
 		{
 			List<Card> cards = Card.FindByOwner(p);
-			bool flag = false;
+			bool addedAny = false;
 			foreach (CardType cardType in CardType.AllPublic())
 			{
 				if (cardType.available)
 				{
-					int num = CardCreationUtil.HasCardsOfType(cards, cardType);
-					int num2;
-					if ((num2 = numberPerType - num) > 0)
+					int owned = CardCreationUtil.HasCardsOfType(cards, cardType);
+					int missing;
+					if ((missing = numberPerType - owned) > 0)
 					{
-						CardCreationUtil.CreateCards(num2, p, cardType, tradable, false);
-						flag = true;
+						CardCreationUtil.CreateCards(missing, p, cardType, tradable, false);
+						addedAny = true;
 					}
 				}
 			}
-			if (flag)
+			if (addedAny)
 			{
 				Achievements.AddedCard(p);
 			}
@@ -61,11 +61,11 @@ namespace platform.util
 				CardType type = card.type;
 				if (type.available)
 				{
-					int num = CardCreationUtil.HasCardsOfType(cards, type);
-					int num2 = CardCreationUtil.HasCardsOfType(sourceCards, type) - num;
-					if (num2 > 0)
+					int owned = CardCreationUtil.HasCardsOfType(cards, type);
+					int missing = CardCreationUtil.HasCardsOfType(sourceCards, type) - owned;
+					if (missing > 0)
 					{
-						List<Card> collection = CardCreationUtil.GiveCardsAndSave(num2, p, type, trade);
+						List<Card> collection = CardCreationUtil.GiveCardsAndSave(missing, p, type, trade);
 						cards.AddRange(collection);
 					}
 				}
@@ -117,10 +117,10 @@ namespace platform.util
 			List<Card> list = CardCreationUtil.GenerateCards(p, 7, 2, 1);
 			foreach (Card card in list)
 			{
-				Card card2 = card.Save();
-				if (card2.level > 0)
+				Card saved = card.Save();
+				if (saved.level > 0)
 				{
-					platform.model.entity.card.CardHistoryEntity.Update(p, card2);
+					platform.model.entity.card.CardHistoryEntity.Update(p, saved);
 				}
 			}
 			Achievements.AddedCard(p);
@@ -130,28 +130,28 @@ namespace platform.util
 		public static List<Card> GiveCardPackNew(Profile p)
 		{
 			List<Card> list = CardCreationUtil.GenerateCards(p, 7, 2, 1);
-			JavaHashSet<int> hashSet = new JavaHashSet<int>();
+			JavaHashSet<int> slots = new JavaHashSet<int>();
 			// Picks 4 distinct slots; the set discards repeats until four differ.
-			while (hashSet.Count < 4)
+			while (slots.Count < CARD_PACK_NEW_GUARANTEES)
 			{
-				hashSet.Add(battle.util.RandomUtil.Rnd(list.Count));
+				slots.Add(battle.util.RandomUtil.Rnd(list.Count));
 			}
-			int num = platform.model.entity.vars.Vars.LatestSet();
-			foreach (int num2 in hashSet)
+			int latestSet = platform.model.entity.vars.Vars.LatestSet();
+			foreach (int slot in slots)
 			{
-				Card card = list[num2];
+				Card original = list[slot];
 				// The replacement keeps the rarity and level but is drawn only from the latest set
 				// or newer; it can be null if none exist.
-				Card card2 = new Card(p.Id(), CardCreationUtil.RandomForRarityAndSet(card.type.rarity, num));
-				card2.level = card.level;
-				list[num2] = card2;
+				Card replacement = new Card(p.Id(), CardCreationUtil.RandomForRarityAndSet(original.type.rarity, latestSet));
+				replacement.level = original.level;
+				list[slot] = replacement;
 			}
-			foreach (Card card3 in list)
+			foreach (Card card in list)
 			{
-				card3.Save();
-				if (card3.level > 0)
+				card.Save();
+				if (card.level > 0)
 				{
-					platform.model.entity.card.CardHistoryEntity.Update(p, card3);
+					platform.model.entity.card.CardHistoryEntity.Update(p, card);
 				}
 			}
 			Achievements.AddedCard(p);
