@@ -60,7 +60,7 @@ namespace CallersBane.Server.Host
                     long id = Convert.ToInt64(entry.Row["id"], CultureInfo.InvariantCulture);
                     // Custom ids only: a tuned card whose art is missing keeps whatever art the catalog
                     // already has rather than getting a placeholder that would replace real art.
-                    string art = images != null && id >= 9000 ? ContentArt.FileFor(contentDir, entry.Source) : null;
+                    string art = images != null && id >= ContentArt.FirstCardId ? ContentArt.FileFor(contentDir, entry.Source) : null;
                     if (art != null)
                     {
                         var png = File.ReadAllBytes(art);
