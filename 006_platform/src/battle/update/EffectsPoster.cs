@@ -77,34 +77,33 @@ namespace battle.update
         /// </summary>
         public static List<Effect> Sort(List<Effect> effects)
         {
-            List<Effect> p2 = new List<Effect>();
-            foreach (var e2 in effects)
+            List<Effect> sorted = new List<Effect>();
+            foreach (var effect in effects)
             {
-                if (e2 is RemoveUnit)
+                if (effect is RemoveUnit removal)
                 {
-                    RemoveUnit e3 = (RemoveUnit)e2;
-                    if (e3.RemovalType != RemovalType.REMOVE)
+                    if (removal.RemovalType != RemovalType.REMOVE)
                     {
-                        int i = p2.FindIndex(delegate(Effect x)
+                        int i = sorted.FindIndex(delegate(Effect x)
                         {
-                            return x is DamageUnit && ((DamageUnit)x).Kill && ((DamageUnit)x).TargetUnit == e3.Unit;
+                            return x is DamageUnit && ((DamageUnit)x).Kill && ((DamageUnit)x).TargetUnit == removal.Unit;
                         });
                         if (i < 0)
                         {
-                            p2.Add(e3);
+                            sorted.Add(removal);
                         }
                         else
                         {
-                            p2.Insert(i + 1, e3);
+                            sorted.Insert(i + 1, removal);
                         }
                     }
                 }
                 else
                 {
-                    p2.Add(e2);
+                    sorted.Add(effect);
                 }
             }
-            return p2;
+            return sorted;
         }
 
         private static List<Effect> CensorFor(List<Effect> effects, Player receiver)
