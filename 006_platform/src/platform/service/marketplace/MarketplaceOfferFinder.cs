@@ -80,8 +80,8 @@ public List<MarketplaceTypeAvailability> FindAvailableForLevel(Profile profile, 
     var mo_expiresAt = mo_schema.ColumnIndex("expires_at");
 
     // Group by type_id (nulls first)
-    var notNull = new SortedDictionary<long, MarketplaceTypeAvailability>();
-    MarketplaceTypeAvailability notNull_null = null;
+    var byType = new SortedDictionary<long, MarketplaceTypeAvailability>();
+    MarketplaceTypeAvailability untyped = null;
     foreach (var row in _em.SelectRows("marketplace_offers", r =>
         Sql.Ne(r[mo_sellerId], _sellerId) &&                        // Filter seller_id != filter
         (r[mo_expiresAt] == null || Sql.Gt(r[mo_expiresAt], _now)))) // Filter expires_at is null or after now
@@ -100,16 +100,16 @@ public List<MarketplaceTypeAvailability> FindAvailableForLevel(Profile profile, 
             // The price column is read as a long and narrowed to int.
             int price = (int)(long)row[mo_price];
             MarketplaceTypeAvailability type;
-            if (type_id == null) type = notNull_null;
-            else notNull.TryGetValue(type_id.Value, out type);
+            if (type_id == null) type = untyped;
+            else byType.TryGetValue(type_id.Value, out type);
             if (type == null)
             {
                 type = new MarketplaceTypeAvailability();
                 type.SetPrice(price);
                 type.SetLevel(type_level);
                 type.SetType(type_id);
-                if (type_id == null) notNull_null = type;
-                else notNull[type_id.Value] = type;
+                if (type_id == null) untyped = type;
+                else byType[type_id.Value] = type;
             }
             else if (price < type.GetPrice())
             {
@@ -121,11 +121,11 @@ public List<MarketplaceTypeAvailability> FindAvailableForLevel(Profile profile, 
     // The entry with no type comes first, then types in ascending id order from the sorted
     // dictionary.
     var result = new List<MarketplaceTypeAvailability>();
-    if (notNull_null != null)
+    if (untyped != null)
     {
-        result.Add(notNull_null);
+        result.Add(untyped);
     }
-    result.AddRange(notNull.Values);
+    result.AddRange(byType.Values);
 
     return result;
 }
