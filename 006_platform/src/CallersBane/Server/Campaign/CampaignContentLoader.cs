@@ -75,12 +75,12 @@ namespace CallersBane.Server.Campaign
             }
             // Each file that is absent falls back to an empty or default value. A missing world
             // comes back as null, not as an empty world, so code that uses it must allow for that.
-            CampaignRules rules = json.TryGetValue(RulesFile, out object r)
-                ? ReadRules(new ContentReader(RulesFile, problems), r) : new CampaignRules();
-            var relics = json.TryGetValue(RelicsFile, out object r2)
-                ? ReadRelics(new ContentReader(RelicsFile, problems), r2) : new List<RelicDef>();
-            var patrons = json.TryGetValue(PatronsFile, out object r3)
-                ? ReadPatrons(new ContentReader(PatronsFile, problems), r3) : new List<PatronDef>();
+            CampaignRules rules = json.TryGetValue(RulesFile, out object rulesJson)
+                ? ReadRules(new ContentReader(RulesFile, problems), rulesJson) : new CampaignRules();
+            var relics = json.TryGetValue(RelicsFile, out object relicsJson)
+                ? ReadRelics(new ContentReader(RelicsFile, problems), relicsJson) : new List<RelicDef>();
+            var patrons = json.TryGetValue(PatronsFile, out object patronsJson)
+                ? ReadPatrons(new ContentReader(PatronsFile, problems), patronsJson) : new List<PatronDef>();
             {
                 var lands = new List<LandDef>();
                 // Every file under lands/ is read, including any in deeper subfolders. A land
@@ -90,8 +90,8 @@ namespace CallersBane.Server.Campaign
                     LandDef land = ReadLand(new ContentReader(f.Key, problems), f.Value);
                     if (land != null) lands.Add(land);
                 }
-                WorldDef world = json.TryGetValue(WorldFile, out object r4)
-                    ? ReadWorld(new ContentReader(WorldFile, problems), r4) : null;
+                WorldDef world = json.TryGetValue(WorldFile, out object worldJson)
+                    ? ReadWorld(new ContentReader(WorldFile, problems), worldJson) : null;
                 var stories = new List<StoryDef>();
                 foreach (KeyValuePair<string, object> f in json.Where(f => f.Key.StartsWith(StoriesFolder + "/", StringComparison.Ordinal)))
                 {
@@ -401,19 +401,19 @@ namespace CallersBane.Server.Campaign
         private static List<TavernDef> ReadTaverns(ContentReader r, System.Collections.Generic.IDictionary<string, object> o, string key = "taverns")
         {
             var taverns = new List<TavernDef>();
-            System.Collections.Generic.IList<object> list = r.ReadList(ContentReader.Get(o, key), key);
-            for (int i = 0; i < list.Count; i++)
+            System.Collections.Generic.IList<object> tavernList = r.ReadList(ContentReader.Get(o, key), key);
+            for (int i = 0; i < tavernList.Count; i++)
             {
                 string path = ContentReader.At(key, i);
-                System.Collections.Generic.IDictionary<string, object> t = r.ReadObject(list[i], path);
+                System.Collections.Generic.IDictionary<string, object> t = r.ReadObject(tavernList[i], path);
                 string id = r.ReadString(t, path, "id", true);
                 if (id == null) continue;
                 var options = new List<TavernOption>();
-                System.Collections.Generic.IList<object> list2 = r.ReadList(ContentReader.Get(t, "options"), ContentReader.At(path, "options"));
-                for (int j = 0; j < list2.Count; j++)
+                System.Collections.Generic.IList<object> optionList = r.ReadList(ContentReader.Get(t, "options"), ContentReader.At(path, "options"));
+                for (int j = 0; j < optionList.Count; j++)
                 {
                     string path2 = ContentReader.At(ContentReader.At(path, "options"), j);
-                    System.Collections.Generic.IDictionary<string, object> v = r.ReadObject(list2[j], path2);
+                    System.Collections.Generic.IDictionary<string, object> v = r.ReadObject(optionList[j], path2);
                     string label = r.ReadString(v, path2, "label", true);
                     // The fight is looked up before the label check, but it is read only for
                     // options that have a label.
@@ -437,36 +437,36 @@ namespace CallersBane.Server.Campaign
             // An absent opens block reads as empty, so both of its thresholds default to 0.
             System.Collections.Generic.IDictionary<string, object> opens = r.ReadObject(ContentReader.Get(o, "opens") ?? new Dictionary<string, object>(), "opens");
             var goals = new List<StoryGoal>();
-            System.Collections.Generic.IList<object> list = r.ReadList(ContentReader.Get(o, "goals"), "goals");
-            for (int i = 0; i < list.Count; i++)
+            System.Collections.Generic.IList<object> goalList = r.ReadList(ContentReader.Get(o, "goals"), "goals");
+            for (int i = 0; i < goalList.Count; i++)
             {
                 string path = ContentReader.At("goals", i);
-                System.Collections.Generic.IDictionary<string, object> t = r.ReadObject(list[i], path);
+                System.Collections.Generic.IDictionary<string, object> t = r.ReadObject(goalList[i], path);
                 string id = r.ReadString(t, path, "id", true);
                 if (id != null) goals.Add(new StoryGoal(id, r.ReadString(t, path, "title", true), r.ReadString(t, path, "text", false)));
             }
             var beats = new List<StoryBeat>();
-            System.Collections.Generic.IList<object> list2 = r.ReadList(ContentReader.Get(o, "beats"), "beats");
-            for (int i = 0; i < list2.Count; i++)
+            System.Collections.Generic.IList<object> beatList = r.ReadList(ContentReader.Get(o, "beats"), "beats");
+            for (int i = 0; i < beatList.Count; i++)
             {
-                StoryBeat beat = ReadBeat(r, list2[i], ContentReader.At("beats", i));
+                StoryBeat beat = ReadBeat(r, beatList[i], ContentReader.At("beats", i));
                 if (beat != null) beats.Add(beat);
             }
             var endings = new List<StoryEnding>();
-            System.Collections.Generic.IList<object> list3 = r.ReadList(ContentReader.Get(o, "endings"), "endings");
-            for (int i = 0; i < list3.Count; i++)
+            System.Collections.Generic.IList<object> endingList = r.ReadList(ContentReader.Get(o, "endings"), "endings");
+            for (int i = 0; i < endingList.Count; i++)
             {
                 string path = ContentReader.At("endings", i);
-                System.Collections.Generic.IDictionary<string, object> t = r.ReadObject(list3[i], path);
+                System.Collections.Generic.IDictionary<string, object> t = r.ReadObject(endingList[i], path);
                 string id = r.ReadString(t, path, "id", true);
                 if (id != null) endings.Add(new StoryEnding(id, r.ReadString(t, path, "title", true), r.ReadString(t, path, "text", true)));
             }
             var battleSetups = new List<BattleSetupRule>();
-            System.Collections.Generic.IList<object> list4 = r.ReadList(ContentReader.Get(o, "battleSetups"), "battleSetups");
-            for (int i = 0; i < list4.Count; i++)
+            System.Collections.Generic.IList<object> setupList = r.ReadList(ContentReader.Get(o, "battleSetups"), "battleSetups");
+            for (int i = 0; i < setupList.Count; i++)
             {
                 string path = ContentReader.At("battleSetups", i);
-                System.Collections.Generic.IDictionary<string, object> t = r.ReadObject(list4[i], path);
+                System.Collections.Generic.IDictionary<string, object> t = r.ReadObject(setupList[i], path);
                 string at = r.ReadString(t, path, "at", true);
                 // A battle setup that has no "at" is dropped, and its conditions are not checked.
                 if (at != null) battleSetups.Add(new BattleSetupRule(at, Conditions(r, t, path), r.ReadCalls(t, path, "setup")));
