@@ -33,52 +33,52 @@ namespace CallersBane.Gameplay
             if (tiles1 == null)
             {
                 // spells with no target
-                var pc = new PlayCard(card, null, null);
+                var playCard = new PlayCard(card, null, null);
                 // Each attempt plays on its own clone, so a failed or scored play never changes
                 // the real game.
-                Game s = game.CloneForAi();
-                if (!pc.Handle(s))
+                Game trial = game.CloneForAi();
+                if (!playCard.Handle(trial))
                 {
                     return null;
                 }
 
                 // The clone is handed over to be simulated forward, which is fine because it is
                 // thrown away afterwards.
-                double @out = scoreEvaluator.OcillateOverwriteGame(s, scoreColor);
-                return new CardEval(card, @out, null, null);
+                double score = scoreEvaluator.OcillateOverwriteGame(trial, scoreColor);
+                return new CardEval(card, score, null, null);
             }
 
             // Starts below any realistic score, so the first successful play always becomes the
             // best.
             double best = int.MinValue;
-            Tile ti = null;
-            Tile ti2 = null;
+            Tile bestTile1 = null;
+            Tile bestTile2 = null;
             foreach (Tile t in tiles1)
             {
                 Tile t2 = tiles2 == null ? null : tiles2.Choice();
                 var playCard = new PlayCard(card, t, t2);
-                Game ss = game.CloneForAi();
-                if (!playCard.Handle(ss))
+                Game trial = game.CloneForAi();
+                if (!playCard.Handle(trial))
                 {
                     continue;
                 }
 
-                double score = scoreEvaluator.OcillateOverwriteGame(ss, scoreColor);
+                double score = scoreEvaluator.OcillateOverwriteGame(trial, scoreColor);
                 if (score > best)
                 {
                     best = score;
-                    ti = t;
-                    ti2 = t2;
+                    bestTile1 = t;
+                    bestTile2 = t2;
                 }
             }
 
             // No tile produced a legal play, so the card is reported as unplayable.
-            if (ti == null)
+            if (bestTile1 == null)
             {
                 return null;
             }
 
-            return new CardEval(card, best, ti, ti2);
+            return new CardEval(card, best, bestTile1, bestTile2);
         }
     }
 }
