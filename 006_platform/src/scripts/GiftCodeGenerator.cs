@@ -99,16 +99,14 @@ namespace scripts
 		public static string GenerateGiftCode()
 		{
 			StringBuilder stringBuilder = new StringBuilder();
-			// The loop bounds hardcode three groups and two pairs rather than using
-			// GIFT_CODE_PARTS.
-			for (int i = 0; i < 3; i++)
+			for (int i = 0; i < GIFT_CODE_PARTS; i++)
 			{
 				for (int j = 0; j < 2; j++)
 				{
 					stringBuilder.Append(GiftCodeGenerator.VALID_GIFT_CODE_LETTERS[GiftCodeGenerator.NextSecureInt(GiftCodeGenerator.VALID_GIFT_CODE_LETTERS.Length)]);
 					stringBuilder.Append(GiftCodeGenerator.VALID_GIFT_CODE_DIGITS[GiftCodeGenerator.NextSecureInt(GiftCodeGenerator.VALID_GIFT_CODE_DIGITS.Length)]);
 				}
-				if (i < 2)
+				if (i < GIFT_CODE_PARTS - 1)
 				{
 					stringBuilder.Append('-');
 				}
