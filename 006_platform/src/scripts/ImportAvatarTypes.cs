@@ -60,10 +60,9 @@ namespace scripts
 				// NullPointerException, caught and printed below, so nothing is committed.
 				string[] array = ImportAvatarTypes.ListFiles("C:\\Users\\devuser\\Desktop\\sets", new System.Func<string, string, bool>(new SetFilter().Accept));
 				if (array == null) throw new java.lang.NullPointerException();
-				string[] array2 = array;
-				for (int i = 0; i < array2.Length; i++)
+				for (int i = 0; i < array.Length; i++)
 				{
-					string text = array2[i];
+					string text = array[i];
 					System.Console.WriteLine("###########################################");
 					System.Console.WriteLine("Generating for set: " + Path.GetFileName(text) + " (" + Path.GetFullPath(text) + ")");
 					GenerateForSet(text, java.lang.JavaEnums.ValueOf<AvatarTypeEntity.Set>(Path.GetFileName(text)));

@@ -26,10 +26,9 @@ namespace scripts
 				// Subdirectories are skipped below; only plain files are read as word lists.
 				string[] array = Directory.Exists(path) ? Directory.GetFileSystemEntries(path) : null;
 				if (array == null) throw new java.lang.NullPointerException();
-				string[] array2 = array;
-				for (int i = 0; i < array2.Length; i++)
+				for (int i = 0; i < array.Length; i++)
 				{
-					string text = array2[i];
+					string text = array[i];
 					if (!Directory.Exists(text))
 					{
 						System.Console.WriteLine("Importing " + Path.GetFileName(text));
@@ -50,14 +49,12 @@ namespace scripts
 		{
 			foreach (string text in words)
 			{
-				string text2 = text;
-				string text3 = ChatService.Clean(text2);
-				text2 = text3;
+				string word = ChatService.Clean(text);
 				// Words are cleaned before checking, so lines that clean to nothing are dropped;
 				// lines starting with "#" after cleaning are treated as comments.
-				if (text3.Length != 0 && text2.IndexOf("#", StringComparison.Ordinal) != 0)
+				if (word.Length != 0 && word.IndexOf("#", StringComparison.Ordinal) != 0)
 				{
-					BadWordEntity.Insert(text2);
+					BadWordEntity.Insert(word);
 				}
 			}
 		}
