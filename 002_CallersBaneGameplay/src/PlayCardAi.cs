@@ -37,7 +37,7 @@ namespace CallersBane.Gameplay
 				, active.Costs(), maximumAmountOfCardsInGroup);
 			PlayerColor scoreColor = active.Board.Color;
 			// A tutorial player starts from MinValue, so any group that scores at all is accepted.
-			currentScore = currentScore = IsTutorialPlayer(active) ? double.MinValue : scoreEvaluator.Ocillate(game, scoreColor);
+			currentScore = IsTutorialPlayer(active) ? double.MinValue : scoreEvaluator.Ocillate(game, scoreColor);
 			double bestScore = currentScore;
 			List<BattleAction> bestPlayActions = new List<BattleAction>();
 			foreach (List<Card> group in groups)
