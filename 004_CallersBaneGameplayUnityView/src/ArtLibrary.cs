@@ -97,7 +97,7 @@ namespace CallersBane.Gameplay.UnityView {
             // decode.
             if (texture == null && type.CardImageId.HasValue) {
                 texture = LoadTexture(Path.Combine(Path.Combine(StreamingRoot, "img"), type.CardImageId.Value + ".png"), key, TextureFormat.RGB24);
-                info = new ScalePos(info.Scale, -300, 0);
+                info = new ScalePos(info.Scale, CardArt.CardImageFallbackX, CardArt.CardImageFallbackY);
             }
             if (texture == null) { return null; }
             texture.wrapMode = TextureWrapMode.Clamp;

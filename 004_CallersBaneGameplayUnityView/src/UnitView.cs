@@ -220,7 +220,7 @@ namespace CallersBane.Gameplay.UnityView
             healMaterial = ArtLibrary.NewMaterial(loaded.Texture, renderQueue, Color.white);
             healMaterial.SetColor("_Color", new Color(196 / 255f, 1f, 126 / 255f, 1f));
             // The shadow uses a fixed queue of 9999, which SetTilePosition() leaves unchanged.
-            shadowMaterial = ArtLibrary.NewMaterial(loaded.Texture, 9999, Color.white);
+            shadowMaterial = ArtLibrary.NewMaterial(loaded.Texture, UnitArt.ShadowRenderQueue, Color.white);
             shadowMaterial.SetColor("_Color", ShadowColor);
             shadowMaterial.SetFloat("_Lerp", 1f);       // fully blended to the shadow colour
         }
