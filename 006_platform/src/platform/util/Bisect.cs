@@ -12,17 +12,17 @@ namespace platform.util
 		public static int BisectRight<T>(IList<T> list, T e, IComparer<T> c)
 		{
 			int i = 0;
-			int num = list.Count;
-			while (i < num)
+			int hi = list.Count;
+			while (i < hi)
 			{
-				int num2 = (i + num) / 2;
-				if (c.Compare(e, list[num2]) < 0)
+				int mid = (i + hi) / 2;
+				if (c.Compare(e, list[mid]) < 0)
 				{
-					num = num2;
+					hi = mid;
 				}
 				else
 				{
-					i = num2 + 1;
+					i = mid + 1;
 				}
 			}
 			return i;

@@ -134,16 +134,16 @@ namespace platform.service.tower
             }
             // Bosses whose units have no attack rule get 0 extra attack. Otherwise the extra
             // attack is floor(2 + r*k) with k in 0 to 10, giving 2 to 12.
-            var num = unit.HasAttackRule() ? JavaMath.D2I(2.0 + random.NextDouble() * random.NextInt(MaxBossApMod)) : 0;
-            var num2 = 2 + random.NextInt(MaxBossHpMod);
+            var extraAp = unit.HasAttackRule() ? JavaMath.D2I(2.0 + random.NextDouble() * random.NextInt(MaxBossApMod)) : 0;
+            var extraHp = 2 + random.NextInt(MaxBossHpMod);
             return new Function("boss", new string[]
             {
                 theme.GetTarget().ToString(),
                 Escape(unit.GetName()),
                 unit.Tile().Position.Row.ToString(),
                 unit.Tile().Position.Column.ToString(),
-                num.ToString(),
-                num2.ToString(),
+                extraAp.ToString(),
+                extraHp.ToString(),
                 "false"
             });
         }
@@ -248,10 +248,10 @@ namespace platform.service.tower
         /// </summary>
         private int RandomInt(double[] probDist)
         {
-            double num = random.NextDouble();
+            double roll = random.NextDouble();
             for (int i = 0; i < probDist.Length; i++)
             {
-                if (num < probDist[i])
+                if (roll < probDist[i])
                 {
                     return i;
                 }
