@@ -63,7 +63,7 @@ namespace platform.service.tower
             {
                 return null;
             }
-            List<DeckInfo> list2 = new List<DeckInfo>();
+            List<DeckInfo> matching = new List<DeckInfo>();
             foreach (var deckInfo in list)
             {
                 var resourcesInOrder = DeckUtil.GetResourcesInOrder(deckInfo.resources);
@@ -71,12 +71,12 @@ namespace platform.service.tower
                 // Picking from an empty list throws.
                 if (resourceType == ResourceType.SPECIAL || resourcesInOrder[0] == resourceType)
                 {
-                    list2.Add(deckInfo);
+                    matching.Add(deckInfo);
                 }
             }
 
-            int randomIndex = JavaMath.D2I(random.NextDouble() * list2.Count);
-            return list2[randomIndex].name;
+            int randomIndex = JavaMath.D2I(random.NextDouble() * matching.Count);
+            return matching[randomIndex].name;
         }
 
         public Unit? CreateUnit(battle.Game game, bool boss)
@@ -219,38 +219,38 @@ namespace platform.service.tower
             var color = player.Board.Color;
             TokenCard card = new TokenCard(cardType, profileId);
             Tile? result = null;
-            double num = double.MinValue;
+            double bestScore = double.MinValue;
             foreach (var position in Position.All)
             {
                 // Each position is tried on a fresh clone of the core, so trial plays never change
                 // the real game.
                 var clonedCore = game.Core.CloneForAi();
                 var selectableTileRule = RuleFactory.CreateSelectableTileRuleFor(clonedCore, card);
-                Player player2;
+                Player trialPlayer;
                 if (color == PlayerColor.WHITE)
                 {
-                    player2 = clonedCore.White;
+                    trialPlayer = clonedCore.White;
                 }
                 else
                 {
-                    player2 = clonedCore.Black;
+                    trialPlayer = clonedCore.Black;
                 }
-                Tile tile = player2.Board.TileFor(position);
+                Tile tile = trialPlayer.Board.TileFor(position);
                 if (!tile.IsOccupied)
                 {
                     // A structure needs a row with no structure in it and a column other than 2.
-                    if (!cardType.IsStructure || (player2.UnitFilter().Structures().OnRow(tile.Position.Row).IsEmpty() && position.Column != 2))
+                    if (!cardType.IsStructure || (trialPlayer.UnitFilter().Structures().OnRow(tile.Position.Row).IsEmpty() && position.Column != 2))
                     {
-                        int num2 = clonedCore.AllUnits().Count + 1;
+                        int unitsWanted = clonedCore.AllUnits().Count + 1;
                         var play = new PlayCard(card, tile, null);
                         clonedCore.Rules.EvalPlayCard(card, selectableTileRule, play.Data);
-                        double num3 = scoreEval.OcillateOverwriteGame(clonedCore, color);
+                        double score = scoreEval.OcillateOverwriteGame(clonedCore, color);
                         // A tile is used only if the play adds a unit; the highest score wins, and
                         // on a tie the first position scanned is kept.
-                        if (num2 <= clonedCore.AllUnits().Count && num3 > num)
+                        if (unitsWanted <= clonedCore.AllUnits().Count && score > bestScore)
                         {
                             result = tile;
-                            num = num3;
+                            bestScore = score;
                         }
                     }
                 }
