@@ -39,12 +39,12 @@ namespace platform.service.matching
     private static readonly JavaHashMap<Profile, MatchService.Match> pendingMatches = new JavaHashMap<Profile, MatchService.Match>();
     private class Match : IJavaHashCode
     {
-     public Match(Profile a, string ad, Profile b, string bd, GameType type)
+     public Match(Profile a, string aDeck, Profile b, string bDeck, GameType type)
     {
         this.a = a;
         this.b = b;
-        this.ad = ad;
-        this.bd = bd;
+        this.aDeck = aDeck;
+        this.bDeck = bDeck;
         this.type = type;
     }
      /// <summary>
@@ -117,8 +117,8 @@ namespace platform.service.matching
     }
      internal readonly Profile a;
      internal readonly Profile b;
-     internal readonly string ad;
-     internal readonly string bd;
+     internal readonly string aDeck;
+     internal readonly string bDeck;
      internal bool aAccepted;
      internal bool bAccepted;
      internal readonly GameType type;
@@ -191,9 +191,9 @@ private static readonly Dictionary<GameType, MatchingQueue>matchQueues = new Dic
         }
         return matchingQueue;
     }
-    private static void CreateMatch(Profile a, string ad, Profile b, string bd, GameType type)
+    private static void CreateMatch(Profile a, string aDeck, Profile b, string bDeck, GameType type)
     {
-        MatchService.Match match = new MatchService.Match(a, ad, b, bd, type);
+        MatchService.Match match = new MatchService.Match(a, aDeck, b, bDeck, type);
         Put(match);
         MessageCenter.Post(new GameMatch(type), a, b);
     }
@@ -220,14 +220,14 @@ private static readonly Dictionary<GameType, MatchingQueue>matchQueues = new Dic
                 // Limited games skip the check, since their decks come from the limited run.
                 if (match.type != GameType.MP_LIMITED)
                 {
-                    if (!ValidateDeck(match.a, match.ad, match.b) || !ValidateDeck(match.b, match.bd, match.a))
+                    if (!ValidateDeck(match.a, match.aDeck, match.b) || !ValidateDeck(match.b, match.bDeck, match.a))
                     {
                         return;
                     }
                 }
                 // The setup row is looked up by the lower-cased game type name.
                 SetupPipeEntity setup = SetupPipeEntity.Find(JavaEnums.ToString(match.type).ToLowerInvariant());
-                Server server = ClusterService.Prepare(match.type, match.a, match.b, match.ad, match.bd, setup, null);
+                Server server = ClusterService.Prepare(match.type, match.a, match.b, match.aDeck, match.bDeck, setup, null);
                 MessageCenter.Post(new BattleRedirect(server.Ip(), server.port), match.a, match.b);
             }
         }
@@ -258,11 +258,11 @@ private static readonly Dictionary<GameType, MatchingQueue>matchQueues = new Dic
             MessageCenter.Post(new GameMatchCancelled(RETURNED_TO_FRONT), q);
             if (q.Equals(match.a))
             {
-                Rejoin(match.type, match.a, match.ad);
+                Rejoin(match.type, match.a, match.aDeck);
             }
             else
             {
-                Rejoin(match.type, match.b, match.bd);
+                Rejoin(match.type, match.b, match.bDeck);
             }
         }
     }
@@ -301,11 +301,11 @@ private static readonly Dictionary<GameType, MatchingQueue>matchQueues = new Dic
         {
             if (match.aAccepted)
             {
-                Rejoin(match.type, match.a, match.ad);
+                Rejoin(match.type, match.a, match.aDeck);
             }
             if (match.bAccepted)
             {
-                Rejoin(match.type, match.b, match.bd);
+                Rejoin(match.type, match.b, match.bDeck);
             }
         }
     }
