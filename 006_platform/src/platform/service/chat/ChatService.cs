@@ -35,56 +35,56 @@ namespace platform.service.chat
                 return text;
             }
 
-            string _text = "";
+            string censored = "";
             // A leading space run is copied through so word tokens sit at even indexes.
             if (words[0].Contains(" "))
             {
                 string separator = words[0];
                 words.RemoveAt(0);
-                _text = _text + separator;
+                censored = censored + separator;
             }
 
             int i = 0;
             while (i < words.Count)
             {
-                string w0 = words[i];
-                string w1 = i < words.Count - 1 ? words[i + 1] : null;
-                string w2 = i < words.Count - 2 ? words[i + 2] : null;
+                string word = words[i];
+                string gap = i < words.Count - 1 ? words[i + 1] : null;
+                string nextWord = i < words.Count - 2 ? words[i + 2] : null;
 
                 // Word pairs are matched across one separator, e.g. "a b" becomes "* *".
-                if (w2 != null && IsProfane(w0, w2))
+                if (nextWord != null && IsProfane(word, nextWord))
                 {
-                    _text += GetReplacement(w0);
-                    _text += w1;
-                    _text += GetReplacement(w2);
+                    censored += GetReplacement(word);
+                    censored += gap;
+                    censored += GetReplacement(nextWord);
                     // Skips both words and the separator, then copies the next separator.
                     i += 3;
                     if (i < words.Count)
                     {
-                        _text += words[i];
+                        censored += words[i];
                         i++;
                     }
                 }
                 else
                 {
-                    if (IsProfane(w0) || IsProfane(Clean(w0)))
+                    if (IsProfane(word) || IsProfane(Clean(word)))
                     {
-                        _text += GetReplacement(w0);
+                        censored += GetReplacement(word);
                         // Steps by 2 past the word and its separator, which is appended below.
                         i += 2;
                     }
                     else
                     {
-                        _text += w0;
+                        censored += word;
                         i += 2;
                     }
-                    if (w1 != null)
+                    if (gap != null)
                     {
-                        _text += w1;
+                        censored += gap;
                     }
                 }
             }
-            return _text;
+            return censored;
         }
 
         /// <summary>
@@ -162,10 +162,10 @@ namespace platform.service.chat
         {
             word = word.Replace("\"", "");
             word = word.Replace("'", "");
-            string _w;
+            string before;
             do
             {
-                _w = word;
+                before = word;
                 for (int i = 0; i < trimChars.Length; ++i)
                 {
                     char trimChar = trimChars[i];
@@ -174,7 +174,7 @@ namespace platform.service.chat
                     word = StringUtils.RemoveEnd(word, trim);
                 }
             }
-            while (_w.Length != word.Length);
+            while (before.Length != word.Length);
             return JString.ToLowerCase(JString.Trim(word));
         }
 
