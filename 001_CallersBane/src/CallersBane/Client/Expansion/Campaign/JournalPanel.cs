@@ -187,14 +187,14 @@ namespace CallersBane.Client.Expansion.Campaign
             var was = GUI.color.a * (done ? 0.72f : 1);
             foreach (var piece in pieces)
             {
-                var at_ = new Rect(at.x + piece.Rect.x, at.y + piece.Rect.y, piece.Rect.width, piece.Rect.height);
+                var pieceRect = new Rect(at.x + piece.Rect.x, at.y + piece.Rect.y, piece.Rect.width, piece.Rect.height);
                 var style = piece.Run.Bold ? placeName : word;
                 style.normal.textColor = piece.Run.Place == null
                     ? (done ? FadedInk : Ink)
                     : new Color(PlaceInk.r, PlaceInk.g, PlaceInk.b, done ? 0.72f : 1);
-                GUI.Label(at_, piece.Text, style);
+                GUI.Label(pieceRect, piece.Text, style);
                 if (over != null && piece.Run.Link == over.Run.Link)
-                    Tournament.PanelStyles.Fill(new Rect(at_.x, at_.yMax - at_.height * 0.12f, at_.width, Mathf.Max(1, at_.height * 0.06f)),
+                    Tournament.PanelStyles.Fill(new Rect(pieceRect.x, pieceRect.yMax - pieceRect.height * 0.12f, pieceRect.width, Mathf.Max(1, pieceRect.height * 0.06f)),
                         new Color(PlaceInk.r, PlaceInk.g, PlaceInk.b, was));
             }
             if (over == null)
@@ -241,26 +241,26 @@ namespace CallersBane.Client.Expansion.Campaign
                 GUI.color = new Color(was.r, was.g, was.b, was.a * 0.35f);
             Tournament.PanelStyles.Icon(at, Lock);
             GUI.color = was;
-            var mark_ = at.xMax + gem * 0.2f;
-            var mark_width = page.xMax - mark_;
-            var name_ = model.Node(story.seat)?.name;
+            var textLeft = at.xMax + gem * 0.2f;
+            var textWidth = page.xMax - textLeft;
+            var seatName = model.Node(story.seat)?.name;
             // The seat is drawn as a mention so it can be clicked like a place. The node's name,
             // when known, becomes the label.
-            var height = DrawText(new Vector2(mark_, top + gem * 0.08f), mark_width, "{" + story.seat + (name_ == null ? "" : "|" + name_) + "}", false, title.fontSize);
+            var height = DrawText(new Vector2(textLeft, top + gem * 0.08f), textWidth, "{" + story.seat + (seatName == null ? "" : "|" + seatName) + "}", false, title.fontSize);
             var y = top + gem * 0.08f + Mathf.Max(height, LineHeight(title));
             if (story.seatOpen)
             {
                 note.normal.textColor = DoneInk;
-                GUI.Label(new Rect(mark_, y, mark_width, LineHeight(note)), "The way is open.", note);
+                GUI.Label(new Rect(textLeft, y, textWidth, LineHeight(note)), "The way is open.", note);
             }
             else
             {
                 var dot = LineHeight(note) * 0.55f;
                 // Goals done beyond SeatGoals still fill only SeatGoals diamonds.
                 for (var i = 0; i < SeatGoals; i++)
-                    Diamond(new Rect(mark_ + i * dot * 1.6f, y + (LineHeight(note) - dot) / 2, dot, dot), i < done);
+                    Diamond(new Rect(textLeft + i * dot * 1.6f, y + (LineHeight(note) - dot) / 2, dot, dot), i < done);
                 note.normal.textColor = FadedInk;
-                var words = mark_ + SeatGoals * dot * 1.6f + dot * 0.4f;
+                var words = textLeft + SeatGoals * dot * 1.6f + dot * 0.4f;
                 GUI.Label(new Rect(words, y, page.xMax - words, LineHeight(note)), "Opens on two goals done", note);
             }
             top += gem + LineHeight(text) * 0.6f;

@@ -89,9 +89,9 @@ namespace CallersBane.Client.Expansion.Campaign
                 }
                 GUI.enabled = was;
                 string said = Said(c, model.Road.gold);
-                float said_ = RowHeight(said);
-                if (said_ > 0f) GUI.Label(new Rect(nameWidth + Screen.width * 0.012f, at, noteWidth, Mathf.Max(rowH, said_)), said, note);
-                at += Mathf.Max(rowGap, said_ + unit * 0.01f);
+                float saidHeight = RowHeight(said);
+                if (saidHeight > 0f) GUI.Label(new Rect(nameWidth + Screen.width * 0.012f, at, noteWidth, Mathf.Max(rowH, saidHeight)), said, note);
+                at += Mathf.Max(rowGap, saidHeight + unit * 0.01f);
             }
             at += unit * 0.01f;
             Color standFast = styles.Text.normal.textColor;

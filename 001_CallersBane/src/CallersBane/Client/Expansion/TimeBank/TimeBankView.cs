@@ -105,9 +105,9 @@ namespace CallersBane.Client.Expansion.TimeBank
             // Laid out once with no text height just to learn the width, then again with the
             // measured heights.
             float width = TimeBankLayout.Explanation(plaque, left, height, 0).width - 2f * pad;
-            var heading_ = new GUIContent(heading);
+            var headingContent = new GUIContent(heading);
             var prose = new GUIContent(bank.Explanation());
-            float front = title.CalcHeight(heading_, width), body = text.CalcHeight(prose, width);
+            float front = title.CalcHeight(headingContent, width), body = text.CalcHeight(prose, width);
             // Heading and body are separated by half a pad.
             var area = TimeBankLayout.Explanation(plaque, left, height, front + pad * 0.5f + body);
 
@@ -115,7 +115,7 @@ namespace CallersBane.Client.Expansion.TimeBank
             GUI.color = new Color(1f, 1f, 1f, 0.92f);
             GUI.Box(area, string.Empty, skin.box);
             GUI.color = tint;
-            GUI.Label(new Rect(area.x + pad, area.y + pad, width, front), heading_, title);
+            GUI.Label(new Rect(area.x + pad, area.y + pad, width, front), headingContent, title);
             GUI.Label(new Rect(area.x + pad, area.y + pad + front + pad * 0.5f, width, body), prose, text);
         }
 
