@@ -53,7 +53,7 @@ namespace platform.service
 				return - 1;
 			// Clamps the rating to 900..2099 and buckets it by 100: 900 gives 0, 1550 gives 6,
 			// 2500 gives 11.
-			return (Math.Min(Math.Max(rating, 900), 2099) - 900) / 100;
+			return (Math.Min(Math.Max(rating, Scoring.RankFloor), Scoring.RankCeiling) - Scoring.RankFloor) / Scoring.RankStep;
 		}
 		
 		public static int GetWinsNeededForRank(ProfileData p)
