@@ -60,8 +60,16 @@ namespace CallersBane.Tests.Server
                 absent = away.Name;
                 away.Request("SignOut");
             }
-            sender.Send("Whisper", new { toProfileName = absent, text = "while you were out" });
-            Assert.Contains("will be delivered", Str(sender.WaitFor("CliResponse"), "text"));
+            // He is offline once the server has handled his closed connection; until then a whisper
+            // still reaches him and comes back to the sender as a Whisper.
+            JsonObject reply = null;
+            for (int tries = 0; tries < 50 && Str(reply, "msg") != "CliResponse"; tries++)
+            {
+                if (tries > 0) System.Threading.Thread.Sleep(100);
+                sender.Send("Whisper", new { toProfileName = absent, text = "while you were out" });
+                reply = sender.WaitFor(m => Str(m, "msg") == "CliResponse" || Str(m, "msg") == "Whisper");
+            }
+            Assert.Contains("will be delivered", Str(reply, "text"));
             sender.Send("Whisper", new { toProfileName = "nobody_at_all", text = "x" });
             Assert.Equal("Could not find the user 'nobody_at_all'.", Str(sender.WaitFor("CliResponse"), "text"));
 
