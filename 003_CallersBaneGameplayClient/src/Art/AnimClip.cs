@@ -74,21 +74,11 @@ namespace CallersBane.Gameplay.Client.Art
 		{
 			// Gathers the parts of every entry carrying this frame number; a number with no
 			// entry gets an empty mesh.
-			var entries = anim.Frames.FindAll(f => f.Frame == frame);
-			if (entries.Count == 0)
-			{
-				frameMeshes[frame] = FrameMesh.Empty;
-				return;
-			}
-			var parts = CopyParts(entries[0].Parts);
-			for (int i = 1; i < entries.Count; i++)
-				parts.AddRange(entries[i].Parts);
+			var parts = new List<AnimFramePart>();
+			foreach (var entry in anim.Frames)
+				if (entry.Frame == frame)
+					parts.AddRange(entry.Parts);
 			frameMeshes[frame] = parts.Count > 0 ? FrameMesh.Combine(parts) : FrameMesh.Empty;
-		}
-
-		private static List<T> CopyParts<T>(IEnumerable<T> parts)
-		{
-			return new List<T>(parts);
 		}
 
 		private void UpdateMinMaxLayers()
