@@ -114,6 +114,8 @@ namespace CallersBane.Tests.Server
             Assert.Contains("Card not in hand", player.Request("PlayCard", new { card = 1 })["info"].ToString());
             player.Send("SacrificeCard", new { card = (long)hand[0]["id"], resource = "GROWTH" });
             Assert.Contains("Can not sacrifice more", player.Request("SacrificeCard", new { card = (long)hand[1]["id"], resource = "CARDS" })["info"].ToString());
+            player.Send("GraveyardView");
+            Assert.Contains((long)hand[0]["id"], player.WaitFor("GraveyardView")["cards"].AsArray().Select(c => (long)c["id"]));
 
             player.Send("ConvertToWild", new { resource = "GROWTH" });
             player.Send("GameState");

@@ -96,7 +96,11 @@ namespace CallersBane.Tests.Server
             Assert.True((long)deck["timestamp"] > 0);
             me.Send("DeckCardsLimited", new { deck = "run" });
             Assert.Equal(pool.Take(30).OrderBy(i => i), me.WaitFor("DeckCards")["cards"].AsArray().Select(x => (long)x["id"]).OrderBy(i => i));
-            Assert.Equal("Fail", Msg(me.Request("DeckSaveLimited", new { name = "run", metadata = "{}" })));
+            // A later save of the deck changes its metadata only; an unknown deck name is refused.
+            Assert.Equal("Ok", Msg(me.Request("DeckSaveLimited", new { name = "run", metadata = "{\"x\":1}" })));
+            me.Send("DeckCardsLimited", new { deck = "run" });
+            Assert.Equal("{\"x\":1}", me.WaitFor("DeckCards")["metadata"].ToString());
+            Assert.Equal("Fail", Msg(me.Request("DeckSaveLimited", new { name = "other", metadata = "{}" })));
             Assert.Equal("Fail", Msg(Ask(me, "EnterLimited")));
         }
 

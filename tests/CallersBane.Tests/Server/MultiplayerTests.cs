@@ -175,6 +175,21 @@ namespace CallersBane.Tests.Server
             Assert.Equal("Fail", Msg(black.Request("GameMatchAccept")));
             Assert.Equal("Ok", Msg(white.Request("ExitMultiPlayerQueue")));
             Assert.NotNull(white.WaitFor(m => Msg(m) == "GameMatchQueueStatus" && m["gameType"].ToString() == "MP_RANKED" && !(bool)m["inQueue"]));
+
+            // A deck made invalid while queued ends the accepted match; its opponent goes back to the queue and meets the next player.
+            Assert.Equal("Ok", Msg(black.Request("PlayMultiPlayerQuickMatch", new { deck = Deck })));
+            black.Send("LibraryView");
+            string scroll = black.WaitFor("LibraryView")["cards"][0]["id"].ToString();
+            Assert.Equal("Ok", Msg(black.Request("DeckSave", new { name = Deck, cards = new[] { scroll } })));
+            Assert.Equal("Ok", Msg(white.Request("PlayMultiPlayerQuickMatch", new { deck = Deck })));
+            foreach (var p in new[] { white, black }) { p.WaitFor("GameMatch"); p.Send("GameMatchAccept"); }
+            Assert.Contains("is invalid", black.WaitFor("GameMatchCancelled")["info"].ToString());
+            Assert.Contains("opponent deck is invalid", white.WaitFor("GameMatchCancelled")["info"].ToString());
+            using var next = server.SignInNew("ranked");
+            Assert.Equal("Ok", Msg(next.Request("PlayMultiPlayerQuickMatch", new { deck = Deck })));
+            Assert.NotNull(white.WaitFor("GameMatch"));
+            Assert.Equal("Ok", Msg(white.Request("GameMatchDecline")));
+            Assert.Equal("Ok", Msg(next.Request("ExitMultiPlayerQueue")));
         }
 
         [Fact]
@@ -235,6 +250,9 @@ namespace CallersBane.Tests.Server
             Assert.Empty(watcher.WaitFor("ReplayListGames")["replays"].AsArray());
             a.Send("ReplayListGames", new { profileName = a.Name });
             Assert.False((bool)a.WaitFor("ReplayListGames")["replays"][0]["isPublic"]);
+            Assert.Equal("Fail", Msg(watcher.Request("GetReplayLog", new { gameId })));
+            a.Send("GetReplayLog", new { gameId });
+            Assert.Contains("\"EndGame\"", a.WaitFor("GetReplayLog")["log"].ToString());
         }
     }
 }

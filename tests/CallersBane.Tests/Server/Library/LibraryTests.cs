@@ -79,6 +79,8 @@ namespace CallersBane.Tests.Server.Library
             Assert.Equal(new[] { 2012, Calendar.DECEMBER, 31 }, new[] { c.Get(Calendar.YEAR), c.Get(Calendar.MONTH), c.Get(Calendar.DATE) });
             // Dec 31 2012 lies in week 1 of 2013 when weeks start on Sunday.
             Assert.Equal(1, c.Get(Calendar.WEEK_OF_YEAR));
+            // The weekly winners' key of that day follows its week into 2013.
+            Assert.Equal(201301, platform.model.entity.WeeklyWinner.GetYearAndWeek(c));
             c.Set(Calendar.DAY_OF_MONTH, 32);
             Assert.Equal(new[] { 2013, Calendar.JANUARY, 1 }, new[] { c.Get(Calendar.YEAR), c.Get(Calendar.MONTH), c.Get(Calendar.DATE) });
             c.SetLenient(false);

@@ -123,6 +123,9 @@ INSERT INTO `items` (`owner_id`,`label`) VALUES (1,'axe'),(2,'bow'),(1,'cap');
 
             Assert.Equal(2, em.Query<PlayerEntity>().Where(r => Sql.Ge(r["gold"], 5)).Update(s => s["gold"] = (long)s["gold"] * 2));
             Assert.Equal(1L, em.Query<PlayerEntity>().Where(r => Sql.Gt(r["gold"], 100)).Count());
+            // A key changed to one a live row holds is refused, and the row keeps its own.
+            Assert.Throws<StoreException>(() => em.Query<ItemEntity>().Where(r => Sql.Eq(r["id"], 2)).Update(s => s["id"] = 3L));
+            Assert.Equal(1L, em.Query<ItemEntity>().Where(r => Sql.Eq(r["id"], 2)).Count());
             Assert.Equal(2, em.Query<ItemEntity>().Where(r => Sql.In(r["id"], new[] { 1, 3 })).Delete());
             em.GetTransaction().Commit();
             Assert.Equal(1, em.Query<ItemEntity>().Count());

@@ -173,12 +173,12 @@ namespace CallersBane.Server.Store
             ws = For(t);
             if (!newKey.Equals(key))
             {
-                // the old row goes, the new one is checked for a collision
-                ws.Rows[key] = null;
-                ws.Patches.Remove(key);
+                // the new key is checked for a collision before the old row goes
                 object[] clash;
                 if (ws.Rows.TryGetValue(newKey, out clash) ? clash != null : t.GetCommitted(newKey) != null)
                     throw new StoreException("Duplicate entry '" + newKey + "' for key 'PRIMARY'");
+                ws.Rows[key] = null;
+                ws.Patches.Remove(key);
             }
             else if (patch != null) ws.Patches[key] = patch;
             ws.Rows[newKey] = row;

@@ -26,7 +26,7 @@ namespace platform.message.battle {
 
     public override Message Handle()
     {
-      if (Config.IsDevMode()) {
+      if (!Config.IsDevMode()) {
         throw new platform.util.IllegalActionException("Action not allowed");
       }
       

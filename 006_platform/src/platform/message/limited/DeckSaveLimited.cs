@@ -37,14 +37,13 @@ namespace platform.message.limited
         {
             if (name == null) throw new ArgumentException("The argument 'name' is missing.");
 
-            // Any existing deck blocks this, even a metadata update of that same deck.
-            if (LimitedService.HasDeck(sender)) throw new IllegalActionException("You can only have one saved deck at a time.");
-
             // An unsaved entry means a first save: the cards are validated, the deck is stored,
             // and the draft collection is replaced by the deck's cards.
             LimitedEntity entity = LimitedEntity.FindUnsaved(sender);
             if (entity != null)
             {
+                // Any existing deck blocks a first save; a metadata update of that deck goes on below.
+                if (LimitedService.HasDeck(sender)) throw new IllegalActionException("You can only have one saved deck at a time.");
                 if (LimitedEntity.FindUnclaimed(sender, name) != null)
                     return Fail("A deck with that name already exists.");
 

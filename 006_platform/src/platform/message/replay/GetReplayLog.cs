@@ -1,5 +1,6 @@
 using System;
 using platform.model.entity;
+using platform.model.entity.replay;
 using platform.service;
 
 namespace platform.message.replay
@@ -11,7 +12,7 @@ namespace platform.message.replay
 
         public override Message Handle()
         {
-            // A missing gameId skips the running-game check and goes straight to reading the log.
+            // A missing gameId skips the running-game check and finds no replay.
             global::battle.Game game = gameId == null ? null : GameRegistry.GameForGameId((long) gameId);
 
             // Logs of games still in progress are refused, so a live opponent's play cannot be
@@ -19,6 +20,13 @@ namespace platform.message.replay
             if (game != null && !game.IsGameOver())
             {
                 return Fail("The game is still being played.");
+            }
+
+            // As in the replay listing, only its players may read the log of a private game.
+            GameReplayEntity replay = GameReplayEntity.Find(gameId);
+            if (replay == null || !replay.InGame(sender) && !replay.IsPublic())
+            {
+                return Fail("The replay is not available.");
             }
 
             try

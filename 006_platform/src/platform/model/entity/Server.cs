@@ -617,8 +617,11 @@ public class WeeklyWinner
 	public static int GetYearAndWeek(Calendar calendar) {
 		// Packs the date as year * 100 + week, so week 7 becomes the last two digits "07" after
 		// the year. The two-digit week keeps values ordered by year, then week, which is what the
-		// max(week) lookup for active winners relies on.
-		return (calendar.Get(Calendar.YEAR) * 100) + calendar.Get(Calendar.WEEK_OF_YEAR);
+		// max(week) lookup for active winners relies on. Late December days in week 1 count to the
+		// next year.
+		int week = calendar.Get(Calendar.WEEK_OF_YEAR);
+		int year = calendar.Get(Calendar.YEAR) + (week == 1 && calendar.Get(Calendar.MONTH) == Calendar.DECEMBER ? 1 : 0);
+		return (year * 100) + week;
 	}
 
 	// The last value auto-incremented.

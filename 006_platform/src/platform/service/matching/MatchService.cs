@@ -213,15 +213,18 @@ private static readonly Dictionary<GameType, MatchingQueue>matchQueues = new Dic
             match.SetAccept(p);
             if (match.IsAcceptedByBoth())
             {
-                // The match is dropped before deck checks, so an invalid deck ends it without
-                // rejoining; ValidateDeck tells both players they go back to the queue.
+                // The match is dropped before deck checks, so an invalid deck ends it; only the
+                // player whose deck passed goes back to the queue.
                 Remove(match);
                 QueueService.RemoveFromAllQueues(p);
                 // Limited games skip the check, since their decks come from the limited run.
                 if (match.type != GameType.MP_LIMITED)
                 {
-                    if (!ValidateDeck(match.a, match.aDeck, match.b) || !ValidateDeck(match.b, match.bDeck, match.a))
+                    bool aValid = ValidateDeck(match.a, match.aDeck, match.b);
+                    if (!aValid || !ValidateDeck(match.b, match.bDeck, match.a))
                     {
+                        if (aValid) Rejoin(match.type, match.a, match.aDeck);
+                        else Rejoin(match.type, match.b, match.bDeck);
                         return;
                     }
                 }
@@ -575,8 +578,9 @@ private static readonly Dictionary<GameType, MatchingQueue>matchQueues = new Dic
             }
         }
         /// <summary>
-        /// Scans a snapshot so Add and Remove can change the waiting map meanwhile. Both sides must
-        /// accept the other's rating, each using its own waiting time.
+        /// Scans a snapshot under the waiting lock, so no two scans match the same waiting player;
+        /// the match's queue removals change the map meanwhile. Both sides must accept the other's
+        /// rating, each using its own waiting time.
         /// </summary>
         private bool TryFindMatch(MatchingQueue.MatchProfileItem profile)
         {
@@ -584,26 +588,26 @@ private static readonly Dictionary<GameType, MatchingQueue>matchQueues = new Dic
             lock (waitingLock)
             {
                 items = new List<KeyValuePair<int?, MatchingQueue.MatchProfileTask>>(this.items);
-            }
-            foreach (KeyValuePair<int?, MatchingQueue.MatchProfileTask> itemKV in items)
-            {
-                MatchingQueue.MatchProfileItem item = itemKV.Value.GetItem();
-                if (!profile.Equals(item) &&
-                    ratingMatcher.Matches(profile.rating, item.rating, profile.ElapsedTime()) &&
-                    ratingMatcher.Matches(item.rating, profile.rating, item.ElapsedTime()))
+                foreach (KeyValuePair<int?, MatchingQueue.MatchProfileTask> itemKV in items)
                 {
-                    try
+                    MatchingQueue.MatchProfileItem item = itemKV.Value.GetItem();
+                    if (!profile.Equals(item) &&
+                        ratingMatcher.Matches(profile.rating, item.rating, profile.ElapsedTime()) &&
+                        ratingMatcher.Matches(item.rating, profile.rating, item.ElapsedTime()))
                     {
-                        CreateMatch(profile.profile, profile.deck, item.profile, item.deck, gameType);
+                        try
+                        {
+                            CreateMatch(profile.profile, profile.deck, item.profile, item.deck, gameType);
+                        }
+                        finally
+                        {
+                            // Both players leave the multiplayer queues even if creating the match
+                            // throws.
+                            QueueService.RemoveFromMpQueues(profile.profile);
+                            QueueService.RemoveFromMpQueues(item.profile);
+                        }
+                        return true;
                     }
-                    finally
-                    {
-                        // Both players leave the multiplayer queues even if creating the match
-                        // throws.
-                        QueueService.RemoveFromMpQueues(profile.profile);
-                        QueueService.RemoveFromMpQueues(item.profile);
-                    }
-                    return true;
                 }
             }
             return false;

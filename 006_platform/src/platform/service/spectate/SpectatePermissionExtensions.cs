@@ -39,7 +39,7 @@ namespace platform.service.spectate
 			{
 				return "This game is spectatable (private chat).";
 			}
-			// Any value other than NO and ALLOW reads as public chat.
+			// Any value other than DISALLOW and ALLOW reads as public chat.
 			return "This game is spectatable (public chat).";
 		}
 	}

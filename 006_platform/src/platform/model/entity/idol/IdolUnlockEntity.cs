@@ -14,6 +14,7 @@ namespace platform.model.entity.idol
     [IdClass(typeof(IdolUnlockEntity.IdolUnlockId))]
     [NamedQuery("IdolUnlockEntity.hasUnlocked", "SELECT 1 FROM IdolUnlockEntity au WHERE au.profileId=? AND au.idolTypeId=?")]
     [NamedQuery("IdolUnlockEntity.getAllUnlocks", "SELECT iu.idolTypeId FROM IdolUnlockEntity iu WHERE iu.profileId=?")]
+    [NamedQuery("IdolUnlockEntity.deleteAllUnlocks", "DELETE FROM IdolUnlockEntity iu WHERE iu.profileId=?")]
     [Cache(CacheConcurrencyStrategy.NONSTRICT_READ_WRITE, region = "Lobby")]
     public class IdolUnlockEntity
         : BaseEntity<IdolUnlockEntity.IdolUnlockId>
@@ -46,6 +47,7 @@ namespace platform.model.entity.idol
                         .Where(r => Sql.Eq(r["profileId"], p[1]))
                         .Select(r => (object)(short)r.Long("idolTypeId"));
                 });
+            NamedQueries.RegisterUpdate("IdolUnlockEntity.deleteAllUnlocks", (em, p) => em.Query<IdolUnlockEntity>().Where(r => Sql.Eq(r["profileId"], p[1])).Delete());
         }
 
         /// <summary>

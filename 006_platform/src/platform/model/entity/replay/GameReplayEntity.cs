@@ -108,6 +108,11 @@ namespace platform.model.entity.replay
             return isPublic;
         }
 
+        public static GameReplayEntity Find(long? gameId)
+        {
+            return gameId == null ? null : dao.FindById(gameId);
+        }
+
         public static List<GameReplayEntity> Find(Profile profile, Game.GameType? gameType)
         {
             return Dao.EntityManager().CreateNamedQuery<GameReplayEntity>("GameReplayEntity.findFor")

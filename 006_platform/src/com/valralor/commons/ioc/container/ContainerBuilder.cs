@@ -33,10 +33,10 @@ namespace com.valralor.commons.ioc.container {
 		private void RegisterDependencies(MutablePicoContainer mutableContainer, IEnumerable<Bootstrapper> bootstrappers)
 		{
 			foreach (Bootstrapper bootstrapper in bootstrappers) {
-				// Mode-specific registrations run before the bootstrapper's common ones, so a
-				// common registration with the same key replaces a mode-specific one.
-				BuildRuntimeModeAware(mutableContainer, bootstrapper);
+				// Mode-specific registrations run after the bootstrapper's common ones, so a
+				// mode-specific registration with the same key replaces a common one.
 				bootstrapper.RegisterDependencies(mutableContainer);
+				BuildRuntimeModeAware(mutableContainer, bootstrapper);
 			}
 		}
 
