@@ -32,10 +32,9 @@ namespace platform.message.chat {
 
 			//Handle CLI message
 			if (IsCliMessage(text)) {
-				// A slash command never reaches other players, even when the sender is muted.
-				CliResponse msg = Cli.Handle(sender, text);
-				if (msg != null) MessageCenter.Post(msg, sender);
-				return null;
+				// A slash command never reaches other players, even when the sender is muted. Its
+				// response is the reply, so it is written after the command's changes are committed.
+				return Cli.Handle(sender, text);
 			}
 
 			//Check if the user is muted
