@@ -245,11 +245,18 @@ namespace CallersBane.Tests.Server
             white.Send("Surrender");
             Assert.NotNull(WaitForEffect(a, "EndGame"));
 
-            // Only its players see the replay.
+            // Only its players see the replay. It is saved with the surrender, which is committed
+            // just after EndGame is sent, so its player asks until it is listed.
+            JsonArray replays = new JsonArray();
+            for (int tries = 0; tries < 50 && replays.Count == 0; tries++)
+            {
+                if (tries > 0) Thread.Sleep(100);
+                a.Send("ReplayListGames", new { profileName = a.Name });
+                replays = a.WaitFor("ReplayListGames")["replays"].AsArray();
+            }
+            Assert.False((bool)replays[0]["isPublic"]);
             watcher.Send("ReplayListGames", new { profileName = a.Name });
             Assert.Empty(watcher.WaitFor("ReplayListGames")["replays"].AsArray());
-            a.Send("ReplayListGames", new { profileName = a.Name });
-            Assert.False((bool)a.WaitFor("ReplayListGames")["replays"][0]["isPublic"]);
             Assert.Equal("Fail", Msg(watcher.Request("GetReplayLog", new { gameId })));
             a.Send("GetReplayLog", new { gameId });
             Assert.Contains("\"EndGame\"", a.WaitFor("GetReplayLog")["log"].ToString());
